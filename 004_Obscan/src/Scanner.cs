@@ -1,0 +1,524 @@
+using System;
+using System.IO;
+
+namespace Obscan
+{
+	public class Scanner
+	{
+		internal char ch;
+		internal int errpos;
+		internal StreamReader reader;
+		internal int Line;
+		internal int pos;
+		internal int column;
+		internal int nextSym;
+		public int val;
+		public double realVal;
+		public string str;
+		public int sym;
+		public bool hasError;
+		public bool EOF;
+
+		internal string Conc(string a, string b)
+
+		{
+			return a + b;
+		}
+
+		internal string Conc(string a, string b, string c)
+
+		{
+			return a + b + c;
+		}
+
+		internal string Conc(string a, string b, string c, string d)
+
+		{
+			return a + b + c + d;
+		}
+
+		internal string Conc(string a, string b, string c, string d, string e)
+
+		{
+			return a + b + c + d + e;
+		}
+
+		public Scanner(string S)
+		{
+			FileStream f = new FileStream(S, FileMode.Open, FileAccess.Read);
+			reader = new StreamReader(f);
+			Line = 1;
+			pos = 0;
+			column = 1;
+			nextSym = 0;
+		}
+
+		internal void OutputMark(string reason)
+
+		{
+			Console.Write("Line:");
+			Console.Write(Line);
+			Console.Write(" Column:");
+			Console.Write(column);
+			Console.Write(" (Pos:");
+			Console.Write(pos);
+			Console.Write(") - ");
+			Console.WriteLine(reason);
+		}
+
+		public void MarkSym(int sym)
+		{
+			if (pos > errpos)
+			{
+				OutputMark(Obscan.keyTab[sym] + " expected.");
+			}
+			errpos = pos;
+			hasError = true;
+		}
+
+		public void Mark(string msg)
+		{
+			if (pos > errpos)
+			{
+				OutputMark(msg);
+			}
+			errpos = pos;
+			hasError = true;
+		}
+
+		public void MarkAlways(string msg)
+		{
+			OutputMark(msg);
+			errpos = pos;
+			hasError = true;
+		}
+
+		public void Debug(string msg)
+
+		{
+			Console.Write(Line);
+			Console.Write('(');
+			Console.Write(pos);
+			Console.Write("): ");
+			Console.Write(msg);
+		}
+
+		internal void GetCh()
+
+		{
+			if (EOF == false)
+			{
+				int c = reader.Read();
+				pos++;
+				column++;
+				if (c < 0)
+				{
+					EOF = true;
+					ch = '\0'; // illegal character
+					reader.Close();
+				}
+				else
+				{
+					if (c == 13) // -> new Line
+					{
+						Line++;
+						column = 1;
+					}
+					ch = Convert.ToChar(c);
+				}
+			}
+			else
+			{
+				ch = '\0';
+			}
+		}
+
+		internal char CAP(char c)
+
+		{
+			if ((c >= 'a') && (c <= 'z'))
+			{
+				return Convert.ToChar(Convert.ToInt32(c) - 32);
+			}
+			else
+			{
+				return c;
+			}
+			;
+		}
+
+		internal void GetNumber()
+
+		{
+			char[] word;
+			int n;
+			int digit;
+			int len;
+
+			word = new char[32];
+			val = 0;
+			len = 0;
+			do
+			{
+				word[len] = ch;
+				len++;
+				GetCh();
+			} while (!((ch < '0') || (ch > '9')));
+			n = 0;
+			for (;;)
+			{
+				digit = Convert.ToInt32(word[n]) - Convert.ToInt32('0');
+				if (val <= (int.MaxValue - digit) / 10)
+				{
+					val = 10 * val + digit;
+				}
+				else if (digit == 8)
+				{
+					val = int.MinValue;
+				}
+				else
+				{
+					Mark("number too large");
+					val = 0;
+				};
+				if (n >= len - 1)
+				{
+					break;
+				}
+				n++;
+			}
+			;
+			if (ch == '.')
+			{
+				sym = 69;
+				do
+				{
+					word[len] = ch;
+					len++;
+					GetCh();
+				} while (!((ch < '0') || (ch > '9')));
+				if ((ch == 'E') || (ch == 'D'))
+				{
+					ch = 'e';
+					word[len] = ch;
+					len++;
+					GetCh();
+					if (ch == '+')
+					{
+						GetCh();
+					}
+					do
+					{
+						word[len] = ch;
+						len++;
+						GetCh();
+					} while (!((ch < '0') || (ch > '9')));
+				}
+				else if (ch == '.')
+				{
+					GetCh();
+					sym = 31;
+					nextSym = 64;
+				}
+				realVal = double.Parse(new String(word), Obscan.realFormat);
+			}
+			else if (ch == 'X')
+			{
+				sym = 32;
+				GetCh();
+				word[0] = Convert.ToChar(val);
+				word[1] = '\0';
+				str = new String(word);
+				str = str.Substring(0, str.IndexOf('\0'));
+				if ((val < 0) || (val > 255))
+				{
+					Mark("illegal character");
+				}
+			}
+			else
+			{
+				sym = 31; /* Integer */
+			}
+			;
+		}
+
+		internal void GetLiteral()
+
+		{
+			int literalLen;
+			char[] word;
+			word = new char[1024];
+			literalLen = 0;
+			while ((ch != '"') && (EOF == false))
+			{
+				if (((literalLen < (1024 - 1))) && (ch == '\\')) /* -1 to always have some space for the \0 symbol */
+				{
+					word[literalLen] = ch;
+					literalLen++;
+					GetCh();
+				}
+				;
+				if (literalLen < (1024 - 1))
+				{
+					word[literalLen] = ch;
+					literalLen++;
+				}
+				;
+				if (ch == Convert.ToChar(13)) /* New Line */
+				{
+					Mark("String literal exceeds Line");
+				}
+				;
+				GetCh();
+			}
+			;
+			if (EOF)
+			{
+				Mark("string literal not terminated");
+			}
+			word[literalLen] = '\0';
+			str = new String(word); /* patch out the \0 */
+			str = str.Substring(0, literalLen);
+			sym = 33; /* String */
+			GetCh();
+			return;
+		}
+
+		internal bool IsILkeyword(string name)
+
+		{
+			return false;
+		}
+
+		internal void GetIdent()
+
+		{
+			int i;
+			int key;
+			char[] word;
+			word = new char[1024];
+			i = 0;
+			do
+			{
+				if (i < (1024 - 1))
+				{
+					word[i] = ch;
+					i++;
+				};
+				GetCh();
+			} while ((('0' <= ch) && (ch <= '9')) || (('A' <= CAP(ch)) && (CAP(ch) <= 'Z')) || (ch == '_') || (ch == '$'));
+			;
+			word[i] = '\0';
+			key = 0;
+			str = new String(word);
+			str = str.Substring(0, i);
+			if (Obscan.ILkeywordsCollection.ContainsValue(str))
+				str = Conc("'", str, "'"); // quote IL keyword
+			while ((key < 68) && (Obscan.keyTab[key].CompareTo(str) != 0))
+			{
+				key++;
+			}
+			;
+			if (key < 68)
+			{
+				sym = key;
+			}
+			else
+			{
+				sym = 34; /* Ident */
+			};
+		}
+
+		internal void Comment()
+
+		{
+			GetCh();
+			for (;;)
+			{
+				if (ch == '(')
+				{
+					GetCh();
+					if (ch == '*')
+					{
+						Comment();
+					}
+					;
+				}
+				else if (ch == '*')
+				{
+					GetCh();
+					if (ch == ')')
+					{
+						GetCh();
+						break;
+					}
+					else if (EOF == true)
+					{
+						Mark("comment not terminated");
+						break;
+					}
+					;
+				}
+				else if (EOF == true)
+				{
+					Mark("comment not terminated");
+					break;
+				}
+				else
+				{
+					GetCh();
+				}
+				;
+			}
+			;
+		}
+
+		public void Next()
+
+		{
+			char ch1;
+			int index = -1;
+
+			char[] chA;
+
+			chA = new char[2] ;
+			if (nextSym != 0)
+			{
+				sym = nextSym;
+				nextSym = 0;
+			}
+			else
+			{
+				while ((EOF == false) && (ch <= ' '))
+				{
+					GetCh();
+				}
+				;
+				if (EOF)
+				{
+					sym = 68; /* eof */
+				}
+				else if ((('A' <= CAP(ch)) && (CAP(ch) <= 'Z')) || (ch == '_'))
+				{
+					GetIdent();
+				}
+				else if ((('0' <= ch) && (ch <= '9')))
+				{
+					GetNumber();
+				}
+				else
+				{
+					ch1 = ch;
+					GetCh();
+					switch (ch1)
+					{ /* Keywords and special characters */
+						case '"': GetLiteral(); break;
+						case '\'':
+							sym = 32; /* Char */
+							chA[0] = ch;
+							chA[1] = '\0';
+							str = new String(chA);
+							str = str.Substring(0, str.IndexOf('\0'));
+							GetCh();
+							if (ch != '\'')
+							{
+								Mark("single quote expected");
+							}
+							;
+							GetCh(); break;
+						case '*': sym = 1; break;
+						case '/': sym = 2; break;
+						case '&': sym = 5; break;
+						case '+': sym = 6; break;
+						case '-': sym = 7; break;
+						case '=': sym = 9; break;
+						case '#': sym = 10; break;
+						case '<':
+							if (ch == '=')
+							{
+								GetCh();
+								sym = 14;
+							}
+							else
+							{
+								sym = 11;
+							}
+							;
+							break;
+						case '>':
+							if (ch == '=')
+							{
+								GetCh();
+								sym = 12;
+							}
+							else
+							{
+								sym = 13;
+							}
+							;
+							break;
+						case ';': sym = 35; break;
+						case ',': sym = 17; break;
+						case ':':
+							if (ch == '=')
+							{
+								GetCh();
+								sym = 30;
+							}
+							else
+							{
+								sym = 18;
+							}
+							;
+							break;
+						case '.':
+							if (ch == '.')
+							{
+								GetCh();
+								sym = 64;
+							}
+							else if (ch == '(')
+							{
+								GetCh();
+								sym = 65;
+							}
+							else
+							{
+								sym = 16;
+							}
+							;
+							break;
+						case '^': sym = 66; break;
+						case '(':
+							if (ch == '*')
+							{
+								Comment();
+								Next();
+							}
+							else
+							{
+								sym = 26;
+							}
+							;
+							break;
+						case ')': sym = 19; break;
+						case '[': sym = 27; break;
+						case ']': sym = 20; break;
+						case '{': sym = 28; break;
+						case '}': sym = 21; break;
+						case '~': sym = 29; break;
+						case '|': sym = 63; break;
+						case '@':
+							Console.WriteLine(index);
+							throw null;
+						default: sym = 0; /* undefined */ break;
+					}
+					;
+				}
+				;
+			}
+
+			;
+		}
+	}
+}
