@@ -4078,7 +4078,7 @@ namespace Oberon
                meta = Conc(meta, ".", S.str);
                S.Next();
             }
-            assembly = LoadAssembly(meta);
+            assembly = Obparse.Obparse.LoadAssembly(meta);
             if(assembly != null)
             {
                Assemblies[i] = assembly; i++;
@@ -4254,7 +4254,7 @@ namespace Oberon
                key = asmName.GetPublicKeyToken();
                if(key != null)
                {
-                  Obgen.Obgen.OutLn(writer, Conc(".publickeytoken = (", new string(HexStrFromBytes(key)), ")").ToCharArray());
+                  Obgen.Obgen.OutLn(writer, Conc(".publickeytoken = (", new string(Obparse.Obparse.HexStrFromBytes(key)), ")").ToCharArray());
                }
                version = asmName.Version;
                line = Conc(".ver ", Convert.ToString(version.Major), ":", Convert.ToString(version.Minor));
@@ -4317,7 +4317,7 @@ namespace Oberon
          InInterface = false; IsForward = false; g_AssemblyName = "";
          UsedAssemblies = new SortedList();
          // mscorlib is always referenced, whatever the module imports.
-         UsedAssemblies.Add(assmName, LoadAssembly(assmName));  // mscorlib contains most of System..
+         UsedAssemblies.Add(assmName, Obparse.Obparse.LoadAssembly(assmName));  // mscorlib contains most of System..
          S = new Scanner(FileName);
          Obgen.Obgen.Open(S);
          S.Next();
@@ -4510,7 +4510,7 @@ namespace Oberon
                   Assembly assembly;
                   // Each assembly given with /r is loaded now and searched by OldGetType ahead of
                   // imported ones.
-                  assembly = LoadAssembly(arg);
+                  assembly = Obparse.Obparse.LoadAssembly(arg);
                   if(assembly != null)
                   {
                      Assemblies[NofGivenAssemblies] = assembly;

@@ -5405,8 +5405,8 @@ namespace Obparse
 			return ;
 		f = true;
 
-        Obscan.Obscan.__nb7475fb1cf9e4f270a455b7b();
-        Obgen.Obgen.__nb7475fb1cf9e4f270a455b7b();
+        Obscan.Obscan.g();
+        Obgen.Obgen.g();
 
 		Exits = new System.Int32[MaxLoopLevels];
 		Assemblies = new System.Reflection.Assembly[20];

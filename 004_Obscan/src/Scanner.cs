@@ -5,6 +5,16 @@ namespace Obscan
 {
 	public class Scanner
 	{
+		// Token codes under the names that Oberon.cs uses (see Obscan's constants).
+		public const int times = 1, and = 5, plus = 6, minus = 7, or = 8, eql = 9, neq = 10, geq = 12,
+			leq = 14, @in = 15, period = 16, comma = 17, colon = 18, rparen = 19, rbrak = 20, rbrace = 21,
+			of = 22, then = 23, @do = 24, to = 25, lparen = 26, lbrak = 27, lbrace = 28, not = 29,
+			becomes = 30, num = 31, @char = 32, @string = 33, ident = 34, semicolon = 35, end = 36,
+			until = 37, @else = 38, elsif = 39, @if = 40, @while = 41, repeat = 42, loop = 43, exit = 44,
+			@return = 45, @for = 46, by = 47, array = 48, @const = 49, type = 50, var = 51, procedure = 52,
+			begin = 53, import = 54, implements = 55, @is = 55, definition = 57, record = 57, module = 58,
+			@interface = 59, @static = 60, @virtual = 61, @case = 62, bar = 63, upto = 64, arrow = 66,
+			@this = 67, real = 69, mod = 4;
 		internal char ch;
 		internal int errpos;
 		internal StreamReader reader;
