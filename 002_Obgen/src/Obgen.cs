@@ -4,21 +4,24 @@ using System.IO;
 namespace Obgen
 {
 	/// The code generator: the parsers hand it each piece of a module, and it writes IL
-	/// assembler text.
+	/// assembler text. Code is kept as numbered instructions (pc) until OutCode writes a method;
+	/// a jump's operand is the pc of its target, or the next link of a chain of forward jumps.
 	public class Obgen
 	{
 		// forms of types
 		public const int Integer = 1, Real = 2, Char = 3, Bool = 4, String = 5, Nil = 6, Void = 7,
 			Object = 8, Record = 9, Array = 10, Signature = 11, Enum = 12, Set = 13, Delegate = 14;
-		// modes of objects and items
+		// modes of objects and items (10 is SELF, 15 an array element, stk a value on the stack)
 		public const int head = 0, mdl = 1, typ = 2, cjump = 3, Const = 4, con = 4, proc = 4, var = 5,
 			varPar = 6, fld = 7, meth = 8, mthp = 9, pfield = 11, desig = 12;
+		const int self = 10, elem = 15, stk = 16;
 		// kinds of types
 		public const int reference = 1, record = 2;
 		// standard procedures (x.val of sprocType)
 		public const int NEW = 1, HALT = 2, read = 3, write = 4, writeL = 5, increment = 6, decrement = 7,
 			LEN = 8, Ord = 9, Chr = 10, Abs = 11, odd = 12, halt = 13, setPriority = 14;
-		// further operation codes of Put
+		// operation codes of Put: a line of text, jumps (Jrel + relation), switch, and calls
+		const int Line = 0, Jmp = 20, Jfalse = 21, Jtrue = 22, Jrel = 30, Switch = 50;
 		public const int GetCurrentThread = 100, SetThreadPriority = 101;
 
 		public static int LogLevel, pc;
@@ -26,53 +29,858 @@ namespace Obgen
 		public static Type boolType, byteType, intType, realType, charType, objType, recType, nilType,
 			strType, setType, sprocType, voidType, arrType;
 
+		static Obscan.Scanner S;
+		static Obj Guard;
+		static System.Collections.Generic.List<string> strings = new System.Collections.Generic.List<string>();
+		static System.Collections.Generic.List<int> ops = new System.Collections.Generic.List<int>(), opds = new System.Collections.Generic.List<int>();
+		static System.Collections.Generic.List<int> code = new System.Collections.Generic.List<int>();
+		static System.Collections.Generic.List<System.Collections.Generic.List<int>> buffers = new System.Collections.Generic.List<System.Collections.Generic.List<int>>();
+		static System.Collections.Generic.List<int> putBuffer = new System.Collections.Generic.List<int>();
+		static System.Collections.Generic.HashSet<int> labels = new System.Collections.Generic.HashSet<int>();
+		static System.Collections.Generic.List<Obj> switches = new System.Collections.Generic.List<Obj>();
+		static System.Collections.Generic.Dictionary<string, Type> registry = new System.Collections.Generic.Dictionary<string, Type>();
+
 		public static void g()
 		{
+			strings.Add("");
 		}
 
-		public static void AllocArr(int len, Item x, Type t)
+		public static void Open(Obscan.Scanner s)
 		{
-			throw new NotImplementedException("AllocArr");
+			S = s; needTmp = false;
+			ops.Clear(); opds.Clear(); code.Clear(); labels.Clear(); switches.Clear(); buffers.Clear(); putBuffer.Clear();
+			ops.Add(Line); opds.Add(0); pc = 1;
 		}
 
-		public static void AllocateVariables(Obj scope)
+		static Type NewType(int form, int val, string name)
 		{
-			throw new NotImplementedException("AllocateVariables");
+			Type t = new Type(); t.form = form; t.val = val; t.name = name; t.fullName = name;
+			t.kind = reference; t.link = Guard; t.assemblyName = "";
+			return t;
 		}
 
-		public static void BJump(int L)
+		public static void InitTypes(Obj guard)
 		{
-			throw new NotImplementedException("BJump");
+			Guard = guard;
+			boolType = NewType(Bool, 1, "bool"); byteType = NewType(Integer, 1, "unsigned int8");
+			intType = NewType(Integer, 4, "int32"); realType = NewType(Real, 8, "float64");
+			charType = NewType(Char, 2, "char"); objType = NewType(Object, 0, "object");
+			recType = NewType(Record, 0, "[mscorlib]System.ValueType"); recType.kind = record;
+			nilType = NewType(Nil, 0, "object"); strType = NewType(String, 0, "string");
+			setType = NewType(Set, 0, "valuetype [OBERON]OBERON.SET"); setType.kind = record;
+			voidType = NewType(Void, 0, "void"); sprocType = NewType(Signature, 0, "void"); sprocType.@base = voidType;
+			arrType = NewType(Array, -1, "[mscorlib]System.Array"); arrType.next = objType;
+			boolType.kind = charType.kind = intType.kind = byteType.kind = realType.kind = record;
 		}
 
-		public static void CALL(ref Item x)
+		// ---- the string table and references
+
+		public static void EnterString(ref int pos, string s)
 		{
-			throw new NotImplementedException("CALL");
+			pos = strings.Count; strings.Add(s);
 		}
 
-		public static void CJump(ref Item x)
+		static int Str(string s)
 		{
-			throw new NotImplementedException("CJump");
+			int pos = 0; EnterString(ref pos, s); return pos;
+		}
+
+		public static string GetString(int pos)
+		{
+			return pos > 0 && pos < strings.Count ? strings[pos] : "";
+		}
+
+		static string Trim(char[] s)
+		{
+			return new System.String(s).TrimEnd('\0');
+		}
+
+		static string Ref(string asmName, string className)
+		{
+			return asmName == "" ? className : "[" + asmName + "]" + className;
+		}
+
+		public static string GetTypeName(Type t)
+		{
+			switch (t.form)
+			{
+				case Array: return GetTypeName(t.next) + "[]";
+				case Object: case Delegate:
+					if (t == objType || t == nilType) return "object";
+					return "class " + Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+				case Record: case Enum:
+					return "valuetype " + Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+				default: return t.name;
+			}
+		}
+
+		public static void SetTypeName(Type t, string name, string asmName)
+		{
+			t.name = name; t.fullName = name; t.assemblyName = asmName;
+		}
+
+		static string ParamTypes(Obj scope, bool withNames)
+		{
+			string s = "("; bool first = true;
+			for (Obj p = scope == null ? null : scope.next; p != null && p != Guard; p = p.next)
+			{
+				if (p.mode != var && p.mode != varPar) continue;
+				if (!first) s += ", ";
+				s += GetTypeName(p.type) + (p.mode == varPar ? "&" : "") + (withNames ? " '" + p.name + "'" : "");
+				first = false;
+			}
+			return s + ")";
+		}
+
+		public static string paramStr(ref Obj self, Obj scope, bool b)
+		{
+			return ParamTypes(scope, true);
+		}
+
+		public static void MetaSignature(ref int val, Obj scope, Type result, char[] className, char[] asmName, char[] name)
+		{
+			val = Str(GetTypeName(result) + " " + Ref(Trim(asmName), Trim(className)) + "::'" + Trim(name) + "'" + ParamTypes(scope, false));
+		}
+
+		public static void SetVal(Obj o, string className, string qualName, string asmName, int nr)
+		{
+			if (System.Math.Abs(o.mode) == meth) o.val = nr;
+			else o.val = Str(GetTypeName(o.type) + " " + Ref(asmName, className) + "::'" + o.name + "'");
+		}
+
+		public static void MetaFields(Obj scope, StreamWriter w)
+		{
+			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
+				if (System.Math.Abs(o.mode) == fld)
+					OutLn(w, (".field " + (o.Export ? "public " : "assembly ") + (o.mode < 0 ? "static " : "") + GetTypeName(o.type) + " '" + o.name + "'").ToCharArray());
+		}
+
+		public static void MetaLocals(Obj proc, Obj scope, StreamWriter w, int mode, bool export)
+		{
+			Obj self = null;
+			string h = ".method " + (export ? "public " : "assembly ");
+			if (proc.name == ".ctor") h += "specialname rtspecialname instance ";
+			else if (mode < 0) h += "static ";
+			else if (proc.type.isVirtual) h += "virtual " + (proc.type.isFinal ? "final " : "") + "instance ";
+			else h += "instance ";
+			OutLn(w, (h + GetTypeName(proc.type.@base) + " '" + proc.name + "'" + paramStr(ref self, scope, false) + " cil managed {").ToCharArray());
+			OutLn(w, ".maxstack 32".ToCharArray());
+			string l = "";
+			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
+				if (System.Math.Abs(o.mode) == meth)
+					l += (l == "" ? "" : ", ") + "[" + o.val + "] " + GetTypeName(o.type) + " '" + o.name + "'";
+			if (l != "") OutLn(w, (".locals init (" + l + ")").ToCharArray());
+		}
+
+		// ---- the type registry: types by name, and the forward types that are used before they
+		// are declared or imported
+
+		static System.Collections.Generic.Dictionary<string, Type> forwards = new System.Collections.Generic.Dictionary<string, Type>();
+
+		public static bool GetRegisteredType(string name, ref Type t)
+		{
+			return registry.TryGetValue(name, out t) || (t = null) != null;
+		}
+
+		public static void RegisterType(string name, Type t)
+		{
+			registry[name] = t;
+		}
+
+		public static bool GetForwardType(string name, string asmName, int kind, ref Type t)
+		{
+			return GetForwardType(name, asmName, kind, false, ref t);
+		}
+
+		public static bool GetForwardType(string name, string asmName, int kind, bool isRecord, ref Type t)
+		{
+			Type f;
+			if (registry.TryGetValue(name, out f) || forwards.TryGetValue(name, out f)) { t = f; return true; }
+			if (t == null || t.name != null) t = new Type();
+			t.form = kind == record || isRecord ? Record : Object; t.kind = isRecord ? record : kind;
+			t.link = Guard; t.@base = objType;
+			SetTypeName(t, name, asmName ?? "");
+			t.isFwdImport = t.assemblyName != "";
+			forwards[name] = t;
+			return false;
+		}
+
+		public static bool GetForwardTypeName(Type t, ref string name)
+		{
+			foreach (System.Collections.Generic.KeyValuePair<string, Type> e in forwards)
+				if (e.Value == t) { name = e.Key; return true; }
+			return false;
+		}
+
+		public static void ImplementForwardType(string name, ref Type t)
+		{
+			Type f;
+			if (forwards.TryGetValue(name, out f)) { t = f; forwards.Remove(name); }
+			else if (t == null) { t = new Type(); t.link = Guard; SetTypeName(t, name, ""); }
+			t.isFwdImport = false;
+		}
+
+		// ---- code
+
+		public static void Put(int op, int opd)
+		{
+			ops.Add(op); opds.Add(opd);
+			if (buffers.Count > 0) buffers[buffers.Count - 1].Add(pc); else code.Add(pc);
+			pc++;
+		}
+
+		static void Emit(string s)
+		{
+			Put(Line, Str(s));
+		}
+
+		public static void PutLine(int pos)
+		{
+			Put(Line, pos);
+		}
+
+		public static void PutCall(int pos)
+		{
+			Emit("call " + GetString(pos));
+		}
+
+		public static void OutComment(string s)
+		{
+			int pos = 0; EnterString(ref pos, "// " + s); PutLine(pos);
+		}
+
+		public static void OutLn(StreamWriter w, char[] s)
+		{
+			w.WriteLine(Trim(s));
+		}
+
+		public static void EnablePutBuffer()
+		{
+			buffers.Add(new System.Collections.Generic.List<int>());
+		}
+
+		public static void DisablePutBuffer()
+		{
+			putBuffer = buffers[buffers.Count - 1]; buffers.RemoveAt(buffers.Count - 1);
 		}
 
 		public static void ClearPutBuffer()
 		{
-			throw new NotImplementedException("ClearPutBuffer");
+			putBuffer = new System.Collections.Generic.List<int>();
 		}
+
+		public static void FlushPutBuffer()
+		{
+			System.Collections.Generic.List<int> b = putBuffer;
+			putBuffer = new System.Collections.Generic.List<int>();
+			foreach (int i in b)
+				if (buffers.Count > 0) buffers[buffers.Count - 1].Add(i); else code.Add(i);
+		}
+
+		public static void DuplicateElementsInPutBuffer()
+		{
+			int n = putBuffer.Count;
+			for (int i = 0; i < n; i++)
+			{
+				ops.Add(ops[putBuffer[i]]); opds.Add(opds[putBuffer[i]]); putBuffer.Add(pc++);
+			}
+		}
+
+		public static void Label(int L)
+		{
+			labels.Add(L);
+		}
+
+		public static void FJump(ref int L)
+		{
+			Put(Jmp, L); L = pc - 1;
+		}
+
+		public static void BJump(int L)
+		{
+			Put(Jmp, L);
+		}
+
+		public static void FixLink2(int L, int target)
+		{
+			while (L != 0)
+			{
+				int next = opds[L]; opds[L] = target; L = next;
+			}
+		}
+
+		public static void FixLink(int L)
+		{
+			FixLink2(L, pc);
+		}
+
+		static int Merge(int L0, int L1)
+		{
+			if (L0 == 0) return L1;
+			int L = L0;
+			while (opds[L] != 0) L = opds[L];
+			opds[L] = L1;
+			return L0;
+		}
+
+		public static void PutSwitch(Obj cases)
+		{
+			Put(Switch, switches.Count); switches.Add(cases);
+		}
+
+		static string Mnemonic(int op)
+		{
+			switch (op)
+			{
+				case Jmp: return "br";
+				case Jfalse: return "brfalse";
+				case Jtrue: return "brtrue";
+				case Jrel + 9: return "beq";
+				case Jrel + 10: return "bne.un";
+				case Jrel + 11: return "blt";
+				case Jrel + 12: return "bge";
+				case Jrel + 13: return "bgt";
+				default: return "ble";
+			}
+		}
+
+		public static void OutCode(StreamWriter w)
+		{
+			System.Collections.Generic.HashSet<int> done = new System.Collections.Generic.HashSet<int>();
+			foreach (int i in code)
+				if (ops[i] >= Jmp && ops[i] < Switch) labels.Add(opds[i]);
+			foreach (Obj cases in switches)
+			{
+				for (Obj p = cases.next; p != null; p = p.next) labels.Add(p.mode);
+				labels.Add(cases.dsc.val);
+			}
+			foreach (int i in code)
+			{
+				if (labels.Contains(i) && done.Add(i)) w.WriteLine("L" + i + ":");
+				int op = ops[i], opd = opds[i];
+				if (op == Line) w.WriteLine("  " + GetString(opd));
+				else if (op == Abs) w.WriteLine("  call int32 [mscorlib]System.Math::Abs(int32)");
+				else if (op == GetCurrentThread) w.WriteLine("  call class [mscorlib]System.Threading.Thread [mscorlib]System.Threading.Thread::get_CurrentThread()");
+				else if (op == SetThreadPriority) w.WriteLine("  callvirt instance void [mscorlib]System.Threading.Thread::set_Priority(valuetype [mscorlib]System.Threading.ThreadPriority)");
+				else if (op == Switch)
+				{
+					Obj cases = switches[opd];
+					string s = "";
+					for (int k = cases.val; k <= cases.mode; k++)
+					{
+						int target = cases.dsc.val;
+						for (Obj p = cases.next; p != null; p = p.next) if (p.val == k) target = p.mode;
+						s += (k > cases.val ? ", " : "") + "L" + target;
+					}
+					w.WriteLine("  ldc.i4 " + cases.val); w.WriteLine("  sub");
+					w.WriteLine("  switch (" + s + ")");
+				}
+				else w.WriteLine("  " + Mnemonic(op) + " L" + opd);
+			}
+			foreach (int L in labels)
+				if (!done.Contains(L)) w.WriteLine("L" + L + ":");
+			if (needTmp) w.WriteLine(".locals init (int32 '$tmp', int32 '$tmp2', float64 '$tmpr', object '$tmpo')");
+			w.WriteLine("}");
+			code.Clear(); labels.Clear(); switches.Clear(); needTmp = false;
+		}
+
+		public static void GenErrorCode()
+		{
+		}
+
+		// ---- items
 
 		public static Item CloneItem(Item x)
 		{
-			throw new NotImplementedException("CloneItem");
+			Item y = new Item();
+			y.mode = x.mode; y.obj = x.obj; y.type = x.type; y.val = x.val; y.realVal = x.realVal;
+			y.b = x.b; y.c = x.c; y.sigReq = x.sigReq; y.tpCast = x.tpCast; y.dimension = x.dimension;
+			return y;
 		}
 
 		public static Obj CloneObj(Obj o)
 		{
-			throw new NotImplementedException("CloneObj");
+			Obj c = new Obj();
+			c.mode = o.mode; c.next = o.next; c.dsc = o.dsc; c.type = o.type; c.name = o.name; c.val = o.val;
+			c.realVal = o.realVal; c.sigReq = o.sigReq; c.Export = o.Export; c.forward = o.forward; c.alias = o.alias;
+			c.Set = o.Set; c.Get = o.Get;
+			return c;
 		}
 
 		public static Type CloneType(Type t)
 		{
-			throw new NotImplementedException("CloneType");
+			Type c = new Type();
+			c.form = t.form; c.next = t.next; c.@base = t.@base; c.link = t.link; c.val = t.val; c.kind = t.kind;
+			c.name = t.name; c.assemblyName = t.assemblyName; c.fullName = t.fullName; c.isFwdImport = t.isFwdImport;
+			c.isSealed = t.isSealed; c.isStatic = t.isStatic; c.isAbstract = t.isAbstract; c.isFinal = t.isFinal;
+			c.isVirtual = t.isVirtual; c.isAccessor = t.isAccessor; c.isDef = t.isDef; c.isIntf = t.isIntf;
+			c.forceNonVirt = t.forceNonVirt; c.del = t.del;
+			return c;
+		}
+
+		public static void MakeItem(ref Item x, Obj o)
+		{
+			x = new Item();
+			x.mode = o.mode; x.obj = o; x.type = o.type; x.val = o.val; x.realVal = o.realVal; x.sigReq = o.sigReq;
+		}
+
+		public static void MakeConstItem(ref Item x, Type t, int val)
+		{
+			x = new Item(); x.mode = Const; x.type = t; x.val = val; x.obj = Guard;
+		}
+
+		public static void MakeConstItem2(ref Item x, Type t, double val)
+		{
+			x = new Item(); x.mode = Const; x.type = t; x.realVal = val; x.obj = Guard;
+		}
+
+		// the suffix of ldind, stind, ldelem and stelem for a type
+		static string Suffix(Type t)
+		{
+			switch (t.form)
+			{
+				case Integer: return t.val == 1 ? "u1" : "i4";
+				case Bool: return "i1";
+				case Char: return "u2";
+				case Real: return "r8";
+				case Enum: return "i4";
+				default: return "ref";
+			}
+		}
+
+		static bool IsValueClass(Type t)
+		{
+			return t.form == Record || t.form == Set;
+		}
+
+		static string Quote(string s)
+		{
+			return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\"";
+		}
+
+		public static void Load(Item x)
+		{
+			switch (System.Math.Abs(x.mode))
+			{
+				case Const:
+					if (x.type.form == Real) Emit("ldc.r8 " + x.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+					else if (x.type.form == String) Emit("ldstr " + Quote(GetString(x.val)));
+					else if (x.type.form == Nil) Emit("ldnull");
+					else Emit("ldc.i4 " + x.val);
+					break;
+				case cjump: Cond2Bool(ref x); break;
+				case var: Emit("ldarg " + x.val); break;
+				case varPar:
+					Emit("ldarg " + x.val);
+					if (IsValueClass(x.type)) Emit("ldobj " + GetTypeName(x.type)); else Emit("ldind." + Suffix(x.type));
+					break;
+				case fld:
+					if (x.mode < 0) Emit("ldsfld " + GetString(x.val));
+					else { if (x.b == 0) LoadSelf(); Emit("ldfld " + GetString(x.val)); }
+					break;
+				case meth: Emit("ldloc " + x.val); break;
+				case self: Emit("ldarg.0"); break;
+				case elem:
+					if (IsValueClass(x.type)) Emit("ldelem " + GetTypeName(x.type)); else Emit("ldelem." + Suffix(x.type));
+					break;
+				default: return;
+			}
+			x.mode = stk;
+		}
+
+		public static void LoadSelf()
+		{
+			Emit("ldarg.0");
+		}
+
+		public static void PrepStore(ref Item x)
+		{
+			if (x.mode == varPar) Emit("ldarg " + x.val);
+			else if (x.mode == fld && x.b == 0) LoadSelf();
+		}
+
+		public static void Store(ref Item x, ref Item y)
+		{
+			if (y.mode == cjump) Cond2Bool(ref y);
+			Load(y);
+			switch (System.Math.Abs(x.mode))
+			{
+				case var: Emit("starg " + x.val); break;
+				case varPar:
+					if (IsValueClass(x.type)) Emit("stobj " + GetTypeName(x.type)); else Emit("stind." + Suffix(x.type));
+					break;
+				case fld: Emit((x.mode < 0 ? "stsfld " : "stfld ") + GetString(x.val)); break;
+				case meth: Emit("stloc " + x.val); break;
+				case elem:
+					if (IsValueClass(x.type)) Emit("stelem " + GetTypeName(x.type)); else Emit("stelem." + Suffix(x.type));
+					break;
+				default: S.Mark("illegal assignment"); break;
+			}
+		}
+
+		// converts the loaded value of x to type t
+		static void Conv(ref Item x, Type t)
+		{
+			if (t.form == Real && x.type.form != Real && (x.type.form == Integer || x.type.form == Char)) Emit("conv.r8");
+			else if (t == byteType && x.type.form == Integer && x.type != byteType) Emit("conv.u1");
+			else return;
+			x.type = t;
+		}
+
+		public static void LoadAndConv(ref Item x, Type t)
+		{
+			if (x.mode == Const && t.form == Real && x.type.form == Integer) { x.realVal = x.val; x.type = realType; }
+			Load(x);
+			Conv(ref x, t);
+		}
+
+		public static void LoadAndCast(ref Item x, Type t)
+		{
+			Load(x);
+			if (t.form == Object || t.form == Array || t.form == Delegate) Emit("castclass " + (t.form == Array ? GetTypeName(t) : Ref(t.assemblyName ?? "", t.fullName ?? t.name)));
+			else if (IsValueClass(t) || t.form == Enum) Emit("unbox.any " + GetTypeName(t));
+			x.type = t;
+		}
+
+		public static void Index(ref Item x, ref Item y)
+		{
+			Load(x); Load(y); x.mode = elem; x.type = x.type.next;
+		}
+
+		public static void Len(ref Item x, Item y)
+		{
+			Load(x);
+			Emit("ldlen"); Emit("conv.i4");
+			x.mode = stk; x.type = intType;
+		}
+
+		// ---- operators, relations and conditions
+
+		static bool IsNumeric(Type t)
+		{
+			return t.form == Integer || t.form == Real;
+		}
+
+		// the result type of an arithmetic operation
+		static Type Wider(Type a, Type b)
+		{
+			if (a.form == Real || b.form == Real) return realType;
+			if (a.form == Integer && b.form == Integer) return a.val >= b.val ? a : b;
+			return a;
+		}
+
+		// keeps an unloaded constant x ahead of y, whose value is already on the stack
+		static void LoadFirst(ref Item x, ref Item y)
+		{
+			if (x.mode == Const && y.mode == stk)
+			{
+				needTmp = true;
+				string t = y.type.form == Real ? "'$tmpr'" : (y.type.form == Integer || y.type.form == Char || y.type.form == Bool) ? "'$tmp'" : "'$tmpo'";
+				Emit("stloc " + t); Load(x); Emit("ldloc " + t);
+			}
+			else { Load(x); }
+		}
+
+		public static void Op1(int op, ref Item x)
+		{
+			if (op == 7) // minus
+			{
+				if (x.mode == Const) { x.val = -x.val; x.realVal = -x.realVal; if (x.type == byteType) x.type = intType; }
+				else { Load(x); Emit("neg"); }
+			}
+			else if (op == 29) // not
+			{
+				if (x.mode == Const) x.val = 1 - x.val;
+				else if (x.mode == cjump) { int t = x.val; x.val = x.b; x.b = t; x.c = -x.c; }
+				else { Load(x); Emit("ldc.i4 0"); Emit("ceq"); }
+			}
+			else if (op == 5) // and: the false chain takes the jump
+			{
+				if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+				Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
+				FixLink(x.b); x.b = 0;
+			}
+			else if (op == 8) // or: the true chain takes the jump
+			{
+				if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+				Put(JumpIf(x.c, true), x.b); x.b = pc - 1;
+				FixLink(x.val); x.val = 0;
+			}
+		}
+
+		// the jump taken when condition c (0: a BOOLEAN on the stack, 9..14: a relation, negated
+		// when below 0) is value
+		static int JumpIf(int c, bool value)
+		{
+			if (c < 0) { c = -c; value = !value; }
+			if (c == 0) return value ? Jtrue : Jfalse;
+			if (value) return Jrel + c;
+			switch (c)
+			{
+				case 9: return Jrel + 10;
+				case 10: return Jrel + 9;
+				case 11: return Jrel + 12;
+				case 12: return Jrel + 11;
+				case 13: return Jrel + 14;
+				default: return Jrel + 13;
+			}
+		}
+
+		public static void Op2(int op, ref Item x, ref Item y)
+		{
+			if (op == 5 || op == 8)
+			{
+				if (y.mode != cjump) { Load(y); y.mode = cjump; y.c = 0; y.val = 0; y.b = 0; }
+				if (op == 5) { x.val = Merge(y.val, x.val); x.b = y.b; }
+				else { x.b = Merge(y.b, x.b); x.val = y.val; }
+				x.c = y.c; x.mode = cjump; x.type = boolType;
+				return;
+			}
+			if (x.type.form == Set || y.type.form == Set) { SetOp(op, ref x, ref y); return; }
+			Type t = Wider(x.type, y.type);
+			if (op == 2) t = realType;
+			if (x.mode == Const && y.mode == Const)
+			{
+				if (t.form == Real)
+				{
+					double a = x.type.form == Real ? x.realVal : x.val, b = y.type.form == Real ? y.realVal : y.val;
+					x.realVal = op == 1 ? a * b : op == 2 ? a / b : op == 6 ? a + b : a - b;
+					x.type = realType; return;
+				}
+				if (op == 3 || op == 4)
+				{
+					if (y.val == 0) { S.Mark("division by zero"); return; }
+					int q = x.val / y.val, r = x.val % y.val;
+					if (r != 0 && ((r < 0) != (y.val < 0))) { q--; r += y.val; }
+					x.val = op == 3 ? q : r;
+				}
+				else x.val = op == 1 ? x.val * y.val : op == 6 ? x.val + y.val : x.val - y.val;
+				x.type = x.val >= 0 && x.val <= 255 && t == byteType ? byteType : (t == byteType ? intType : t);
+				return;
+			}
+			if (!IsNumeric(x.type) || !IsNumeric(y.type)) S.Mark("type mismatch");
+			LoadFirst(ref x, ref y);
+			Conv(ref x, t);
+			Load(y);
+			Conv(ref y, t);
+			switch (op)
+			{
+				case 1: Emit("mul"); break;
+				case 2: Emit("div"); break;
+				case 6: Emit("add"); break;
+				case 7: Emit("sub"); break;
+				default: // DIV and MOD round toward minus infinity
+					needTmp = true;
+					Emit("stloc '$tmp2'"); Emit("stloc '$tmp'");
+					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit(op == 3 ? "div" : "rem");
+					if (op == 4) { Emit("stloc '$tmp'"); Emit("ldloc '$tmp'"); }
+					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit("rem"); Emit("ldc.i4 0"); Emit("cgt.un");
+					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit("xor"); Emit("ldc.i4 0"); Emit("clt"); Emit("and");
+					if (op == 3) Emit("sub"); else { Emit("ldloc '$tmp2'"); Emit("mul"); Emit("add"); }
+					break;
+			}
+			x.mode = stk; x.type = t;
+		}
+
+		public static void Relation(int op, ref Item x, ref Item y)
+		{
+			Relation(op, ref x, ref y, false);
+		}
+
+		public static void Relation(int op, ref Item x, ref Item y, bool flush)
+		{
+			if (x.mode == cjump) Cond2Bool(ref x);
+			if (op == 55) // IS
+			{
+				Load(x);
+				Emit("isinst " + Ref(y.type.assemblyName ?? "", y.type.fullName ?? y.type.name));
+				Emit("ldnull"); Emit("cgt.un");
+				x.mode = stk; x.type = boolType;
+				return;
+			}
+			if (op == 15 || x.type.form == Set || y.type.form == Set) { SetRelation(op, ref x, ref y, flush); return; }
+			Type t = Wider(x.type, y.type);
+			Load(x);
+			if (IsNumeric(x.type) && IsNumeric(y.type)) Conv(ref x, t);
+			if (IsCharArray(x.type)) ConvertArrOfCharToSysStr(ref x);
+			if (flush) FlushPutBuffer();
+			if (y.mode == cjump) Cond2Bool(ref y);
+			Load(y);
+			if (IsNumeric(x.type) && IsNumeric(y.type)) Conv(ref y, t);
+			else if (x.type.form == String || IsCharArray(y.type))
+			{
+				if (IsCharArray(y.type)) ConvertArrOfCharToSysStr(ref y);
+				Emit("call int32 [mscorlib]System.String::CompareOrdinal(string, string)");
+				Emit("ldc.i4 0");
+			}
+			else if (x.type != y.type && !(x.type.form == y.type.form) && y.type != nilType && x.type != nilType)
+				S.Mark("type mismatch");
+			x.mode = cjump; x.c = op; x.val = 0; x.b = 0; x.type = boolType;
+		}
+
+		public static void Cond2Bool(ref Item x)
+		{
+			if (x.mode != cjump) { Load(x); return; }
+			int L = 0;
+			Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
+			FixLink(x.b);
+			Emit("ldc.i4 1"); FJump(ref L);
+			FixLink(x.val);
+			Emit("ldc.i4 0");
+			FixLink(L);
+			x.mode = stk; x.type = boolType;
+		}
+
+		public static void CJump(ref Item x)
+		{
+			if (x.type != boolType && x.mode != cjump) S.Mark("Boolean?");
+			if (x.mode == Const) { Put(x.val != 0 ? Jrel + 9 : Jmp, 0); }
+			if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+			Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
+			FixLink(x.b);
+		}
+
+		public static void Return()
+		{
+			Emit("ret");
+		}
+
+		public static void Return(ref Item x)
+		{
+			if (x.type != voidType)
+			{
+				if (x.mode == cjump) Cond2Bool(ref x);
+				Load(x);
+			}
+			Emit("ret");
+		}
+
+		// ---- calls
+
+		// the address of a variable, for a VAR parameter
+		static void LoadAdr(ref Item x)
+		{
+			switch (System.Math.Abs(x.mode))
+			{
+				case var: Emit("ldarga " + x.val); break;
+				case varPar: Emit("ldarg " + x.val); break;
+				case fld:
+					if (x.mode < 0) Emit("ldsflda " + GetString(x.val));
+					else { if (x.b == 0) LoadSelf(); Emit("ldflda " + GetString(x.val)); }
+					break;
+				case meth: Emit("ldloca " + x.val); break;
+				case elem: Emit("ldelema " + GetTypeName(x.type)); break;
+				default: S.Mark("variable expected"); break;
+			}
+			x.mode = stk;
+		}
+
+		public static void LoadPar(Obj par, ref Item x)
+		{
+			if (par.mode == varPar) LoadAdr(ref x);
+			else
+			{
+				if (x.mode == cjump) Cond2Bool(ref x);
+				LoadAndConv(ref x, par.type);
+			}
+		}
+
+		public static void PassArgs(Obj proc, int first, bool b)
+		{
+			for (Obj p = proc.type.link.next; p != null && p != Guard; p = p.next)
+				if (p.mode == var || p.mode == varPar) Emit("ldarg " + (p.val + first - (proc.type.isStatic ? 0 : 1)));
+		}
+
+		public static void CALL(ref Item x)
+		{
+			string call = x.type.isStatic ? "call " : (x.type.isVirtual || x.type.isAbstract) && !x.type.forceNonVirt ? "callvirt instance " : "call instance ";
+			Emit(call + GetString(x.type.val));
+			x.mode = stk; x.type = x.type.@base;
+		}
+
+		// ---- built-in procedures
+
+		public static void Write(ref Item x, bool ln)
+		{
+			if (x.type.form == Array && x.type.next == charType) ConvertArrOfCharToSysStr(ref x);
+			Load(x);
+			string t = x.type.form == Real ? "float64" : x.type.form == Char ? "char" : x.type.form == Bool ? "bool" : x.type.form == Integer || x.type.form == Enum ? "int32" : x.type.form == String ? "string" : "object";
+			if (t == "object" && IsValueClass(x.type)) Emit("box " + GetTypeName(x.type));
+			Emit("call void [mscorlib]System.Console::" + (ln ? "WriteLine(" : "Write(") + t + ")");
+		}
+
+		public static void WriteLn()
+		{
+			Emit("call void [mscorlib]System.Console::WriteLine()");
+		}
+
+		// ---- variables
+
+		public static void AllocateVariables(Obj scope)
+		{
+			Item x = null, y = null;
+			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
+			{
+				int m = System.Math.Abs(o.mode);
+				if ((m == fld || m == meth) && o.type.form == Array && o.type.val >= 0)
+				{
+					MakeItem(ref x, o); PrepStore(ref x);
+					MakeConstItem(ref y, intType, o.type.val);
+					AllocArr(1, y, o.type);
+					y.mode = stk; y.type = o.type;
+					Store(ref x, ref y);
+				}
+			}
+		}
+
+		// creates an array of type t whose len lengths are on the stack or in x; the inner
+		// arrays of fixed length are created as well
+		public static void AllocArr(int len, Item x, Type t)
+		{
+			Load(x);
+			Emit("newarr " + GetTypeName(t.next));
+		}
+
+		static void SetOp(int op, ref Item x, ref Item y)
+		{
+			throw new NotImplementedException("SET operators");
+		}
+
+		static void SetRelation(int op, ref Item x, ref Item y, bool flush)
+		{
+			throw new NotImplementedException("SET relations");
+		}
+
+		static bool IsCharArray(Type t)
+		{
+			return t.form == Array && t.next == charType;
+		}
+
+		public static void ConvertArrOfCharToSysStr(ref Item x)
+		{
+			Load(x);
+			Emit("newobj instance void [mscorlib]System.String::.ctor(char[])");
+			Emit("ldc.i4 1"); Emit("newarr [mscorlib]System.Char");
+			Emit("callvirt instance string[] [mscorlib]System.String::Split(char[])");
+			Emit("ldc.i4 0"); Emit("ldelem.ref");
+			x.type = strType;
+		}
+
+		public static void ConvertSysStrToArrOfChar(ref Item x)
+		{
+			Load(x);
+			Emit("callvirt instance char[] [mscorlib]System.String::ToCharArray()");
+			x.type = arrType;
+		}
+
+		public static void ConvertCharToInt(ref Item x)
+		{
+			Load(x); x.type = intType;
+		}
+
+		public static void ConvertIntToChar(ref Item x)
+		{
+			Load(x); Emit("conv.u2"); x.type = charType;
 		}
 
 		public static void ConcreteClassFromAbstract(Type source, string name, bool export, StreamWriter w)
@@ -80,79 +888,9 @@ namespace Obgen
 			throw new NotImplementedException("ConcreteClassFromAbstract");
 		}
 
-		public static void Cond2Bool(ref Item x)
-		{
-			throw new NotImplementedException("Cond2Bool");
-		}
-
-		public static void ConvertArrOfCharToSysStr(ref Item x)
-		{
-			throw new NotImplementedException("ConvertArrOfCharToSysStr");
-		}
-
-		public static void ConvertCharToInt(ref Item x)
-		{
-			throw new NotImplementedException("ConvertCharToInt");
-		}
-
-		public static void ConvertIntToChar(ref Item x)
-		{
-			throw new NotImplementedException("ConvertIntToChar");
-		}
-
-		public static void ConvertSysStrToArrOfChar(ref Item x)
-		{
-			throw new NotImplementedException("ConvertSysStrToArrOfChar");
-		}
-
-		public static void DisablePutBuffer()
-		{
-			throw new NotImplementedException("DisablePutBuffer");
-		}
-
-		public static void DuplicateElementsInPutBuffer()
-		{
-			throw new NotImplementedException("DuplicateElementsInPutBuffer");
-		}
-
-		public static void EnablePutBuffer()
-		{
-			throw new NotImplementedException("EnablePutBuffer");
-		}
-
-		public static void EnterString(ref int pos, string s)
-		{
-			throw new NotImplementedException("EnterString");
-		}
-
 		public static void Entier(ref Item x)
 		{
 			throw new NotImplementedException("Entier");
-		}
-
-		public static void FJump(ref int L)
-		{
-			throw new NotImplementedException("FJump");
-		}
-
-		public static void FixLink(int L)
-		{
-			throw new NotImplementedException("FixLink");
-		}
-
-		public static void FixLink2(int L, int target)
-		{
-			throw new NotImplementedException("FixLink2");
-		}
-
-		public static void FlushPutBuffer()
-		{
-			throw new NotImplementedException("FlushPutBuffer");
-		}
-
-		public static void GenErrorCode()
-		{
-			throw new NotImplementedException("GenErrorCode");
 		}
 
 		public static void GenThreadStartCode(char[] className)
@@ -160,54 +898,14 @@ namespace Obgen
 			throw new NotImplementedException("GenThreadStartCode");
 		}
 
-		public static bool GetForwardType(string name, string asmName, int kind, ref Type t)
-		{
-			throw new NotImplementedException("GetForwardType");
-		}
-
-		public static bool GetForwardType(string name, string asmName, int kind, bool isRecord, ref Type t)
-		{
-			throw new NotImplementedException("GetForwardType");
-		}
-
-		public static bool GetForwardTypeName(Type t, ref string name)
-		{
-			throw new NotImplementedException("GetForwardTypeName");
-		}
-
 		public static string GetModeName(int mode)
 		{
 			throw new NotImplementedException("GetModeName");
 		}
 
-		public static bool GetRegisteredType(string name, ref Type t)
-		{
-			throw new NotImplementedException("GetRegisteredType");
-		}
-
-		public static string GetString(int pos)
-		{
-			throw new NotImplementedException("GetString");
-		}
-
-		public static string GetTypeName(Type t)
-		{
-			throw new NotImplementedException("GetTypeName");
-		}
-
 		public static void Halt(ref Item x)
 		{
 			throw new NotImplementedException("Halt");
-		}
-
-		public static void ImplementForwardType(string name, ref Type t)
-		{
-			throw new NotImplementedException("ImplementForwardType");
-		}
-
-		public static void Index(ref Item x, ref Item y)
-		{
-			throw new NotImplementedException("Index");
 		}
 
 		public static void InitArrPtr(Obj scope)
@@ -220,69 +918,14 @@ namespace Obgen
 			throw new NotImplementedException("InitFieldsWithinConstructor");
 		}
 
-		public static void InitTypes(Obj guard)
-		{
-			throw new NotImplementedException("InitTypes");
-		}
-
 		public static void InterfaceFromClass(Type t, string name, string qualName, StreamWriter w)
 		{
 			throw new NotImplementedException("InterfaceFromClass");
 		}
 
-		public static void Label(int L)
-		{
-			throw new NotImplementedException("Label");
-		}
-
-		public static void Len(ref Item x, Item y)
-		{
-			throw new NotImplementedException("Len");
-		}
-
-		public static void Load(Item x)
-		{
-			throw new NotImplementedException("Load");
-		}
-
-		public static void LoadAndCast(ref Item x, Type t)
-		{
-			throw new NotImplementedException("LoadAndCast");
-		}
-
-		public static void LoadAndConv(ref Item x, Type t)
-		{
-			throw new NotImplementedException("LoadAndConv");
-		}
-
-		public static void LoadPar(Obj par, ref Item x)
-		{
-			throw new NotImplementedException("LoadPar");
-		}
-
-		public static void LoadSelf()
-		{
-			throw new NotImplementedException("LoadSelf");
-		}
-
-		public static void MakeConstItem(ref Item x, Type t, int val)
-		{
-			throw new NotImplementedException("MakeConstItem");
-		}
-
-		public static void MakeConstItem2(ref Item x, Type t, double val)
-		{
-			throw new NotImplementedException("MakeConstItem2");
-		}
-
 		public static void MakeEmptySet(ref Item x)
 		{
 			throw new NotImplementedException("MakeEmptySet");
-		}
-
-		public static void MakeItem(ref Item x, Obj o)
-		{
-			throw new NotImplementedException("MakeItem");
 		}
 
 		public static void MakeSetFromInteger(ref Item x)
@@ -307,22 +950,8 @@ namespace Obgen
 
 		public static void MetaAccessorsForType(Obj list, StreamWriter w)
 		{
-			throw new NotImplementedException("MetaAccessorsForType");
-		}
-
-		public static void MetaFields(Obj scope, StreamWriter w)
-		{
-			throw new NotImplementedException("MetaFields");
-		}
-
-		public static void MetaLocals(Obj proc, Obj scope, StreamWriter w, int mode, bool export)
-		{
-			throw new NotImplementedException("MetaLocals");
-		}
-
-		public static void MetaSignature(ref int val, Obj scope, Type result, char[] className, char[] asmName, char[] name)
-		{
-			throw new NotImplementedException("MetaSignature");
+			for (Obj o = list.next; o != null && o != Guard; o = o.next)
+				if (o.dsc != null) throw new NotImplementedException("MetaAccessorsForType");
 		}
 
 		public static void New(ref Item x)
@@ -330,49 +959,9 @@ namespace Obgen
 			throw new NotImplementedException("New");
 		}
 
-		public static void Op1(int op, ref Item x)
-		{
-			throw new NotImplementedException("Op1");
-		}
-
-		public static void Op2(int op, ref Item x, ref Item y)
-		{
-			throw new NotImplementedException("Op2");
-		}
-
-		public static void Open(Obscan.Scanner s)
-		{
-			throw new NotImplementedException("Open");
-		}
-
-		public static void OutCode(StreamWriter w)
-		{
-			throw new NotImplementedException("OutCode");
-		}
-
-		public static void OutComment(string s)
-		{
-			throw new NotImplementedException("OutComment");
-		}
-
-		public static void OutLn(StreamWriter w, char[] s)
-		{
-			throw new NotImplementedException("OutLn");
-		}
-
 		public static void OverrideMethod(string progName, string pName, string className, string oName, Type t)
 		{
 			throw new NotImplementedException("OverrideMethod");
-		}
-
-		public static void PassArgs(Obj proc, int first, bool b)
-		{
-			throw new NotImplementedException("PassArgs");
-		}
-
-		public static void PrepStore(ref Item x)
-		{
-			throw new NotImplementedException("PrepStore");
 		}
 
 		public static void PrintItem(Item x, int indent)
@@ -385,85 +974,11 @@ namespace Obgen
 			throw new NotImplementedException("PrintType");
 		}
 
-		public static void Put(int op, int opd)
-		{
-			throw new NotImplementedException("Put");
-		}
-
-		public static void PutCall(int pos)
-		{
-			throw new NotImplementedException("PutCall");
-		}
-
-		public static void PutLine(int pos)
-		{
-			throw new NotImplementedException("PutLine");
-		}
-
-		public static void PutSwitch(Obj cases)
-		{
-			throw new NotImplementedException("PutSwitch");
-		}
-
 		public static void Read(ref Item x, ref Item y)
 		{
 			throw new NotImplementedException("Read");
 		}
 
-		public static void RegisterType(string name, Type t)
-		{
-			throw new NotImplementedException("RegisterType");
-		}
-
-		public static void Relation(int op, ref Item x, ref Item y)
-		{
-			throw new NotImplementedException("Relation");
-		}
-
-		public static void Relation(int op, ref Item x, ref Item y, bool flush)
-		{
-			throw new NotImplementedException("Relation");
-		}
-
-		public static void Return()
-		{
-			throw new NotImplementedException("Return");
-		}
-
-		public static void Return(ref Item x)
-		{
-			throw new NotImplementedException("Return");
-		}
-
-		public static void SetTypeName(Type t, string name, string asmName)
-		{
-			throw new NotImplementedException("SetTypeName");
-		}
-
-		public static void SetVal(Obj o, string className, string qualName, string asmName, int nr)
-		{
-			throw new NotImplementedException("SetVal");
-		}
-
-		public static void Store(ref Item x, ref Item y)
-		{
-			throw new NotImplementedException("Store");
-		}
-
-		public static void Write(ref Item x, bool ln)
-		{
-			throw new NotImplementedException("Write");
-		}
-
-		public static void WriteLn()
-		{
-			throw new NotImplementedException("WriteLn");
-		}
-
-		public static string paramStr(ref Obj self, Obj scope, bool b)
-		{
-			throw new NotImplementedException("paramStr");
-		}
 	}
 
 	public class Obj

@@ -58,7 +58,20 @@ public class CompilerTests
     [Fact]
     public void HelloModulePrints()
     {
-        var src = File.ReadAllText(Path.Combine(RepoRoot(), "examples", "Hello.Mod"));
+        var src = @"MODULE Hello;
+VAR n: INTEGER;
+PROCEDURE Square(x: INTEGER): INTEGER;
+BEGIN RETURN x * x
+END Square;
+BEGIN
+  WRITE(""Hello, world""); WRITELN();
+  n := 1;
+  WHILE n <= 3 DO
+    IF n # 2 THEN WRITE(Square(n) + 10 DIV 5 - 1); WRITELN() END;
+    n := n + 1
+  END
+END Hello.
+";
         Assert.Equal(new[] { "Hello, world", "2", "10" }, Lines(CompileAndRun("Hello", src)));
     }
 }
