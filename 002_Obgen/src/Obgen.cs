@@ -734,7 +734,6 @@ namespace Obgen
 		public static void CJump(ref Item x)
 		{
 			if (x.type != boolType && x.mode != cjump) S.Mark("Boolean?");
-			if (x.mode == Const) { Put(x.val != 0 ? Jrel + 9 : Jmp, 0); }
 			if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
 			Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
 			FixLink(x.b);
