@@ -347,6 +347,7 @@ namespace Obgen
 		public static void OutCode(StreamWriter w)
 		{
 			System.Collections.Generic.HashSet<int> done = new System.Collections.Generic.HashSet<int>();
+			if (needTmp) w.WriteLine(".locals init (int32 '$tmp', int32 '$tmp2', float64 '$tmpr', object '$tmpo')");
 			foreach (int i in code)
 				if (ops[i] >= Jmp && ops[i] < Switch) labels.Add(opds[i]);
 			foreach (Obj cases in switches)
@@ -379,7 +380,6 @@ namespace Obgen
 			}
 			foreach (int L in labels)
 				if (!done.Contains(L)) w.WriteLine("L" + L + ":");
-			if (needTmp) w.WriteLine(".locals init (int32 '$tmp', int32 '$tmp2', float64 '$tmpr', object '$tmpo')");
 			w.WriteLine("}");
 			code.Clear(); labels.Clear(); switches.Clear(); needTmp = false;
 		}
