@@ -39,6 +39,7 @@ namespace Obgen
 		static System.Collections.Generic.HashSet<int> labels = new System.Collections.Generic.HashSet<int>();
 		static System.Collections.Generic.List<Obj> switches = new System.Collections.Generic.List<Obj>();
 		static System.Collections.Generic.Dictionary<string, Type> registry = new System.Collections.Generic.Dictionary<string, Type>();
+		static System.Collections.Generic.Dictionary<string, Type> forwards = new System.Collections.Generic.Dictionary<string, Type>();
 
 		public static void g()
 		{
@@ -100,6 +101,11 @@ namespace Obgen
 			return asmName == "" ? className : "[" + asmName + "]" + className;
 		}
 
+		static string ClassName(Type t)
+		{
+			return Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+		}
+
 		public static string GetTypeName(Type t)
 		{
 			switch (t.form)
@@ -107,9 +113,9 @@ namespace Obgen
 				case Array: return GetTypeName(t.next) + "[]";
 				case Object: case Delegate:
 					if (t == objType || t == nilType) return "object";
-					return "class " + Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+					return "class " + ClassName(t);
 				case Record: case Enum:
-					return "valuetype " + Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+					return "valuetype " + ClassName(t);
 				default: return t.name;
 			}
 		}
@@ -175,11 +181,9 @@ namespace Obgen
 		// ---- the type registry: types by name, and the forward types that are used before they
 		// are declared or imported
 
-		static System.Collections.Generic.Dictionary<string, Type> forwards = new System.Collections.Generic.Dictionary<string, Type>();
-
 		public static bool GetRegisteredType(string name, ref Type t)
 		{
-			return registry.TryGetValue(name, out t) || (t = null) != null;
+			return registry.TryGetValue(name, out t);
 		}
 
 		public static void RegisterType(string name, Type t)
@@ -225,8 +229,13 @@ namespace Obgen
 		public static void Put(int op, int opd)
 		{
 			ops.Add(op); opds.Add(opd);
-			if (buffers.Count > 0) buffers[buffers.Count - 1].Add(pc); else code.Add(pc);
-			pc++;
+			Append(pc++);
+		}
+
+		// puts instruction i into the innermost open put buffer, or else into the code
+		static void Append(int i)
+		{
+			if (buffers.Count > 0) buffers[buffers.Count - 1].Add(i); else code.Add(i);
 		}
 
 		static void Emit(string s)
@@ -246,7 +255,7 @@ namespace Obgen
 
 		public static void OutComment(string s)
 		{
-			int pos = 0; EnterString(ref pos, "// " + s); PutLine(pos);
+			Emit("// " + s);
 		}
 
 		public static void OutLn(StreamWriter w, char[] s)
@@ -273,8 +282,7 @@ namespace Obgen
 		{
 			System.Collections.Generic.List<int> b = putBuffer;
 			putBuffer = new System.Collections.Generic.List<int>();
-			foreach (int i in b)
-				if (buffers.Count > 0) buffers[buffers.Count - 1].Add(i); else code.Add(i);
+			foreach (int i in b) Append(i);
 		}
 
 		public static void DuplicateElementsInPutBuffer()
@@ -537,7 +545,7 @@ namespace Obgen
 		public static void LoadAndCast(ref Item x, Type t)
 		{
 			Load(x);
-			if (t.form == Object || t.form == Array || t.form == Delegate) Emit("castclass " + (t.form == Array ? GetTypeName(t) : Ref(t.assemblyName ?? "", t.fullName ?? t.name)));
+			if (t.form == Object || t.form == Array || t.form == Delegate) Emit("castclass " + (t.form == Array ? GetTypeName(t) : ClassName(t)));
 			else if (IsValueClass(t) || t.form == Enum) Emit("unbox.any " + GetTypeName(t));
 			x.type = t;
 		}
@@ -596,16 +604,22 @@ namespace Obgen
 			}
 			else if (op == 5) // and: the false chain takes the jump
 			{
-				if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+				MakeCond(ref x);
 				Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
 				FixLink(x.b); x.b = 0;
 			}
 			else if (op == 8) // or: the true chain takes the jump
 			{
-				if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+				MakeCond(ref x);
 				Put(JumpIf(x.c, true), x.b); x.b = pc - 1;
 				FixLink(x.val); x.val = 0;
 			}
+		}
+
+		// makes a BOOLEAN value a condition on the stack
+		static void MakeCond(ref Item x)
+		{
+			if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
 		}
 
 		// the jump taken when condition c (0: a BOOLEAN on the stack, 9..14: a relation, negated
@@ -630,7 +644,7 @@ namespace Obgen
 		{
 			if (op == 5 || op == 8)
 			{
-				if (y.mode != cjump) { Load(y); y.mode = cjump; y.c = 0; y.val = 0; y.b = 0; }
+				MakeCond(ref y);
 				if (op == 5) { x.val = Merge(y.val, x.val); x.b = y.b; }
 				else { x.b = Merge(y.b, x.b); x.val = y.val; }
 				x.c = y.c; x.mode = cjump; x.type = boolType;
@@ -693,7 +707,7 @@ namespace Obgen
 			if (op == 55) // IS
 			{
 				Load(x);
-				Emit("isinst " + Ref(y.type.assemblyName ?? "", y.type.fullName ?? y.type.name));
+				Emit("isinst " + ClassName(y.type));
 				Emit("ldnull"); Emit("cgt.un");
 				x.mode = stk; x.type = boolType;
 				return;
@@ -734,7 +748,7 @@ namespace Obgen
 		public static void CJump(ref Item x)
 		{
 			if (x.type != boolType && x.mode != cjump) S.Mark("Boolean?");
-			if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
+			MakeCond(ref x);
 			Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
 			FixLink(x.b);
 		}
@@ -801,7 +815,7 @@ namespace Obgen
 
 		public static void Write(ref Item x, bool ln)
 		{
-			if (x.type.form == Array && x.type.next == charType) ConvertArrOfCharToSysStr(ref x);
+			if (IsCharArray(x.type)) ConvertArrOfCharToSysStr(ref x);
 			Load(x);
 			string t = x.type.form == Real ? "float64" : x.type.form == Char ? "char" : x.type.form == Bool ? "bool" : x.type.form == Integer || x.type.form == Enum ? "int32" : x.type.form == String ? "string" : "object";
 			if (t == "object" && IsValueClass(x.type)) Emit("box " + GetTypeName(x.type));
