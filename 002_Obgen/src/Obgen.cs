@@ -72,6 +72,11 @@ namespace Obgen
 			voidType = NewType(Void, 0, "void"); sprocType = NewType(Signature, 0, "void"); sprocType.@base = voidType;
 			arrType = NewType(Array, -1, "[mscorlib]System.Array"); arrType.next = objType;
 			boolType.kind = charType.kind = intType.kind = byteType.kind = realType.kind = record;
+			// the .NET types that reflection finds stand for the basic types
+			RegisterType("System.Boolean", boolType); RegisterType("System.Byte", byteType);
+			RegisterType("System.Int32", intType); RegisterType("System.Double", realType);
+			RegisterType("System.Char", charType); RegisterType("System.Object", objType);
+			RegisterType("System.String", strType); RegisterType("System.Void", voidType);
 		}
 
 		// ---- the string table and references
@@ -110,7 +115,10 @@ namespace Obgen
 		{
 			switch (t.form)
 			{
-				case Array: return GetTypeName(t.next) + "[]";
+				case Array: // the dimensions of ARRAY OF ARRAY OF T and ARRAY m, n OF T make one array
+					int n = 0;
+					while (t.form == Array) { t = t.next; n++; }
+					return GetTypeName(t) + "[" + new System.String(',', n - 1) + "]";
 				case Object: case Delegate:
 					if (t == objType || t == nilType) return "object";
 					return "class " + ClassName(t);
@@ -456,14 +464,14 @@ namespace Obgen
 			}
 		}
 
+		static string StoreSuffix(Type t)
+		{
+			return Suffix(t).Replace('u', 'i');
+		}
+
 		static bool IsValueClass(Type t)
 		{
 			return t.form == Record || t.form == Set;
-		}
-
-		static string Quote(string s)
-		{
-			return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\"";
 		}
 
 		public static void Load(Item x)
@@ -472,7 +480,7 @@ namespace Obgen
 			{
 				case Const:
 					if (x.type.form == Real) Emit("ldc.r8 " + x.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
-					else if (x.type.form == String) Emit("ldstr " + Quote(GetString(x.val)));
+					else if (x.type.form == String) Emit("ldstr \"" + GetString(x.val) + "\""); // the scanner keeps escapes such as \n as ILasm reads them
 					else if (x.type.form == Nil) Emit("ldnull");
 					else Emit("ldc.i4 " + x.val);
 					break;
@@ -489,7 +497,8 @@ namespace Obgen
 				case meth: Emit("ldloc " + x.val); break;
 				case self: Emit("ldarg.0"); break;
 				case elem:
-					if (IsValueClass(x.type)) Emit("ldelem " + GetTypeName(x.type)); else Emit("ldelem." + Suffix(x.type));
+					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + " " + ArrayOf(x) + "::Get" + Indexes(x.dimension, ")"));
+					else if (IsValueClass(x.type)) Emit("ldelem " + GetTypeName(x.type)); else Emit("ldelem." + Suffix(x.type));
 					break;
 				default: return;
 			}
@@ -515,12 +524,13 @@ namespace Obgen
 			{
 				case var: Emit("starg " + x.val); break;
 				case varPar:
-					if (IsValueClass(x.type)) Emit("stobj " + GetTypeName(x.type)); else Emit("stind." + Suffix(x.type));
+					if (IsValueClass(x.type)) Emit("stobj " + GetTypeName(x.type)); else Emit("stind." + StoreSuffix(x.type));
 					break;
 				case fld: Emit((x.mode < 0 ? "stsfld " : "stfld ") + GetString(x.val)); break;
 				case meth: Emit("stloc " + x.val); break;
 				case elem:
-					if (IsValueClass(x.type)) Emit("stelem " + GetTypeName(x.type)); else Emit("stelem." + Suffix(x.type));
+					if (x.dimension > 1) Emit("call instance void " + ArrayOf(x) + "::Set" + Indexes(x.dimension, ", " + GetTypeName(x.type) + ")"));
+					else if (IsValueClass(x.type)) Emit("stelem " + GetTypeName(x.type)); else Emit("stelem." + StoreSuffix(x.type));
 					break;
 				default: S.Mark("illegal assignment"); break;
 			}
@@ -552,13 +562,22 @@ namespace Obgen
 
 		public static void Index(ref Item x, ref Item y)
 		{
-			Load(x); Load(y); x.mode = elem; x.type = x.type.next;
+			Load(x); Load(y); x.mode = elem; x.type = x.type.next; x.dimension = 1;
 		}
 
+		// the array type of element x, which has x.dimension indexes
+		static string ArrayOf(Item x)
+		{
+			return GetTypeName(x.type) + "[" + new System.String(',', x.dimension - 1) + "]";
+		}
+
+		// the length of a System.String, or of dimension y of an array
 		public static void Len(ref Item x, Item y)
 		{
 			Load(x);
-			Emit("ldlen"); Emit("conv.i4");
+			if (x.type == strType) Emit("callvirt instance int32 [mscorlib]System.String::get_Length()");
+			else if (x.type.next.form == Array) { Load(y); Emit("callvirt instance int32 [mscorlib]System.Array::GetLength(int32)"); }
+			else { Emit("ldlen"); Emit("conv.i4"); }
 			x.mode = stk; x.type = intType;
 		}
 
@@ -782,7 +801,10 @@ namespace Obgen
 					else { if (x.b == 0) LoadSelf(); Emit("ldflda " + GetString(x.val)); }
 					break;
 				case meth: Emit("ldloca " + x.val); break;
-				case elem: Emit("ldelema " + GetTypeName(x.type)); break;
+				case elem:
+					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + "& " + ArrayOf(x) + "::Address" + Indexes(x.dimension, ")"));
+					else Emit("ldelema " + GetTypeName(x.type));
+					break;
 				default: S.Mark("variable expected"); break;
 			}
 			x.mode = stk;
@@ -829,29 +851,47 @@ namespace Obgen
 
 		// ---- variables
 
+		// creates the arrays whose lengths are all fixed among the variables or fields of scope
 		public static void AllocateVariables(Obj scope)
 		{
-			Item x = null, y = null;
+			Item x = null;
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
 			{
 				int m = System.Math.Abs(o.mode);
-				if ((m == fld || m == meth) && o.type.form == Array && o.type.val >= 0)
+				Type t = o.type;
+				while (t.form == Array && t.val >= 0) t = t.next;
+				if ((m == fld || m == meth) && o.type.form == Array && t.form != Array)
 				{
 					MakeItem(ref x, o); PrepStore(ref x);
-					MakeConstItem(ref y, intType, o.type.val);
-					AllocArr(1, y, o.type);
-					y.mode = stk; y.type = o.type;
-					Store(ref x, ref y);
+					AllocArr(0, x, t);
 				}
 			}
 		}
 
-		// creates an array of type t whose len lengths are on the stack or in x; the inner
-		// arrays of fixed length are created as well
+		public static void InitArrPtr(Obj scope)
+		{
+			AllocateVariables(scope);
+		}
+
+		// creates the array for x, whose first len lengths are on the stack and whose further
+		// lengths are fixed, and stores it in x
 		public static void AllocArr(int len, Item x, Type t)
 		{
-			Load(x);
-			Emit("newarr " + GetTypeName(t.next));
+			int n = 0;
+			for (Type d = x.type; d.form == Array; d = d.next, n++)
+				if (n >= len) Emit("ldc.i4 " + d.val);
+			if (n == 1) Emit("newarr " + GetTypeName(x.type.next));
+			else Emit("newobj instance void " + GetTypeName(x.type) + "::.ctor" + Indexes(n, ")"));
+			Item y = CloneItem(x); y.mode = stk;
+			Store(ref x, ref y);
+		}
+
+		// the parameter list of an array with n dimensions, and what follows the indexes
+		static string Indexes(int n, string rest)
+		{
+			string s = "(int32";
+			for (int i = 1; i < n; i++) s += ", int32";
+			return s + rest;
 		}
 
 		static void SetOp(int op, ref Item x, ref Item y)
@@ -883,7 +923,7 @@ namespace Obgen
 		{
 			Load(x);
 			Emit("callvirt instance char[] [mscorlib]System.String::ToCharArray()");
-			x.type = arrType;
+			x.type = NewType(Array, -1, "char[]"); x.type.next = charType;
 		}
 
 		public static void ConvertCharToInt(ref Item x)
@@ -901,9 +941,11 @@ namespace Obgen
 			throw new NotImplementedException("ConcreteClassFromAbstract");
 		}
 
+		// the largest INTEGER not greater than the loaded REAL x
 		public static void Entier(ref Item x)
 		{
-			throw new NotImplementedException("Entier");
+			Emit("call float64 [mscorlib]System.Math::Floor(float64)"); Emit("conv.i4");
+			x.mode = stk; x.type = intType;
 		}
 
 		public static void GenThreadStartCode(char[] className)
@@ -911,19 +953,19 @@ namespace Obgen
 			throw new NotImplementedException("GenThreadStartCode");
 		}
 
+		// the name of a mode; a negative mode (static field, local variable) is shown with "-"
 		public static string GetModeName(int mode)
 		{
-			throw new NotImplementedException("GetModeName");
+			string[] names = { "head", "mdl", "typ", "cjump", "con", "var", "varPar", "fld", "meth", "mthp", "self", "pfield", "desig", "13", "14", "elem", "stk" };
+			int m = System.Math.Abs(mode);
+			return (mode < 0 ? "-" : "") + (m < names.Length ? names[m] : m.ToString());
 		}
 
+		// ends the program with exit code x
 		public static void Halt(ref Item x)
 		{
-			throw new NotImplementedException("Halt");
-		}
-
-		public static void InitArrPtr(Obj scope)
-		{
-			throw new NotImplementedException("InitArrPtr");
+			Load(x);
+			Emit("call void [mscorlib]System.Environment::Exit(int32)");
 		}
 
 		public static void InitFieldsWithinConstructor(Obj scope, string nameSpace, string name)
@@ -979,17 +1021,33 @@ namespace Obgen
 
 		public static void PrintItem(Item x, int indent)
 		{
-			throw new NotImplementedException("PrintItem");
+			Console.Write(new System.String('\t', indent) + "item " + GetModeName(x.mode) + " val=" + x.val + " ");
+			PrintType(x.type, 0);
+			Console.WriteLine();
 		}
 
+		// writes the form and IL name of t on the current line
 		public static void PrintType(Type t, int indent)
 		{
-			throw new NotImplementedException("PrintType");
+			string[] forms = { "?", "Integer", "Real", "Char", "Bool", "String", "Nil", "Void", "Object", "Record", "Array", "Signature", "Enum", "Set", "Delegate" };
+			Console.Write(new System.String('\t', indent));
+			if (t == null) { Console.Write("<no type>"); return; }
+			Console.Write((t.form >= 0 && t.form < forms.Length ? forms[t.form] : t.form.ToString()) + " " + GetTypeName(t));
 		}
 
+		// reads a value of x's type from the console into y: a CHAR is the next character,
+		// other values stand on a line of their own
 		public static void Read(ref Item x, ref Item y)
 		{
-			throw new NotImplementedException("Read");
+			y = CloneItem(x); y.mode = stk;
+			if (x.type.form == Char) { Emit("call int32 [mscorlib]System.Console::Read()"); Emit("conv.u2"); return; }
+			Emit("call string [mscorlib]System.Console::ReadLine()");
+			if (IsCharArray(x.type)) Emit("callvirt instance char[] [mscorlib]System.String::ToCharArray()");
+			else if (x.type.form == Integer || x.type.form == Real || x.type.form == Bool)
+			{
+				string t = x.type.form == Real ? "Double" : x.type.form == Bool ? "Boolean" : x.type.val == 1 ? "Byte" : "Int32";
+				Emit("call " + x.type.name + " [mscorlib]System." + t + "::Parse(string)");
+			}
 		}
 
 	}
