@@ -17,16 +17,17 @@ public class CompilerTests
     }
 
     // Runs a program under mono in dir, with the repo's stubs/ first on PATH; returns exit code and output.
-    static (int code, string output, string error) Mono(string dir, string args)
+    static (int code, string output, string error) Mono(string dir, string args, string input = "")
     {
         var psi = new ProcessStartInfo("mono", args)
         {
-            WorkingDirectory = dir, UseShellExecute = false,
+            WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true,
             RedirectStandardOutput = true, RedirectStandardError = true,
         };
         psi.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot(), "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
         using (var p = Process.Start(psi))
         {
+            p.StandardInput.Write(input); p.StandardInput.Close();
             var err = p.StandardError.ReadToEndAsync();
             var output = p.StandardOutput.ReadToEnd();
             if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException("mono " + args); }
@@ -35,7 +36,7 @@ public class CompilerTests
     }
 
     // Compiles an Oberon module with Oberon.exe, runs Name.exe, returns its stdout.
-    public static string CompileAndRun(string name, string source)
+    public static string CompileAndRun(string name, string source, string input = "")
     {
         var dir = Path.Combine(Path.GetTempPath(), "oberon-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -45,7 +46,7 @@ public class CompilerTests
             var c = Mono(dir, "\"" + Path.Combine(Bin, "Oberon.exe") + "\" " + name + ".Mod");
             Assert.True(File.Exists(Path.Combine(dir, name + ".exe")),
                 $"compiler made no {name}.exe (exit {c.code}):\n{c.output}\n{c.error}");
-            var r = Mono(dir, name + ".exe");
+            var r = Mono(dir, name + ".exe", input);
             Assert.True(r.code == 0, $"{name}.exe exited {r.code}:\n{r.output}\n{r.error}");
             return r.output;
         }
@@ -73,5 +74,41 @@ BEGIN
 END Hello.
 ";
         Assert.Equal(new[] { "Hello, world", "2", "10" }, Lines(CompileAndRun("Hello", src)));
+    }
+
+    [Fact]
+    public void StatementsTypesAndBuiltInsRun()
+    {
+        var src = @"MODULE Job2;
+IMPORT System;
+CONST N = 4;
+VAR i, k: INTEGER; r: REAL; c: CHAR; y: BYTE; v: ARRAY OF INTEGER; g: ARRAY 2, 3 OF INTEGER;
+  s: ARRAY 4 OF CHAR; str: System.String;
+PROCEDURE Swap(VAR p, q: INTEGER);
+VAR t: INTEGER;
+BEGIN t := p; p := q; q := t
+END Swap;
+PROCEDURE Sum(a: ARRAY OF INTEGER): INTEGER;
+VAR i, s: INTEGER;
+BEGIN s := 0; FOR i := 0 TO LEN(a) - 1 DO s := s + a[i] END; RETURN s
+END Sum;
+BEGIN
+  NEW(v, N); FOR i := N - 1 TO 0 BY -1 DO v[i] := i * i END; WRITELN(Sum(v));
+  i := 0; REPEAT INC(i, 2) UNTIL i > 5; LOOP DEC(i); IF ODD(i) THEN EXIT END END; WRITELN(i);
+  FOR i := 0 TO 5 DO CASE i OF 0: WRITE('z') | 1, 2: WRITE('s') | 3..4: WRITE('m') ELSE WRITE('b') END END;
+  WRITELN();
+  i := 1; k := 2; Swap(i, k); WRITELN(i * 10 + k);
+  g[1, 2] := 7; WRITELN(g[1, 2] + LEN(g, 1));
+  r := 7 / 2; WRITELN(r); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
+  c := 'A'; WRITELN(ORD(c), CHR(ORD(c) + 1), ABS(-3));
+  y := 250; INC(y, 10); WRITELN(y); WRITELN(MIN(INTEGER), MAX(INTEGER));
+  s[0] := 'o'; s[1] := 'k'; str := SYSSTR(s); WRITELN(str); WRITELN(LEN(str), CHARR(str)[1]);
+  IF (str = ""ok"") & ~(i < k) OR FALSE THEN ASM(""ldc.i4 42""); ASM(""call void [mscorlib]System.Console::WriteLine(int32)"") END;
+  READ(k); WRITELN(k + 1);
+  HALT(0); WRITELN(""not reached"")
+END Job2.
+";
+        Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
+            Lines(CompileAndRun("Job2", src, "41\n")));
     }
 }
