@@ -4944,7 +4944,7 @@ namespace Obparse
 			else
 			{
 				System.Byte[] PK = an.GetPublicKeyToken();
-				if (PK != null)
+				if ((PK != null) && (PK.Length > 0))
 				{
 					Obgen.Obgen.OutLn(sw, ((Conc(".publickeytoken = (", Str(HexStrFromBytes(PK)), ")")) + new System.String(new Char[]{(Char)0})).ToCharArray());
 				}
