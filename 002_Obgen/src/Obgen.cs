@@ -77,6 +77,7 @@ namespace Obgen
 			RegisterType("System.Int32", intType); RegisterType("System.Double", realType);
 			RegisterType("System.Char", charType); RegisterType("System.Object", objType);
 			RegisterType("System.String", strType); RegisterType("System.Void", voidType);
+			RegisterType("OBERON.SET", setType);
 		}
 
 		// ---- the string table and references
@@ -482,6 +483,7 @@ namespace Obgen
 					if (x.type.form == Real) Emit("ldc.r8 " + x.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 					else if (x.type.form == String) Emit("ldstr \"" + GetString(x.val) + "\""); // the scanner keeps escapes such as \n as ILasm reads them
 					else if (x.type.form == Nil) Emit("ldnull");
+					else if (x.type.form == Set) { Emit("ldc.i4 " + x.val); Emit("newobj instance void " + SetMember(".ctor(int32)").Substring(5)); }
 					else Emit("ldc.i4 " + x.val);
 					break;
 				case cjump: Cond2Bool(ref x); break;
@@ -618,7 +620,7 @@ namespace Obgen
 			else if (op == 29) // not
 			{
 				if (x.mode == Const) x.val = 1 - x.val;
-				else if (x.mode == cjump) { int t = x.val; x.val = x.b; x.b = t; x.c = -x.c; }
+				else if (x.mode == cjump) { int t = x.val; x.val = x.b; x.b = t; x.c = x.c == 0 ? 1 : x.c == 1 ? 0 : -x.c; }
 				else { Load(x); Emit("ldc.i4 0"); Emit("ceq"); }
 			}
 			else if (op == 5) // and: the false chain takes the jump
@@ -641,11 +643,11 @@ namespace Obgen
 			if (x.mode != cjump) { Load(x); x.mode = cjump; x.c = 0; x.val = 0; x.b = 0; }
 		}
 
-		// the jump taken when condition c (0: a BOOLEAN on the stack, 9..14: a relation, negated
-		// when below 0) is value
+		// the jump taken when condition c (0: a BOOLEAN on the stack, 1: its negation, 9..14: a
+		// relation, negated when below 0) is value
 		static int JumpIf(int c, bool value)
 		{
-			if (c < 0) { c = -c; value = !value; }
+			if (c < 0 || c == 1) { c = c == 1 ? 0 : -c; value = !value; }
 			if (c == 0) return value ? Jtrue : Jfalse;
 			if (value) return Jrel + c;
 			switch (c)
@@ -894,14 +896,70 @@ namespace Obgen
 			return s + rest;
 		}
 
-		static void SetOp(int op, ref Item x, ref Item y)
+		// a member of OBERON.SET, with its result type
+		static string SetMember(string m)
 		{
-			throw new NotImplementedException("SET operators");
+			string t = GetTypeName(setType);
+			return (m.StartsWith("In") || m.StartsWith("op_") && m.Contains("ality") ? "bool " : m.StartsWith(".") ? "void " : t + " ") + t.Substring(10) + "::" + m;
 		}
 
+		// + - * / of sets: union, difference, intersection, symmetric difference; constant sets
+		// (x.val holds the bits) are folded
+		static void SetOp(int op, ref Item x, ref Item y)
+		{
+			if (x.type.form != Set || y.type.form != Set) { S.Mark("type mismatch"); return; }
+			if (x.mode == Const && y.mode == Const)
+			{
+				x.val = op == 6 ? x.val | y.val : op == 7 ? x.val & ~y.val : op == 1 ? x.val & y.val : x.val ^ y.val;
+				return;
+			}
+			string m = op == 6 ? "op_Addition" : op == 7 ? "op_Subtraction" : op == 1 ? "op_Multiply" : op == 2 ? "op_Division" : null;
+			if (m == null) { S.Mark("type mismatch"); return; }
+			LoadFirst(ref x, ref y); Load(y);
+			Emit("call " + SetMember(m + "(" + GetTypeName(setType) + ", " + GetTypeName(setType) + ")"));
+			x.mode = stk;
+		}
+
+		// = and # of sets, and IN; the result is a BOOLEAN on the stack
 		static void SetRelation(int op, ref Item x, ref Item y, bool flush)
 		{
-			throw new NotImplementedException("SET relations");
+			string t = GetTypeName(setType);
+			Load(x);
+			if (flush) FlushPutBuffer();
+			Load(y);
+			if (op == 15 && x.type.form == Integer && y.type.form == Set) Emit("call " + SetMember("In(int32, " + t + ")"));
+			else if ((op == 9 || op == 10) && x.type.form == Set && y.type.form == Set)
+				Emit("call " + SetMember((op == 9 ? "op_Equality(" : "op_Inequality(") + t + ", " + t + ")"));
+			else S.Mark("type mismatch");
+			x.mode = stk; x.type = boolType;
+		}
+
+		// the set {e} of the loaded or constant integer x
+		public static void MakeSetFromInteger(ref Item x)
+		{
+			if (x.mode == Const) { x.val = 1 << x.val; x.type = setType; return; }
+			Load(x);
+			Emit("call " + SetMember("Of(int32)"));
+			x.mode = stk; x.type = setType;
+		}
+
+		// the set {x..y}
+		public static void MakeSetFromRange(ref Item x, ref Item y)
+		{
+			if (x.mode == Const && y.mode == Const)
+			{
+				int s = 0;
+				for (int e = x.val; e <= y.val; e++) s |= 1 << e;
+				x.val = s; x.type = setType; return;
+			}
+			LoadFirst(ref x, ref y); Load(y);
+			Emit("call " + SetMember("Range(int32, int32)"));
+			x.mode = stk; x.type = setType;
+		}
+
+		public static void MakeEmptySet(ref Item x)
+		{
+			MakeConstItem(ref x, setType, 0);
 		}
 
 		static bool IsCharArray(Type t)
@@ -976,21 +1034,6 @@ namespace Obgen
 		public static void InterfaceFromClass(Type t, string name, string qualName, StreamWriter w)
 		{
 			throw new NotImplementedException("InterfaceFromClass");
-		}
-
-		public static void MakeEmptySet(ref Item x)
-		{
-			throw new NotImplementedException("MakeEmptySet");
-		}
-
-		public static void MakeSetFromInteger(ref Item x)
-		{
-			throw new NotImplementedException("MakeSetFromInteger");
-		}
-
-		public static void MakeSetFromRange(ref Item x, ref Item y)
-		{
-			throw new NotImplementedException("MakeSetFromRange");
 		}
 
 		public static void Member(ref Item x, Obj o)

@@ -35,22 +35,31 @@ public class CompilerTests
         }
     }
 
-    // Compiles an Oberon module with Oberon.exe, runs Name.exe, returns its stdout.
-    public static string CompileAndRun(string name, string source, string input = "")
+    // Compiles the library modules (with /dll) and then the module with Oberon.exe, beside
+    // OBERON.dll, runs Name.exe with input, returns its stdout.
+    public static string CompileAndRun(string name, string source, string input = "", params string[] libraries)
     {
         var dir = Path.Combine(Path.GetTempPath(), "oberon-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         try
         {
-            File.WriteAllText(Path.Combine(dir, name + ".Mod"), source);
-            var c = Mono(dir, "\"" + Path.Combine(Bin, "Oberon.exe") + "\" " + name + ".Mod");
-            Assert.True(File.Exists(Path.Combine(dir, name + ".exe")),
-                $"compiler made no {name}.exe (exit {c.code}):\n{c.output}\n{c.error}");
+            File.Copy(Path.Combine(Bin, "OBERON.dll"), Path.Combine(dir, "OBERON.dll"));
+            foreach (var lib in libraries)
+                Compile(dir, System.Text.RegularExpressions.Regex.Match(lib, @"MODULE\s+(\w+)").Groups[1].Value, lib, " /dll", ".dll");
+            Compile(dir, name, source, "", ".exe");
             var r = Mono(dir, name + ".exe", input);
             Assert.True(r.code == 0, $"{name}.exe exited {r.code}:\n{r.output}\n{r.error}");
             return r.output;
         }
         finally { try { Directory.Delete(dir, true); } catch (IOException) { } }
+    }
+
+    static void Compile(string dir, string name, string source, string options, string ext)
+    {
+        File.WriteAllText(Path.Combine(dir, name + ".Mod"), source);
+        var c = Mono(dir, "\"" + Path.Combine(Bin, "Oberon.exe") + "\" " + name + ".Mod" + options);
+        Assert.True(File.Exists(Path.Combine(dir, name + ext)),
+            $"compiler made no {name}{ext} (exit {c.code}):\n{c.output}\n{c.error}");
     }
 
     static string[] Lines(string s) =>
@@ -110,5 +119,34 @@ END Job2.
 ";
         Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
             Lines(CompileAndRun("Job2", src, "41\n")));
+    }
+
+    [Fact]
+    public void SetsRunThroughTheOberonAssembly()
+    {
+        var lib = @"MODULE Primes;
+VAR small*: SET;
+PROCEDURE Evens*(n: INTEGER): SET;
+VAR s: SET; i: INTEGER;
+BEGIN s := {}; FOR i := 0 TO n BY 2 DO INCL(s, i) END; RETURN s
+END Evens;
+BEGIN small := {2, 3, 5, 7}
+END Primes.
+";
+        var src = @"MODULE Sets;
+IMPORT Primes;
+CONST Odd = {1, 3, 5..7};
+VAR s, t: SET; i: INTEGER;
+BEGIN
+  s := {1, 3..5}; t := {}; WRITELN(s); WRITELN(t); i := 2; t := {i, i + 4..i + 5, 0};
+  WRITELN(s + t); WRITELN(s - t); WRITELN(s * Odd); WRITELN(s / Odd);
+  IF (3 IN s) & ~(i IN s) THEN WRITELN(""in"") END;
+  INCL(s, 9); EXCL(s, 1); IF (s = {3..5, 9}) & (s # t) THEN WRITELN(s) END;
+  WRITELN(MIN(SET), MAX(SET));
+  WRITELN(Primes.small * Primes.Evens(6))
+END Sets.
+";
+        Assert.Equal(new[] { "{1, 3, 4, 5}", "{}", "{0, 1, 2, 3, 4, 5, 6, 7}", "{1, 3, 4, 5}", "{1, 3, 5}", "{4, 6, 7}", "in", "{3, 4, 5, 9}", "031", "{2}" },
+            Lines(CompileAndRun("Sets", src, "", lib)));
     }
 }
