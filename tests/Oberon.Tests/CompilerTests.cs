@@ -149,4 +149,21 @@ END Sets.
         Assert.Equal(new[] { "{1, 3, 4, 5}", "{}", "{0, 1, 2, 3, 4, 5, 6, 7}", "{1, 3, 4, 5}", "{1, 3, 5}", "{4, 6, 7}", "in", "{3, 4, 5, 9}", "031", "{2}" },
             Lines(CompileAndRun("Sets", src, "", lib)));
     }
+
+    [Fact]
+    public void ConditionsNegateAndShortCircuit()
+    {
+        var src = @"MODULE Conds;
+VAR p, q: BOOLEAN; i: INTEGER;
+BEGIN
+  p := TRUE; q := FALSE; i := 0;
+  IF ~(p & q) THEN WRITE('a') END;
+  IF ~(q OR q) THEN WRITE('b') END;
+  IF ~p OR (i # 0) & (10 DIV i > 1) THEN WRITE('x') END;
+  IF TRUE THEN WRITE('c') END;
+  p := ~(p & ~q); WRITELN(p)
+END Conds.
+";
+        Assert.Equal(new[] { "abcFalse" }, Lines(CompileAndRun("Conds", src)));
+    }
 }
