@@ -835,6 +835,28 @@ namespace Obgen
 			x.mode = stk; x.type = x.type.@base;
 		}
 
+		// selects member o of the object or record x: the object (the address of a record
+		// variable) is loaded for an instance field or method
+		public static void Member(ref Item x, Obj o)
+		{
+			bool isStatic = o.mode < 0 || (o.type.form == Signature ? o.type.isStatic : System.Math.Abs(o.mode) != fld);
+			if (!isStatic)
+			{
+				if (x.type.form == Record && System.Math.Abs(x.mode) >= var && System.Math.Abs(x.mode) != self) LoadAdr(ref x); else Load(x);
+			}
+			MakeItem(ref x, o);
+			x.b = 1;
+		}
+
+		// creates an object through the constructor x (an Item of the constructor's signature) and
+		// leaves it on the stack; without a constructor, a System.Object
+		public static void New(ref Item x)
+		{
+			if (x.type == null || x.type.form != Signature) { Emit("newobj instance void [mscorlib]System.Object::.ctor()"); x.type = objType; }
+			else Emit("newobj instance " + GetString(x.type.val));
+			x.mode = stk;
+		}
+
 		// ---- built-in procedures
 
 		public static void Write(ref Item x, bool ln)
@@ -853,21 +875,43 @@ namespace Obgen
 
 		// ---- variables
 
-		// creates the arrays whose lengths are all fixed among the variables or fields of scope
+		// creates the arrays whose lengths are all fixed among the variables or fields of scope,
+		// and those in its records (through the record's constructor)
 		public static void AllocateVariables(Obj scope)
 		{
 			Item x = null;
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
 			{
 				int m = System.Math.Abs(o.mode);
-				Type t = o.type;
-				while (t.form == Array && t.val >= 0) t = t.next;
-				if ((m == fld || m == meth) && o.type.form == Array && t.form != Array)
+				if (m != fld && m != meth) continue;
+				MakeItem(ref x, o);
+				if (IsFixedArray(o.type)) { PrepStore(ref x); AllocArr(0, x, o.type); }
+				else if (o.type.form == Record && HasFixedArrays(o.type))
 				{
-					MakeItem(ref x, o); PrepStore(ref x);
-					AllocArr(0, x, t);
+					LoadAdr(ref x); Emit("ldc.i4 0");
+					Emit("call instance void " + ClassName(o.type) + "::.ctor(bool)");
 				}
 			}
+		}
+
+		static bool IsFixedArray(Type t)
+		{
+			if (t.form != Array) return false;
+			while (t.form == Array && t.val >= 0) t = t.next;
+			return t.form != Array;
+		}
+
+		static bool HasFixedArrays(Type t)
+		{
+			for (Obj f = t.link == null ? null : t.link.next; f != null && f != Guard; f = f.next)
+				if (System.Math.Abs(f.mode) == fld && (IsFixedArray(f.type) || f.type.form == Record && f.type != t && HasFixedArrays(f.type))) return true;
+			return false;
+		}
+
+		// the constructor of a record creates the arrays and records of its fields
+		public static void InitFieldsWithinConstructor(Obj scope, string nameSpace, string name)
+		{
+			AllocateVariables(scope);
 		}
 
 		public static void InitArrPtr(Obj scope)
@@ -1026,19 +1070,9 @@ namespace Obgen
 			Emit("call void [mscorlib]System.Environment::Exit(int32)");
 		}
 
-		public static void InitFieldsWithinConstructor(Obj scope, string nameSpace, string name)
-		{
-			throw new NotImplementedException("InitFieldsWithinConstructor");
-		}
-
 		public static void InterfaceFromClass(Type t, string name, string qualName, StreamWriter w)
 		{
 			throw new NotImplementedException("InterfaceFromClass");
-		}
-
-		public static void Member(ref Item x, Obj o)
-		{
-			throw new NotImplementedException("Member");
 		}
 
 		public static void MetaAccessorsForDef(string name, Obj n, Obj o, StreamWriter w)
@@ -1050,11 +1084,6 @@ namespace Obgen
 		{
 			for (Obj o = list.next; o != null && o != Guard; o = o.next)
 				if (o.dsc != null) throw new NotImplementedException("MetaAccessorsForType");
-		}
-
-		public static void New(ref Item x)
-		{
-			throw new NotImplementedException("New");
 		}
 
 		public static void OverrideMethod(string progName, string pName, string className, string oName, Type t)
