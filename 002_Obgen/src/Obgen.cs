@@ -1050,9 +1050,14 @@ namespace Obgen
 			x.mode = stk; x.type = intType;
 		}
 
+		// starts a thread that runs the body (method run) of the active object being constructed
 		public static void GenThreadStartCode(char[] className)
 		{
-			throw new NotImplementedException("GenThreadStartCode");
+			LoadSelf();
+			Emit("ldftn instance void " + Trim(className) + "::run()");
+			Emit("newobj instance void [mscorlib]System.Threading.ThreadStart::.ctor(object, native int)");
+			Emit("newobj instance void [mscorlib]System.Threading.Thread::.ctor(class [mscorlib]System.Threading.ThreadStart)");
+			Emit("callvirt instance void [mscorlib]System.Threading.Thread::Start()");
 		}
 
 		// the name of a mode; a negative mode (static field, local variable) is shown with "-"

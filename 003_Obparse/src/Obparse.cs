@@ -2943,6 +2943,16 @@ namespace Obparse
 				if ((obj.type == Obgen.Obgen.objType) && (name.CompareTo("") != 0))
 				{
 					pure = false;
+					if (S.sym == 28) // options in braces: ACTIVE makes the object a thread
+					{
+						while (S.sym != 21)
+						{
+							S.Next();
+							if (S.sym == 67) pure = true; else S.Mark("unknown option");
+							S.Next();
+						}
+						Eat(21);
+					}
 					OType = 1;
 					if (type == Obgen.Obgen.voidType)
 					{
@@ -3071,7 +3081,7 @@ namespace Obparse
 			{
 				declTypeStr = ".class value ";
 			}
-			Obgen.Obgen.OutLn(CW, ((Conc(declTypeStr, name, " extends System.Enum {")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, ((Conc(declTypeStr, name, " extends [mscorlib]System.Enum {")) + new System.String(new Char[]{(Char)0})).ToCharArray());
 			Obgen.Obgen.OutLn(CW, (".field public specialname rtspecialname int32 value__" + new System.String(new Char[]{(Char)ENDLINE})).ToCharArray());
 			Obgen.Obgen.MetaFields(type.link, CW);
 			obj = type.link.next;
@@ -4405,6 +4415,7 @@ namespace Obparse
 			if (S.sym == 53)
 			{
 				S.Next();
+				IsInConstructor = false; // the body follows the procedures, the constructor among them
                 // TopScope.dsc.dsc refers to the global scope. It allows testing if we are at module level.
                 if (TopScope.dsc.dsc == Universe)
                 {
