@@ -229,7 +229,7 @@ namespace Obgen
 		{
 			Type f;
 			if (forwards.TryGetValue(name, out f)) { t = f; forwards.Remove(name); }
-			else if (t == null) { t = new Type(); t.link = Guard; SetTypeName(t, name, ""); }
+			else if (t == null || t.name != null) { t = new Type(); t.link = Guard; SetTypeName(t, name, ""); } // not a basic type such as voidType
 			t.isFwdImport = false;
 		}
 
@@ -483,6 +483,11 @@ namespace Obgen
 					if (x.type.form == Real) Emit("ldc.r8 " + x.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 					else if (x.type.form == String) Emit("ldstr \"" + GetString(x.val) + "\""); // the scanner keeps escapes such as \n as ILasm reads them
 					else if (x.type.form == Nil) Emit("ldnull");
+					else if (x.type.form == Signature) // a procedure for a delegate: its object, if static none, is loaded before
+					{
+						if (x.type.isStatic) Emit("ldnull");
+						Emit("ldftn " + (x.type.isStatic ? "" : "instance ") + GetString(x.type.val));
+					}
 					else if (x.type.form == Set) { Emit("ldc.i4 " + x.val); Emit("newobj instance void " + SetMember(".ctor(int32)").Substring(5)); }
 					else Emit("ldc.i4 " + x.val);
 					break;

@@ -3661,8 +3661,6 @@ namespace Obparse
                             Obgen.Obgen.MakeItem(ref item, baseCtor);
 							Obgen.Obgen.CALL(ref item);
 							GenInitDelegatesCode(TopScope);
-							if (isThread == true)
-								Obgen.Obgen.GenThreadStartCode(className);
 						}
 						NewObj(ref selfObj, "SELF", 10);
 						selfObj.type = selfhack;
@@ -3696,6 +3694,11 @@ namespace Obparse
 						}
 						else
 							S.Mark("identifier expected");
+						if (genCtor && isThread && p.name.CompareTo(".ctor") == 0)
+						{
+							// the thread starts once the constructor has set the fields
+							Obgen.Obgen.GenThreadStartCode(className);
+						}
 						if (!hRet)
 						{
 							Obgen.Obgen.Return();

@@ -166,4 +166,42 @@ END Conds.
 ";
         Assert.Equal(new[] { "abcFalse" }, Lines(CompileAndRun("Conds", src)));
     }
+
+    [Fact]
+    public void ObjectsRecordsEnumerationsAndActiveObjectsRun()
+    {
+        var src = @"MODULE Objs;
+TYPE
+  Counter = OBJECT
+    VAR n: INTEGER;
+    PROCEDURE NEW*(start: INTEGER);
+    BEGIN n := start
+    END NEW;
+    PROCEDURE Inc*();
+    BEGIN n := n + 1
+    END Inc;
+    PROCEDURE Add*(k: INTEGER);
+    BEGIN SELF.n := SELF.n + k; Inc()
+    END Add;
+  END Counter;
+  Point = RECORD x, y: INTEGER; a: ARRAY 3 OF INTEGER; END Point;
+  Color = (Red, Green, Blue);
+  Worker = OBJECT {ACTIVE}
+    VAR c: Counter;
+    PROCEDURE NEW*(c: Counter);
+    BEGIN SELF.c := c
+    END NEW;
+  BEGIN
+    SETPRIORITY(2); c.Add(100); WRITELN(c.n)
+  END Worker;
+VAR c: Counter; p: Point; col: Color; w: Worker;
+BEGIN
+  NEW(c, 10); c.Inc(); c.Add(5); WRITELN(c.n);
+  p.x := 3; p.y := 4; p.a[2] := 5; WRITELN(p.x * p.y + p.a[2]);
+  col := Color.Blue; IF col = Color.Blue THEN WRITELN(ORD(col)) END;
+  NEW(w, c)
+END Objs.
+";
+        Assert.Equal(new[] { "17", "17", "2", "118" }, Lines(CompileAndRun("Objs", src)));
+    }
 }
