@@ -129,7 +129,7 @@ namespace Obscan
 				}
 				else
 				{
-					if (c == 13) // -> new Line
+					if (c == 13 || (c == 10 && ch != '\r')) // -> new Line (CR, LF or CR LF)
 					{
 						Line++;
 						column = 1;
