@@ -5099,7 +5099,7 @@ namespace Obparse
 	internal static void  Compile(System.String FileName)
 	{
 		InInterface = false;
-		IsForward = false;
+		IsForward = CLS; // nothing else sets it: CheckCompliance checks under /cls
 		g_AssemblyName = "";
 		S = new Obscan.Scanner(FileName);
 		Obgen.Obgen.Open(S);

@@ -204,4 +204,52 @@ END Objs.
 ";
         Assert.Equal(new[] { "17", "17", "2", "118" }, Lines(CompileAndRun("Objs", src)));
     }
+
+    // a new folder with OBERON.dll and the module Name.Mod
+    static string Folder(string name, string source)
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "oberon-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.Copy(Path.Combine(Bin, "OBERON.dll"), Path.Combine(dir, "OBERON.dll"));
+        if (name != null) File.WriteAllText(Path.Combine(dir, name + ".Mod"), source);
+        return dir;
+    }
+
+    static string Oberon(string dir, string args) =>
+        Mono(dir, "\"" + Path.Combine(Bin, "Oberon.exe") + "\" " + args).output;
+
+    const string Small = "MODULE Small;\nVAR n*: INTEGER;\nBEGIN n := 6; WRITELN(n * 7)\nEND Small.\n";
+
+    [Fact]
+    public void CommandLineAndOptions()
+    {
+        var dir = Folder("Small", Small);
+        Assert.Contains("Missing sourcefile", Oberon(dir, ""));
+        Assert.Contains("/noasm", Oberon(dir, "/help"));
+        Assert.Contains("Unknown option", Oberon(dir, "Small /bogus"));
+        Assert.Contains("not found", Oberon(dir, "Nothing"));
+        Assert.Contains("Small.IL generated", Oberon(dir, "Small /noasm"));
+        Assert.True(File.Exists(Path.Combine(dir, "Small.IL")) && !File.Exists(Path.Combine(dir, "Small.exe")));
+        Oberon(dir, "Small /dll");
+        Assert.True(File.Exists(Path.Combine(dir, "Small.dll")));
+        Assert.Contains("not CLS compliant: export of fields or variables", Oberon(dir, "Small /cls"));
+        Assert.Contains("log level is 1", Oberon(dir, "Small /L:1"));
+        Assert.Contains("Invoking ILasm", Oberon(dir, "Small /verbose"));
+        Assert.Contains("Verifying... successful.", Oberon(dir, "Small /verify"));
+        Assert.Equal("42", Mono(dir, "Small.exe").output.Trim());
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void FaultyModuleReportsWhereAndMakesNothing()
+    {
+        var dir = Folder("Bad", "MODULE Bad;\nVAR i: INTEGER; b: BOOLEAN;\nPROCEDURE G(): INTEGER;\nBEGIN i := 0\nEND G;\n" +
+            "BEGIN\n  i := 1\n  b := TRUE;\n  i := b + 1;\n  WRITELN(i)\nEND Bad.\n");
+        var lines = Lines(Oberon(dir, "Bad"));
+        Assert.Contains("Line:5 Column:5 (Pos:81) - missing return", lines);
+        Assert.Contains("Line:8 Column:5 (Pos:103) - ; ?", lines);
+        Assert.Contains("Line:10 Column:1 (Pos:126) - type mismatch", lines);
+        Assert.False(File.Exists(Path.Combine(dir, "Bad.IL")) || File.Exists(Path.Combine(dir, "Bad.exe")));
+        Directory.Delete(dir, true);
+    }
 }
