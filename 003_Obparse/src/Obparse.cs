@@ -758,6 +758,8 @@ namespace Obparse
 		System.Type otherType;
 		if ((Obgen.Obgen.LogLevel > 2) && (sysType == null))
 			System.Console.WriteLine("### GetType: Error: sysType is NIL");
+		if (sysType.FullName == null) // a generic parameter stands for any object
+			return Obgen.Obgen.objType;
 		if (sysType == Array)
 		{
 			arrayType = Obgen.Obgen.arrType;

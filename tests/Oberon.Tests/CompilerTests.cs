@@ -252,4 +252,52 @@ END Objs.
         Assert.False(File.Exists(Path.Combine(dir, "Bad.IL")) || File.Exists(Path.Combine(dir, "Bad.exe")));
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void DotNetClassesAreImportedByReflection()
+    {
+        var src = @"MODULE Net;
+IMPORT System;
+VAR sb: System.Text.StringBuilder; l: System.Collections.ArrayList; i: INTEGER;
+BEGIN
+  System.Console.WriteLine(""dotnet""); System.Console.WriteLine{(INTEGER)}(42);
+  WRITELN(System.Math.Sqrt(16.0), System.Math.Max{(INTEGER, INTEGER): INTEGER}(3, 9));
+  NEW(sb); sb := sb.Append(""ab""); sb := sb.Append{(INTEGER): System.Text.StringBuilder}(7);
+  WRITELN(sb.ToString(), sb.get_Length());
+  NEW(l); i := l.Add(sb); WRITELN(l.get_Count())
+END Net.
+";
+        Assert.Equal(new[] { "dotnet", "42", "49", "ab73", "1" }, Lines(CompileAndRun("Net", src)));
+    }
+
+    [Fact]
+    public void OberonModuleImportsALibraryModule()
+    {
+        var lib = @"MODULE Lib;
+TYPE
+  Acc* = OBJECT
+    VAR total*: INTEGER;
+    PROCEDURE NEW*();
+    BEGIN total := 100
+    END NEW;
+    PROCEDURE Add*(k: INTEGER);
+    BEGIN total := total + k
+    END Add;
+  END Acc;
+VAR count*: INTEGER;
+PROCEDURE Square*(x: INTEGER): INTEGER;
+BEGIN RETURN x * x
+END Square;
+BEGIN count := 5; WRITELN(""Lib body"")
+END Lib.
+";
+        var src = @"MODULE Use;
+IMPORT Lib;
+VAR a: Lib.Acc;
+BEGIN
+  WRITELN(Lib.count, Lib.Square(7)); NEW(a); a.Add(5); WRITELN(a.total)
+END Use.
+";
+        Assert.Equal(new[] { "Lib body", "549", "105" }, Lines(CompileAndRun("Use", src, "", lib)));
+    }
 }
