@@ -4785,6 +4785,8 @@ namespace Obparse
 		if (GetOrCreateObj(S.str, TopScope, ref ident))
 		{
 			TopScope = ident.type.link;
+			if (TopScope.dsc == null)
+				TopScope.dsc = prevScope; // the scope of a reflected module must reach INTEGER and the others
 		}
 		else
 		{

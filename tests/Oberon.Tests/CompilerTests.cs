@@ -270,10 +270,7 @@ END Net.
         Assert.Equal(new[] { "dotnet", "42", "49", "ab73", "1" }, Lines(CompileAndRun("Net", src)));
     }
 
-    [Fact]
-    public void OberonModuleImportsALibraryModule()
-    {
-        var lib = @"MODULE Lib;
+    const string Lib = @"MODULE Lib;
 TYPE
   Acc* = OBJECT
     VAR total*: INTEGER;
@@ -291,6 +288,10 @@ END Square;
 BEGIN count := 5; WRITELN(""Lib body"")
 END Lib.
 ";
+
+    [Fact]
+    public void OberonModuleImportsALibraryModule()
+    {
         var src = @"MODULE Use;
 IMPORT Lib;
 VAR a: Lib.Acc;
@@ -298,6 +299,31 @@ BEGIN
   WRITELN(Lib.count, Lib.Square(7)); NEW(a); a.Add(5); WRITELN(a.total)
 END Use.
 ";
-        Assert.Equal(new[] { "Lib body", "549", "105" }, Lines(CompileAndRun("Use", src, "", lib)));
+        Assert.Equal(new[] { "Lib body", "549", "105" }, Lines(CompileAndRun("Use", src, "", Lib)));
+    }
+
+    [Fact]
+    public void InterfaceFileDeclaresTheImportedModule()
+    {
+        var dir = Folder("Lib", Lib);
+        File.WriteAllText(Path.Combine(dir, "Use.Mod"), "MODULE Use;\nIMPORT Lib;\nBEGIN WRITELN(Lib.Square(6) + Lib.count)\nEND Use.\n");
+        File.WriteAllText(Path.Combine(dir, "Lib.itf"), "INTERFACE Lib;\nSTATIC PROCEDURE Square*(x: INTEGER): INTEGER;\nEND Lib;\n");
+        Oberon(dir, "Lib /dll");
+        Assert.DoesNotContain("Line:", Oberon(dir, "Use /I:Lib.itf"));
+        Assert.Equal(new[] { "Lib body", "41" }, Lines(Mono(dir, "Use.exe").output));
+        File.WriteAllText(Path.Combine(dir, "Lib.itf"), "INTERFACE Lib;\nSTATIC PROCEDURE Square*(x: INTEGR): INTEGER;\nEND Lib;\n");
+        Assert.Contains("identifier is not a type", Oberon(dir, "Use /I:Lib.itf"));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void ReferenceOptionAddsAnAssemblyToSearch()
+    {
+        var dir = Folder("Xml", "MODULE Xml;\nIMPORT System;\nVAR d: System.Xml.XmlDocument;\n" +
+            "BEGIN NEW(d); d.LoadXml(\"<a><b/></a>\"); WRITELN(d.get_InnerXml())\nEND Xml.\n");
+        Assert.Contains("undefined identifier 'System.Xml.XmlDocument'", Oberon(dir, "Xml"));
+        Oberon(dir, "Xml /r:System.Xml");
+        Assert.Equal("<a><b /></a>", Mono(dir, "Xml.exe").output.Trim());
+        Directory.Delete(dir, true);
     }
 }
