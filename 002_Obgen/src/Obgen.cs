@@ -1043,9 +1043,33 @@ namespace Obgen
 			Load(x); Emit("conv.u2"); x.type = charType;
 		}
 
+		// writes the class name that can be created for the definition source: its constructors
+		// call those of source, and its abstract methods throw NotImplementedException
 		public static void ConcreteClassFromAbstract(Type source, string name, bool export, StreamWriter w)
 		{
-			throw new NotImplementedException("ConcreteClassFromAbstract");
+			w.WriteLine(".class " + (export ? "public " : "") + "'" + name + "' extends " + ClassName(source) + " {");
+			for (Obj o = source.link.next; o != null && o != Guard; o = o.next)
+			{
+				if (o.mode != proc || o.type.form != Signature) continue;
+				string sig = GetTypeName(o.type.@base) + " '" + o.name + "'" + ParamTypes(o.type.link, true) + " cil managed {";
+				if (o.name == ".ctor")
+				{
+					w.WriteLine(".method public specialname rtspecialname instance " + sig);
+					w.WriteLine("  ldarg.0");
+					int n = 1;
+					for (Obj p = o.type.link.next; p != null && p != Guard; p = p.next)
+						if (p.mode == var || p.mode == varPar) w.WriteLine("  ldarg " + n++);
+					w.WriteLine("  call instance " + GetString(o.type.val));
+					w.WriteLine("  ret }");
+				}
+				else if (o.type.isAbstract)
+				{
+					w.WriteLine(".method public virtual instance " + sig);
+					w.WriteLine("  newobj instance void [mscorlib]System.NotImplementedException::.ctor()");
+					w.WriteLine("  throw }");
+				}
+			}
+			w.WriteLine("}");
 		}
 
 		// the largest INTEGER not greater than the loaded REAL x
@@ -1080,9 +1104,20 @@ namespace Obgen
 			Emit("call void [mscorlib]System.Environment::Exit(int32)");
 		}
 
+		// writes the interface name of a definition: the methods of t.link, which are now
+		// called through it
 		public static void InterfaceFromClass(Type t, string name, string qualName, StreamWriter w)
 		{
-			throw new NotImplementedException("InterfaceFromClass");
+			t.isIntf = true; t.isAbstract = true;
+			w.WriteLine(".class interface public abstract '" + name + "' {");
+			for (Obj o = t.link.next; o != null && o != Guard; o = o.next)
+				if (o.mode == proc && o.type.form == Signature)
+				{
+					MetaSignature(ref o.type.val, o.type.link, o.type.@base, qualName.ToCharArray(), "".ToCharArray(), o.name.ToCharArray());
+					o.type.isAbstract = true; o.type.isVirtual = true;
+					w.WriteLine(".method public newslot abstract virtual instance " + GetTypeName(o.type.@base) + " '" + o.name + "'" + ParamTypes(o.type.link, true) + " cil managed { }");
+				}
+			w.WriteLine("}");
 		}
 
 		public static void MetaAccessorsForDef(string name, Obj n, Obj o, StreamWriter w)

@@ -4505,6 +4505,7 @@ namespace Obparse
         type.link = TopScope;
         type.kind = typeKind;
         NewObj(ref par, "typeInst", 5);
+        par.val = 1; // PassArgs(baseCtor, 0, ...) hands SELF on as typeInst
         par.type = instType;
         Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), (g_AssemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (name + new System.String(new Char[]{(Char)0})).ToCharArray());
         CloseScope();
