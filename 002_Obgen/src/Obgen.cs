@@ -503,6 +503,7 @@ namespace Obgen
 					break;
 				case meth: Emit("ldloc " + x.val); break;
 				case self: Emit("ldarg.0"); break;
+				case pfield: if (x.b == 0) LoadSelf(); Emit("call instance " + GetString(x.obj.Get)); break;
 				case elem:
 					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + " " + ArrayOf(x) + "::Get" + Indexes(x.dimension, ")"));
 					else if (IsValueClass(x.type)) Emit("ldelem " + GetTypeName(x.type)); else Emit("ldelem." + Suffix(x.type));
@@ -520,7 +521,7 @@ namespace Obgen
 		public static void PrepStore(ref Item x)
 		{
 			if (x.mode == varPar) Emit("ldarg " + x.val);
-			else if (x.mode == fld && x.b == 0) LoadSelf();
+			else if ((x.mode == fld || x.mode == pfield) && x.b == 0) LoadSelf();
 		}
 
 		public static void Store(ref Item x, ref Item y)
@@ -534,6 +535,7 @@ namespace Obgen
 					if (IsValueClass(x.type)) Emit("stobj " + GetTypeName(x.type)); else Emit("stind." + StoreSuffix(x.type));
 					break;
 				case fld: Emit((x.mode < 0 ? "stsfld " : "stfld ") + GetString(x.val)); break;
+				case pfield: Emit("call instance " + GetString(x.obj.Set)); break;
 				case meth: Emit("stloc " + x.val); break;
 				case elem:
 					if (x.dimension > 1) Emit("call instance void " + ArrayOf(x) + "::Set" + Indexes(x.dimension, ", " + GetTypeName(x.type) + ")"));
@@ -1120,15 +1122,37 @@ namespace Obgen
 			w.WriteLine("}");
 		}
 
-		public static void MetaAccessorsForDef(string name, Obj n, Obj o, StreamWriter w)
+		// writes the accessors of the definition variable n (name: definition_variable) in its
+		// definition class: they call those of the variable's implementation, the object typeInst
+		public static void MetaAccessorsForDef(string name, Obj n, Obj typeInst, StreamWriter w)
 		{
-			throw new NotImplementedException("MetaAccessorsForDef");
+			string vi = ClassName(typeInst.type), def = vi.Substring(0, vi.Length - 2), t = GetTypeName(n.type);
+			n.Get = Str(t + " " + def + "::'_get_" + name + "'()");
+			n.Set = Str("void " + def + "::'_set_" + name + "'(" + t + ")");
+			for (Obj a = n.next; a != null && a != Guard; a = a.next)
+				if (a.name == "_get_" + name || a.name == "_set_" + name)
+					MetaSignature(ref a.type.val, a.type.link, a.type.@base, def.ToCharArray(), "".ToCharArray(), a.name.ToCharArray());
+			w.WriteLine(".method public instance " + t + " '_get_" + name + "'() cil managed {");
+			w.WriteLine("  ldarg.0"); w.WriteLine("  ldfld " + GetString(typeInst.val));
+			w.WriteLine("  callvirt instance " + t + " " + vi + "::'_get_" + name + "'()"); w.WriteLine("  ret }");
+			w.WriteLine(".method public instance void '_set_" + name + "'(" + t + " val) cil managed {");
+			w.WriteLine("  ldarg.0"); w.WriteLine("  ldfld " + GetString(typeInst.val)); w.WriteLine("  ldarg.1");
+			w.WriteLine("  callvirt instance void " + vi + "::'_set_" + name + "'(" + t + ")"); w.WriteLine("  ret }");
 		}
 
+		// writes the accessors through which the definitions reach the variables that implement
+		// theirs (list: the entries of VAR ... IMPLEMENTS, dsc the variable)
 		public static void MetaAccessorsForType(Obj list, StreamWriter w)
 		{
 			for (Obj o = list.next; o != null && o != Guard; o = o.next)
-				if (o.dsc != null) throw new NotImplementedException("MetaAccessorsForType");
+			{
+				if (o.dsc == null) continue;
+				string t = GetTypeName(o.type), f = GetString(o.dsc.val);
+				w.WriteLine(".method public virtual final instance " + t + " '_get_" + o.name + "'() cil managed {");
+				w.WriteLine("  ldarg.0"); w.WriteLine("  ldfld " + f); w.WriteLine("  ret }");
+				w.WriteLine(".method public virtual final instance void '_set_" + o.name + "'(" + t + " val) cil managed {");
+				w.WriteLine("  ldarg.0"); w.WriteLine("  ldarg.1"); w.WriteLine("  stfld " + f); w.WriteLine("  ret }");
+			}
 		}
 
 		public static void OverrideMethod(string progName, string pName, string className, string oName, Type t)

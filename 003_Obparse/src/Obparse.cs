@@ -3662,7 +3662,7 @@ namespace Obparse
 							Obgen.Obgen.PassArgs(baseCtor, 0, false);
                             Obgen.Obgen.MakeItem(ref item, baseCtor);
 							Obgen.Obgen.CALL(ref item);
-							GenInitDelegatesCode(TopScope);
+							GenInitDelegatesCode(ObjScope); // the definitions implemented are in the object's scope
 						}
 						NewObj(ref selfObj, "SELF", 10);
 						selfObj.type = selfhack;
@@ -4147,6 +4147,8 @@ namespace Obparse
 							if (n == 0)
 							{
 								signature = Conc(" extends ", ident.type.fullName);
+								if (ident.type.isDef)
+									conS = Conc(ident.type.fullName, "VI"); // SELF is the definition's typeInst
 							}
 							else if (n == 1)
 							{
