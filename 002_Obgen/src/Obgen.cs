@@ -125,6 +125,7 @@ namespace Obgen
 					return "class " + ClassName(t);
 				case Record: case Enum:
 					return "valuetype " + ClassName(t);
+				case Signature: return t == sprocType ? t.name : "native int"; // a procedure variable holds a function pointer
 				default: return t.name;
 			}
 		}
@@ -556,6 +557,7 @@ namespace Obgen
 
 		public static void LoadAndConv(ref Item x, Type t)
 		{
+			if (t.form == Signature && x.mode == Const && x.type.form == Signature) { Emit("ldftn " + GetString(x.type.val)); x.mode = stk; return; }
 			if (x.mode == Const && t.form == Real && x.type.form == Integer) { x.realVal = x.val; x.type = realType; }
 			Load(x);
 			Conv(ref x, t);
@@ -837,6 +839,13 @@ namespace Obgen
 
 		public static void CALL(ref Item x)
 		{
+			int m = System.Math.Abs(x.mode);
+			if (m == var || m == varPar || m == fld || m == meth) // through a procedure variable
+			{
+				Load(x);
+				Emit("calli " + GetTypeName(x.type.@base) + ParamTypes(x.type.link, false));
+				x.mode = stk; x.type = x.type.@base; return;
+			}
 			string call = x.type.isStatic ? "call " : (x.type.isVirtual || x.type.isAbstract) && !x.type.forceNonVirt ? "callvirt instance " : "call instance ";
 			Emit(call + GetString(x.type.val));
 			x.mode = stk; x.type = x.type.@base;
