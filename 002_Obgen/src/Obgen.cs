@@ -67,7 +67,7 @@ namespace Obgen
 			intType = NewType(Integer, 4, "int32"); realType = NewType(Real, 8, "float64");
 			charType = NewType(Char, 2, "char"); objType = NewType(Object, 0, "object");
 			recType = NewType(Record, 0, "[mscorlib]System.ValueType"); recType.kind = record;
-			nilType = NewType(Nil, 0, "object"); strType = NewType(String, 0, "string");
+			nilType = NewType(Object, 0, "object"); strType = NewType(String, 0, "string"); // NIL is an OBJECT for CheckAssign
 			setType = NewType(Set, 0, "valuetype [OBERON]OBERON.SET"); setType.kind = record;
 			voidType = NewType(Void, 0, "void"); sprocType = NewType(Signature, 0, "void"); sprocType.@base = voidType;
 			arrType = NewType(Array, -1, "[mscorlib]System.Array"); arrType.next = objType;
@@ -483,7 +483,7 @@ namespace Obgen
 				case Const:
 					if (x.type.form == Real) Emit("ldc.r8 " + x.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 					else if (x.type.form == String) Emit("ldstr \"" + GetString(x.val) + "\""); // the scanner keeps escapes such as \n as ILasm reads them
-					else if (x.type.form == Nil) Emit("ldnull");
+					else if (x.type == nilType) Emit("ldnull");
 					else if (x.type.form == Signature) // a procedure for a delegate: its object, if static none, is loaded before
 					{
 						if (x.type.isStatic) Emit("ldnull");

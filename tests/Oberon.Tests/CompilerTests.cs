@@ -326,4 +326,56 @@ END Use.
         Assert.Equal("<a><b /></a>", Mono(dir, "Xml.exe").output.Trim());
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void DefinitionsForwardDeclarationsAndProcedureTypesRun()
+    {
+        var src = @"MODULE Defs;
+DEFINITION Shape*;
+  PROCEDURE Area*(): INTEGER;
+END Shape;
+DEFINITION Named*;
+  VAR id*: INTEGER;
+  PROCEDURE Show*();
+  BEGIN WRITELN(id)
+  END Show;
+END Named;
+TYPE
+  Fn = PROCEDURE (x: INTEGER): INTEGER;
+  Node^ = OBJECT
+    VAR val: INTEGER; next: Node;
+    PROCEDURE ^NEW*(v: INTEGER; nx: Node);
+  END Node;
+  Sq = OBJECT IMPLEMENTS Shape, Named;
+    VAR side: INTEGER; n: INTEGER IMPLEMENTS Named.id; first: Node;
+    PROCEDURE NEW*(s: INTEGER);
+    BEGIN side := s; n := 7; NEW(first, 2, NIL); NEW(first, 1, first)
+    END NEW;
+    PROCEDURE Area*(): INTEGER IMPLEMENTS Shape.Area;
+    BEGIN RETURN side * side
+    END Area;
+  END Sq;
+  Node = OBJECT
+    PROCEDURE NEW*(v: INTEGER; nx: Node);
+    BEGIN val := v; next := nx
+    END NEW;
+  END Node;
+VAR q: Sq; o: OBJECT; f: Fn;
+PROCEDURE ^Twice(x: INTEGER): INTEGER;
+PROCEDURE Apply(g: Fn; v: INTEGER): INTEGER;
+BEGIN RETURN g(v)
+END Apply;
+PROCEDURE Twice(x: INTEGER): INTEGER;
+BEGIN RETURN 2 * x
+END Twice;
+BEGIN
+  NEW(q, 3); WRITELN(q.Area()); q.Show(); o := q;
+  IF o IMPLEMENTS Named THEN Named(o).Show() END;
+  IF o IMPLEMENTS Shape THEN WRITELN(Shape(o).Area()) END;
+  WRITELN(q.first.val, q.first.next.val);
+  f := Twice; WRITELN(f(21), Apply(Twice, 4))
+END Defs.
+";
+        Assert.Equal(new[] { "9", "7", "7", "9", "12", "428" }, Lines(CompileAndRun("Defs", src)));
+    }
 }
