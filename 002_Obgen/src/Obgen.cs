@@ -109,7 +109,7 @@ namespace Obgen
 
 		static string ClassName(Type t)
 		{
-			return Ref(t.assemblyName ?? "", t.fullName ?? t.name);
+			return Ref(t.assemblyName ?? "", t.name);
 		}
 
 		public static string GetTypeName(Type t)
@@ -132,7 +132,7 @@ namespace Obgen
 
 		public static void SetTypeName(Type t, string name, string asmName)
 		{
-			t.name = name; t.fullName = name; t.assemblyName = asmName;
+			t.name = name; t.fullName = Ref(asmName, name); t.assemblyName = asmName; // fullName as IL refers to it
 		}
 
 		static string ParamTypes(Obj scope, bool withNames)

@@ -964,7 +964,7 @@ namespace Obparse
 					OpenScope();
 					methType.link = TopScope;
 					TopScope.mode = 4;
-					ImportParList(ctor.GetParameters(), 0);
+					ImportParList(ctor.GetParameters(), 1); // after SELF, as in the constructors declared here
 					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + new System.String(new Char[]{(Char)0})).ToCharArray(), (assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (ctor.Name + new System.String(new Char[]{(Char)0})).ToCharArray());
 					CloseScope();
 					NewProc(ref constructor, ref eList, ".ctor", methType, dest.link);

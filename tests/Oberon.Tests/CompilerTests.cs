@@ -271,6 +271,12 @@ END Net.
     }
 
     const string Lib = @"MODULE Lib;
+DEFINITION Shape*;
+  PROCEDURE Area*(): INTEGER;
+  PROCEDURE Twice*(): INTEGER;
+  BEGIN RETURN 2 * Area()
+  END Twice;
+END Shape;
 TYPE
   Acc* = OBJECT
     VAR total*: INTEGER;
@@ -294,12 +300,21 @@ END Lib.
     {
         var src = @"MODULE Use;
 IMPORT Lib;
-VAR a: Lib.Acc;
+TYPE
+  Sq = OBJECT IMPLEMENTS Lib.Shape;
+    PROCEDURE NEW*();
+    BEGIN
+    END NEW;
+    PROCEDURE Area*(): INTEGER IMPLEMENTS Lib.Shape.Area;
+    BEGIN RETURN 16
+    END Area;
+  END Sq;
+VAR a: Lib.Acc; q: Sq;
 BEGIN
-  WRITELN(Lib.count, Lib.Square(7)); NEW(a); a.Add(5); WRITELN(a.total)
+  WRITELN(Lib.count, Lib.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice())
 END Use.
 ";
-        Assert.Equal(new[] { "Lib body", "549", "105" }, Lines(CompileAndRun("Use", src, "", Lib)));
+        Assert.Equal(new[] { "Lib body", "549", "105", "32" }, Lines(CompileAndRun("Use", src, "", Lib)));
     }
 
     [Fact]
