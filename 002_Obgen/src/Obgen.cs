@@ -77,7 +77,7 @@ namespace Obgen
 			RegisterType("System.Int32", intType); RegisterType("System.Double", realType);
 			RegisterType("System.Char", charType); RegisterType("System.Object", objType);
 			RegisterType("System.String", strType); RegisterType("System.Void", voidType);
-			RegisterType("OBERON.SET", setType);
+			RegisterType("OBERON.SET", setType); RegisterType("System.IntPtr", NewType(Integer, 8, "native int"));
 		}
 
 		// ---- the string table and references
@@ -868,8 +868,9 @@ namespace Obgen
 		// leaves it on the stack; without a constructor, a System.Object
 		public static void New(ref Item x)
 		{
-			if (x.type == null || x.type.form != Signature) { Emit("newobj instance void [mscorlib]System.Object::.ctor()"); x.type = objType; }
-			else Emit("newobj instance " + GetString(x.type.val));
+			Type sig = x.obj != null && x.obj.type != null && x.obj.type.form == Signature ? x.obj.type : x.type; // the constructor found, else the one given
+			if (sig == null || sig.form != Signature) { Emit("newobj instance void [mscorlib]System.Object::.ctor()"); x.type = objType; }
+			else Emit("newobj instance " + GetString(sig.val));
 			x.mode = stk;
 		}
 

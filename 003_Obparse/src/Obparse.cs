@@ -1777,7 +1777,7 @@ namespace Obparse
 		if (isCtor)
 		{
 			tp.isVirtual = true;
-			obj.mode = 8;
+			obj.mode = 4; // as the scopes of the constructors (ReflectClass, GenDefaultConstructor)
 			oName = ".ctor";
 		}
 		else
@@ -1947,7 +1947,7 @@ namespace Obparse
 						Eat(17);
 						Expression(ref z);
 						z.mode = 4;
-						if (z.obj.dsc == ObjScope)
+						if ((z.obj.dsc == ObjScope) && !z.type.isStatic) // a static procedure has no object
 						{
 							Obgen.Obgen.LoadSelf();
 						}

@@ -346,6 +346,7 @@ END Use.
     public void DefinitionsForwardDeclarationsAndProcedureTypesRun()
     {
         var src = @"MODULE Defs;
+IMPORT System;
 DEFINITION Shape*;
   PROCEDURE Area*(): INTEGER;
 END Shape;
@@ -375,8 +376,11 @@ TYPE
     BEGIN val := v; next := nx
     END NEW;
   END Node;
-VAR q: Sq; o: OBJECT; f: Fn;
+VAR q: Sq; o: OBJECT; f: Fn; t: System.Threading.ThreadStart; th: System.Threading.Thread;
 PROCEDURE ^Twice(x: INTEGER): INTEGER;
+PROCEDURE Hello();
+BEGIN WRITELN(""delegate"")
+END Hello;
 PROCEDURE Apply(g: Fn; v: INTEGER): INTEGER;
 BEGIN RETURN g(v)
 END Apply;
@@ -388,9 +392,10 @@ BEGIN
   IF o IMPLEMENTS Named THEN Named(o).Show() END;
   IF o IMPLEMENTS Shape THEN WRITELN(Shape(o).Area()) END;
   WRITELN(q.first.val, q.first.next.val);
-  f := Twice; WRITELN(f(21), Apply(Twice, 4))
+  f := Twice; WRITELN(f(21), Apply(Twice, 4));
+  NEW(t, Hello); NEW{(System.Threading.ThreadStart)}(th, t); th.Start(); th.Join()
 END Defs.
 ";
-        Assert.Equal(new[] { "9", "7", "7", "9", "12", "428" }, Lines(CompileAndRun("Defs", src)));
+        Assert.Equal(new[] { "9", "7", "7", "9", "12", "428", "delegate" }, Lines(CompileAndRun("Defs", src)));
     }
 }
