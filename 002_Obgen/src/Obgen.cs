@@ -1165,9 +1165,15 @@ namespace Obgen
 			}
 		}
 
+		// the method oName of class className implements pName of the definition progName: that
+		// of the definition's class that it extends, or else of the definition's interface
 		public static void OverrideMethod(string progName, string pName, string className, string oName, Type t)
 		{
-			throw new NotImplementedException("OverrideMethod");
+			Type c = null;
+			if (!GetRegisteredType(className, ref c)) return;
+			for (Obj d = c.link.next; d != null && d != Guard; d = d.next)
+				if (d.mode == mthp && d.name == progName)
+					Emit(".override " + ClassName(d.type) + (d.type.del == Guard ? "" : "I") + "::'" + pName + "'");
 		}
 
 		public static void PrintItem(Item x, int indent)

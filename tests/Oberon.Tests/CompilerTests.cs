@@ -367,9 +367,9 @@ TYPE
     PROCEDURE NEW*(s: INTEGER);
     BEGIN side := s; n := 7; NEW(first, 2, NIL); NEW(first, 1, first)
     END NEW;
-    PROCEDURE Area*(): INTEGER IMPLEMENTS Shape.Area;
+    PROCEDURE Size*(): INTEGER IMPLEMENTS Shape.Area;
     BEGIN RETURN side * side
-    END Area;
+    END Size;
   END Sq;
   Node = OBJECT
     PROCEDURE NEW*(v: INTEGER; nx: Node);
@@ -388,7 +388,7 @@ PROCEDURE Twice(x: INTEGER): INTEGER;
 BEGIN RETURN 2 * x
 END Twice;
 BEGIN
-  NEW(q, 3); WRITELN(q.Area()); q.Show(); o := q;
+  NEW(q, 3); WRITELN(q.Size()); q.Show(); o := q;
   IF o IMPLEMENTS Named THEN Named(o).Show() END;
   IF o IMPLEMENTS Shape THEN WRITELN(Shape(o).Area()) END;
   WRITELN(q.first.val, q.first.next.val);
