@@ -26,6 +26,7 @@ namespace Obgen
 
 		public static int LogLevel, pc;
 		public static bool needTmp;
+		static bool selfReady = true; // SELF may be used: not in a constructor before its base constructor
 		public static Type boolType, byteType, intType, realType, charType, objType, recType, nilType,
 			strType, setType, sprocType, voidType, arrType;
 
@@ -175,6 +176,7 @@ namespace Obgen
 		{
 			Obj self = null;
 			string h = ".method " + (export ? "public " : "assembly ");
+			selfReady = proc.name != ".ctor";
 			if (proc.name == ".ctor") h += "specialname rtspecialname instance ";
 			else if (mode < 0) h += "static ";
 			else if (proc.type.isVirtual) h += "virtual " + (proc.type.isFinal ? "final " : "") + "instance ";
@@ -831,14 +833,20 @@ namespace Obgen
 			}
 		}
 
+		// loads the arguments of the method being written as those of proc; SELF, which a
+		// definition's constructor gets as typeInst, is NIL until the base constructor has run
 		public static void PassArgs(Obj proc, int first, bool b)
 		{
 			for (Obj p = proc.type.link.next; p != null && p != Guard; p = p.next)
-				if (p.mode == var || p.mode == varPar) Emit("ldarg " + (p.val + first - (proc.type.isStatic ? 0 : 1)));
+			{
+				int i = p.val + first - (proc.type.isStatic ? 0 : 1);
+				if (p.mode == var || p.mode == varPar) Emit(i == 0 && !selfReady ? "ldnull" : "ldarg " + i);
+			}
 		}
 
 		public static void CALL(ref Item x)
 		{
+			if (x.obj != null && x.obj.name == ".ctor") selfReady = true;
 			int m = System.Math.Abs(x.mode);
 			if (m == var || m == varPar || m == fld || m == meth) // through a procedure variable
 			{
@@ -1133,7 +1141,8 @@ namespace Obgen
 		}
 
 		// writes the accessors of the definition variable n (name: definition_variable) in its
-		// definition class: they call those of the variable's implementation, the object typeInst
+		// definition class: they call those of the variable's implementation, the object typeInst,
+		// or SELF, which gets NIL as typeInst
 		public static void MetaAccessorsForDef(string name, Obj n, Obj typeInst, StreamWriter w)
 		{
 			string vi = ClassName(typeInst.type), def = vi.Substring(0, vi.Length - 2), t = GetTypeName(n.type);
@@ -1142,11 +1151,12 @@ namespace Obgen
 			for (Obj a = n.next; a != null && a != Guard; a = a.next)
 				if (a.name == "_get_" + name || a.name == "_set_" + name)
 					MetaSignature(ref a.type.val, a.type.link, a.type.@base, def.ToCharArray(), "".ToCharArray(), a.name.ToCharArray());
+			string load = "  ldarg.0\n  ldfld " + GetString(typeInst.val) + "\n  dup\n  brtrue L\n  pop\n  ldarg.0\n  castclass " + vi + "\nL:";
 			w.WriteLine(".method public instance " + t + " '_get_" + name + "'() cil managed {");
-			w.WriteLine("  ldarg.0"); w.WriteLine("  ldfld " + GetString(typeInst.val));
+			w.WriteLine(load);
 			w.WriteLine("  callvirt instance " + t + " " + vi + "::'_get_" + name + "'()"); w.WriteLine("  ret }");
 			w.WriteLine(".method public instance void '_set_" + name + "'(" + t + " val) cil managed {");
-			w.WriteLine("  ldarg.0"); w.WriteLine("  ldfld " + GetString(typeInst.val)); w.WriteLine("  ldarg.1");
+			w.WriteLine(load); w.WriteLine("  ldarg.1");
 			w.WriteLine("  callvirt instance void " + vi + "::'_set_" + name + "'(" + t + ")"); w.WriteLine("  ret }");
 		}
 

@@ -37,7 +37,11 @@ public class CompilerTests
 
     // Compiles the library modules (with /dll) and then the module with Oberon.exe, beside
     // OBERON.dll, runs Name.exe with input, returns its stdout.
-    public static string CompileAndRun(string name, string source, string input = "", params string[] libraries)
+    public static string CompileAndRun(string name, string source, string input = "", params string[] libraries) =>
+        CompileAndRun(name, source, input, false, libraries);
+
+    // with verify, PEVerify must pass the program
+    public static string CompileAndRun(string name, string source, string input, bool verify, params string[] libraries)
     {
         var dir = Path.Combine(Path.GetTempPath(), "oberon-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -46,7 +50,8 @@ public class CompilerTests
             File.Copy(Path.Combine(Bin, "OBERON.dll"), Path.Combine(dir, "OBERON.dll"));
             foreach (var lib in libraries)
                 Compile(dir, System.Text.RegularExpressions.Regex.Match(lib, @"MODULE\s+(\w+)").Groups[1].Value, lib, " /dll", ".dll");
-            Compile(dir, name, source, "", ".exe");
+            var output = Compile(dir, name, source, verify ? " /verify" : "", ".exe");
+            if (verify) Assert.Contains("Verifying... successful.", output);
             var r = Mono(dir, name + ".exe", input);
             Assert.True(r.code == 0, $"{name}.exe exited {r.code}:\n{r.output}\n{r.error}");
             return r.output;
@@ -54,12 +59,13 @@ public class CompilerTests
         finally { try { Directory.Delete(dir, true); } catch (IOException) { } }
     }
 
-    static void Compile(string dir, string name, string source, string options, string ext)
+    static string Compile(string dir, string name, string source, string options, string ext)
     {
         File.WriteAllText(Path.Combine(dir, name + ".Mod"), source);
         var c = Mono(dir, "\"" + Path.Combine(Bin, "Oberon.exe") + "\" " + name + ".Mod" + options);
         Assert.True(File.Exists(Path.Combine(dir, name + ext)),
             $"compiler made no {name}{ext} (exit {c.code}):\n{c.output}\n{c.error}");
+        return c.output;
     }
 
     static string[] Lines(string s) =>
@@ -118,7 +124,7 @@ BEGIN
 END Job2.
 ";
         Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
-            Lines(CompileAndRun("Job2", src, "41\n")));
+            Lines(CompileAndRun("Job2", src, "41\n", true)));
     }
 
     [Fact]
@@ -202,7 +208,7 @@ BEGIN
   NEW(w, c)
 END Objs.
 ";
-        Assert.Equal(new[] { "17", "17", "2", "118" }, Lines(CompileAndRun("Objs", src)));
+        Assert.Equal(new[] { "17", "17", "2", "118" }, Lines(CompileAndRun("Objs", src, "", true)));
     }
 
     // a new folder with OBERON.dll and the module Name.Mod
@@ -357,7 +363,6 @@ DEFINITION Named*;
   END Show;
 END Named;
 TYPE
-  Fn = PROCEDURE (x: INTEGER): INTEGER;
   Node^ = OBJECT
     VAR val: INTEGER; next: Node;
     PROCEDURE ^NEW*(v: INTEGER; nx: Node);
@@ -376,26 +381,41 @@ TYPE
     BEGIN val := v; next := nx
     END NEW;
   END Node;
-VAR q: Sq; o: OBJECT; f: Fn; t: System.Threading.ThreadStart; th: System.Threading.Thread;
-PROCEDURE ^Twice(x: INTEGER): INTEGER;
+VAR q: Sq; o: OBJECT; t: System.Threading.ThreadStart; th: System.Threading.Thread;
+PROCEDURE ^Hello();
+PROCEDURE Start();
+BEGIN NEW(t, Hello); NEW{(System.Threading.ThreadStart)}(th, t); th.Start(); th.Join()
+END Start;
 PROCEDURE Hello();
 BEGIN WRITELN(""delegate"")
 END Hello;
-PROCEDURE Apply(g: Fn; v: INTEGER): INTEGER;
-BEGIN RETURN g(v)
-END Apply;
-PROCEDURE Twice(x: INTEGER): INTEGER;
-BEGIN RETURN 2 * x
-END Twice;
 BEGIN
   NEW(q, 3); WRITELN(q.Size()); q.Show(); o := q;
   IF o IMPLEMENTS Named THEN Named(o).Show() END;
   IF o IMPLEMENTS Shape THEN WRITELN(Shape(o).Area()) END;
   WRITELN(q.first.val, q.first.next.val);
-  f := Twice; WRITELN(f(21), Apply(Twice, 4));
-  NEW(t, Hello); NEW{(System.Threading.ThreadStart)}(th, t); th.Start(); th.Join()
+  Start()
 END Defs.
 ";
-        Assert.Equal(new[] { "9", "7", "7", "9", "12", "428", "delegate" }, Lines(CompileAndRun("Defs", src)));
+        Assert.Equal(new[] { "9", "7", "7", "9", "12", "delegate" }, Lines(CompileAndRun("Defs", src, "", true)));
+    }
+
+    [Fact]
+    public void ProcedureVariablesCallThroughPointers()
+    {
+        var src = @"MODULE Procs;
+TYPE Fn = PROCEDURE (x: INTEGER): INTEGER;
+VAR f: Fn;
+PROCEDURE Twice(x: INTEGER): INTEGER;
+BEGIN RETURN 2 * x
+END Twice;
+PROCEDURE Apply(g: Fn; v: INTEGER): INTEGER;
+BEGIN RETURN g(v)
+END Apply;
+BEGIN
+  f := Twice; WRITELN(f(21), Apply(Twice, 4)); f := NIL; IF f = NIL THEN WRITELN(""nil"") END
+END Procs.
+";
+        Assert.Equal(new[] { "428", "nil" }, Lines(CompileAndRun("Procs", src)));
     }
 }
