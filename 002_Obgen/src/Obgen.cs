@@ -9,7 +9,7 @@ namespace Obgen
 	public class Obgen
 	{
 		// forms of types
-		public const int Integer = 1, Real = 2, Char = 3, Bool = 4, String = 5, Nil = 6, Void = 7,
+		public const int Integer = 1, Real = 2, Char = 3, Bool = 4, String = 5, Void = 7,
 			Object = 8, Record = 9, Array = 10, Signature = 11, Enum = 12, Set = 13, Delegate = 14;
 		// modes of objects and items (10 is SELF, 15 an array element, stk a value on the stack)
 		public const int head = 0, mdl = 1, typ = 2, cjump = 3, Const = 4, con = 4, proc = 4, var = 5,
@@ -120,7 +120,7 @@ namespace Obgen
 				case Array: // the dimensions of ARRAY OF ARRAY OF T and ARRAY m, n OF T make one array
 					int n = 0;
 					while (t.form == Array) { t = t.next; n++; }
-					return GetTypeName(t) + "[" + new System.String(',', n - 1) + "]";
+					return ArrayName(t, n);
 				case Object: case Delegate:
 					if (t == objType || t == nilType) return "object";
 					return "class " + ClassName(t);
@@ -149,6 +149,12 @@ namespace Obgen
 			return s + ")";
 		}
 
+		// the result, name and parameters of a method, as its .method line has them
+		static string Head(Type result, string name, Obj scope)
+		{
+			return GetTypeName(result) + " '" + name + "'" + ParamTypes(scope, true);
+		}
+
 		public static string paramStr(ref Obj self, Obj scope, bool b)
 		{
 			return ParamTypes(scope, true);
@@ -174,14 +180,13 @@ namespace Obgen
 
 		public static void MetaLocals(Obj proc, Obj scope, StreamWriter w, int mode, bool export)
 		{
-			Obj self = null;
 			string h = ".method " + (export ? "public " : "assembly ");
 			selfReady = proc.name != ".ctor";
 			if (proc.name == ".ctor") h += "specialname rtspecialname instance ";
 			else if (mode < 0) h += "static ";
 			else if (proc.type.isVirtual) h += "virtual " + (proc.type.isFinal ? "final " : "") + "instance ";
 			else h += "instance ";
-			OutLn(w, (h + GetTypeName(proc.type.@base) + " '" + proc.name + "'" + paramStr(ref self, scope, false) + " cil managed {").ToCharArray());
+			OutLn(w, (h + Head(proc.type.@base, proc.name, scope) + " cil managed {").ToCharArray());
 			OutLn(w, ".maxstack 32".ToCharArray());
 			string l = "";
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
@@ -489,9 +494,9 @@ namespace Obgen
 					else if (x.type.form == Signature) // a procedure for a delegate: its object, if static none, is loaded before
 					{
 						if (x.type.isStatic) Emit("ldnull");
-						Emit("ldftn " + (x.type.isStatic ? "" : "instance ") + GetString(x.type.val));
+						Emit(Ftn(x.type));
 					}
-					else if (x.type.form == Set) { Emit("ldc.i4 " + x.val); Emit("newobj instance void " + SetMember(".ctor(int32)").Substring(5)); }
+					else if (x.type.form == Set) { Emit("ldc.i4 " + x.val); Emit("newobj instance " + SetMember("void", ".ctor(int32)")); }
 					else Emit("ldc.i4 " + x.val);
 					break;
 				case cjump: Cond2Bool(ref x); break;
@@ -508,12 +513,18 @@ namespace Obgen
 				case self: Emit("ldarg.0"); break;
 				case pfield: if (x.b == 0) LoadSelf(); Emit("call instance " + GetString(x.obj.Get)); break;
 				case elem:
-					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + " " + ArrayOf(x) + "::Get" + Indexes(x.dimension, ")"));
+					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + " " + ArrayName(x.type, x.dimension) + "::Get" + Indexes(x.dimension, ")"));
 					else if (IsValueClass(x.type)) Emit("ldelem " + GetTypeName(x.type)); else Emit("ldelem." + Suffix(x.type));
 					break;
 				default: return;
 			}
 			x.mode = stk;
+		}
+
+		// the pointer to the procedure of signature t
+		static string Ftn(Type t)
+		{
+			return "ldftn " + (t.isStatic ? "" : "instance ") + GetString(t.val);
 		}
 
 		public static void LoadSelf()
@@ -541,7 +552,7 @@ namespace Obgen
 				case pfield: Emit("call instance " + GetString(x.obj.Set)); break;
 				case meth: Emit("stloc " + x.val); break;
 				case elem:
-					if (x.dimension > 1) Emit("call instance void " + ArrayOf(x) + "::Set" + Indexes(x.dimension, ", " + GetTypeName(x.type) + ")"));
+					if (x.dimension > 1) Emit("call instance void " + ArrayName(x.type, x.dimension) + "::Set" + Indexes(x.dimension, ", " + GetTypeName(x.type) + ")"));
 					else if (IsValueClass(x.type)) Emit("stelem " + GetTypeName(x.type)); else Emit("stelem." + StoreSuffix(x.type));
 					break;
 				default: S.Mark("illegal assignment"); break;
@@ -559,7 +570,7 @@ namespace Obgen
 
 		public static void LoadAndConv(ref Item x, Type t)
 		{
-			if (t.form == Signature && x.mode == Const && x.type.form == Signature) { Emit("ldftn " + GetString(x.type.val)); x.mode = stk; return; }
+			if (t.form == Signature && x.mode == Const && x.type.form == Signature) { Emit(Ftn(x.type)); x.mode = stk; return; }
 			if (x.mode == Const && t.form == Real && x.type.form == Integer) { x.realVal = x.val; x.type = realType; }
 			Load(x);
 			Conv(ref x, t);
@@ -578,10 +589,10 @@ namespace Obgen
 			Load(x); Load(y); x.mode = elem; x.type = x.type.next; x.dimension = 1;
 		}
 
-		// the array type of element x, which has x.dimension indexes
-		static string ArrayOf(Item x)
+		// the array type with n dimensions of elements of type t
+		static string ArrayName(Type t, int n)
 		{
-			return GetTypeName(x.type) + "[" + new System.String(',', x.dimension - 1) + "]";
+			return GetTypeName(t) + "[" + new System.String(',', n - 1) + "]";
 		}
 
 		// the length of a System.String, or of dimension y of an array
@@ -815,7 +826,7 @@ namespace Obgen
 					break;
 				case meth: Emit("ldloca " + x.val); break;
 				case elem:
-					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + "& " + ArrayOf(x) + "::Address" + Indexes(x.dimension, ")"));
+					if (x.dimension > 1) Emit("call instance " + GetTypeName(x.type) + "& " + ArrayName(x.type, x.dimension) + "::Address" + Indexes(x.dimension, ")"));
 					else Emit("ldelema " + GetTypeName(x.type));
 					break;
 				default: S.Mark("variable expected"); break;
@@ -965,11 +976,10 @@ namespace Obgen
 			return s + rest;
 		}
 
-		// a member of OBERON.SET, with its result type
-		static string SetMember(string m)
+		// member m of OBERON.SET, with its result type
+		static string SetMember(string result, string m)
 		{
-			string t = GetTypeName(setType);
-			return (m.StartsWith("In") || m.StartsWith("op_") && m.Contains("ality") ? "bool " : m.StartsWith(".") ? "void " : t + " ") + t.Substring(10) + "::" + m;
+			return result + " " + GetTypeName(setType).Substring("valuetype ".Length) + "::" + m;
 		}
 
 		// + - * / of sets: union, difference, intersection, symmetric difference; constant sets
@@ -985,7 +995,7 @@ namespace Obgen
 			string m = op == 6 ? "op_Addition" : op == 7 ? "op_Subtraction" : op == 1 ? "op_Multiply" : op == 2 ? "op_Division" : null;
 			if (m == null) { S.Mark("type mismatch"); return; }
 			LoadFirst(ref x, ref y); Load(y);
-			Emit("call " + SetMember(m + "(" + GetTypeName(setType) + ", " + GetTypeName(setType) + ")"));
+			Emit("call " + SetMember(GetTypeName(setType), m + "(" + GetTypeName(setType) + ", " + GetTypeName(setType) + ")"));
 			x.mode = stk;
 		}
 
@@ -996,9 +1006,9 @@ namespace Obgen
 			Load(x);
 			if (flush) FlushPutBuffer();
 			Load(y);
-			if (op == 15 && x.type.form == Integer && y.type.form == Set) Emit("call " + SetMember("In(int32, " + t + ")"));
+			if (op == 15 && x.type.form == Integer && y.type.form == Set) Emit("call " + SetMember("bool", "In(int32, " + t + ")"));
 			else if ((op == 9 || op == 10) && x.type.form == Set && y.type.form == Set)
-				Emit("call " + SetMember((op == 9 ? "op_Equality(" : "op_Inequality(") + t + ", " + t + ")"));
+				Emit("call " + SetMember("bool", (op == 9 ? "op_Equality(" : "op_Inequality(") + t + ", " + t + ")"));
 			else S.Mark("type mismatch");
 			x.mode = stk; x.type = boolType;
 		}
@@ -1008,7 +1018,7 @@ namespace Obgen
 		{
 			if (x.mode == Const) { x.val = 1 << x.val; x.type = setType; return; }
 			Load(x);
-			Emit("call " + SetMember("Of(int32)"));
+			Emit("call " + SetMember(GetTypeName(setType), "Of(int32)"));
 			x.mode = stk; x.type = setType;
 		}
 
@@ -1022,7 +1032,7 @@ namespace Obgen
 				x.val = s; x.type = setType; return;
 			}
 			LoadFirst(ref x, ref y); Load(y);
-			Emit("call " + SetMember("Range(int32, int32)"));
+			Emit("call " + SetMember(GetTypeName(setType), "Range(int32, int32)"));
 			x.mode = stk; x.type = setType;
 		}
 
@@ -1071,7 +1081,7 @@ namespace Obgen
 			for (Obj o = source.link.next; o != null && o != Guard; o = o.next)
 			{
 				if (o.mode != proc || o.type.form != Signature) continue;
-				string sig = GetTypeName(o.type.@base) + " '" + o.name + "'" + ParamTypes(o.type.link, true) + " cil managed {";
+				string sig = Head(o.type.@base, o.name, o.type.link) + " cil managed {";
 				if (o.name == ".ctor")
 				{
 					w.WriteLine(".method public specialname rtspecialname instance " + sig);
@@ -1135,7 +1145,7 @@ namespace Obgen
 				{
 					MetaSignature(ref o.type.val, o.type.link, o.type.@base, qualName.ToCharArray(), "".ToCharArray(), o.name.ToCharArray());
 					o.type.isAbstract = true; o.type.isVirtual = true;
-					w.WriteLine(".method public newslot abstract virtual instance " + GetTypeName(o.type.@base) + " '" + o.name + "'" + ParamTypes(o.type.link, true) + " cil managed { }");
+					w.WriteLine(".method public newslot abstract virtual instance " + Head(o.type.@base, o.name, o.type.link) + " cil managed { }");
 				}
 			w.WriteLine("}");
 		}
@@ -1196,7 +1206,7 @@ namespace Obgen
 		// writes the form and IL name of t on the current line
 		public static void PrintType(Type t, int indent)
 		{
-			string[] forms = { "?", "Integer", "Real", "Char", "Bool", "String", "Nil", "Void", "Object", "Record", "Array", "Signature", "Enum", "Set", "Delegate" };
+			string[] forms = { "?", "Integer", "Real", "Char", "Bool", "String", "6", "Void", "Object", "Record", "Array", "Signature", "Enum", "Set", "Delegate" };
 			Console.Write(new System.String('\t', indent));
 			if (t == null) { Console.Write("<no type>"); return; }
 			Console.Write((t.form >= 0 && t.form < forms.Length ? forms[t.form] : t.form.ToString()) + " " + GetTypeName(t));

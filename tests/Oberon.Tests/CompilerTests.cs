@@ -43,11 +43,9 @@ public class CompilerTests
     // with verify, PEVerify must pass the program
     public static string CompileAndRun(string name, string source, string input, bool verify, params string[] libraries)
     {
-        var dir = Path.Combine(Path.GetTempPath(), "oberon-test-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        var dir = Folder(null, null);
         try
         {
-            File.Copy(Path.Combine(Bin, "OBERON.dll"), Path.Combine(dir, "OBERON.dll"));
             foreach (var lib in libraries)
                 Compile(dir, System.Text.RegularExpressions.Regex.Match(lib, @"MODULE\s+(\w+)").Groups[1].Value, lib, " /dll", ".dll");
             var output = Compile(dir, name, source, verify ? " /verify" : "", ".exe");
