@@ -1988,7 +1988,7 @@ namespace Obparse
 				case 5: 
 					 // WRITELN
 					pl = false;
-					while ((S.sym == 6) || (S.sym == 7) || (S.sym == 26) || (S.sym == 29) || (S.sym == 31) || (S.sym == 32) || (S.sym == 33) || (S.sym == 34))
+					while ((S.sym == 6) || (S.sym == 7) || (S.sym == 26) || (S.sym == 28) || (S.sym == 29) || (S.sym == 31) || (S.sym == 32) || (S.sym == 33) || (S.sym == 34) || (S.sym == 69))
 					{
 						pl = true;
 						Expression(ref y);

@@ -112,7 +112,7 @@ BEGIN
   WRITELN();
   i := 1; k := 2; Swap(i, k); WRITELN(i * 10 + k);
   g[1, 2] := 7; WRITELN(g[1, 2] + LEN(g, 1));
-  r := 7 / 2; WRITELN(r); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
+  r := 7 / 2; WRITELN(r); WRITELN(1.5); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
   c := 'A'; WRITELN(ORD(c), CHR(ORD(c) + 1), ABS(-3));
   y := 250; INC(y, 10); WRITELN(y); WRITELN(MIN(INTEGER), MAX(INTEGER));
   s[0] := 'o'; s[1] := 'k'; str := SYSSTR(s); WRITELN(str); WRITELN(LEN(str), CHARR(str)[1]);
@@ -121,7 +121,7 @@ BEGIN
   HALT(0); WRITELN(""not reached"")
 END Job2.
 ";
-        Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
+        Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "1.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
             Lines(CompileAndRun("Job2", src, "41\n", true)));
     }
 
@@ -142,7 +142,7 @@ IMPORT Primes;
 CONST Odd = {1, 3, 5..7};
 VAR s, t: SET; i: INTEGER;
 BEGIN
-  s := {1, 3..5}; t := {}; WRITELN(s); WRITELN(t); i := 2; t := {i, i + 4..i + 5, 0};
+  s := {1, 3..5}; t := {}; WRITELN(s); WRITELN({}); i := 2; t := {i, i + 4..i + 5, 0};
   WRITELN(s + t); WRITELN(s - t); WRITELN(s * Odd); WRITELN(s / Odd);
   IF (3 IN s) & ~(i IN s) THEN WRITELN(""in"") END;
   INCL(s, 9); EXCL(s, 1); IF (s = {3..5, 9}) & (s # t) THEN WRITELN(s) END;
