@@ -620,16 +620,17 @@ namespace Obgen
 			return a;
 		}
 
-		// keeps an unloaded constant x ahead of y, whose value is already on the stack
-		static void LoadFirst(ref Item x, ref Item y)
+		// keeps x, converted to type t, ahead of y, whose value may already be on the stack: an unloaded
+		// constant x, or a loaded x that becomes REAL, goes under it
+		static void LoadFirst(ref Item x, ref Item y, Type t)
 		{
-			if (x.mode == Const && y.mode == stk)
+			if (y.mode == stk && (x.mode == Const || t.form == Real && x.type.form != Real))
 			{
 				needTmp = true;
-				string t = y.type.form == Real ? "'$tmpr'" : (y.type.form == Integer || y.type.form == Char || y.type.form == Bool) ? "'$tmp'" : "'$tmpo'";
-				Emit("stloc " + t); Load(x); Emit("ldloc " + t);
+				string tmp = y.type.form == Real ? "'$tmpr'" : (y.type.form == Integer || y.type.form == Char || y.type.form == Bool) ? "'$tmp'" : "'$tmpo'";
+				Emit("stloc " + tmp); Load(x); Conv(ref x, t); Emit("ldloc " + tmp);
 			}
-			else { Load(x); }
+			else { Load(x); Conv(ref x, t); }
 		}
 
 		public static void Op1(int op, ref Item x)
@@ -716,8 +717,7 @@ namespace Obgen
 				return;
 			}
 			if (!IsNumeric(x.type) || !IsNumeric(y.type)) S.Mark("type mismatch");
-			LoadFirst(ref x, ref y);
-			Conv(ref x, t);
+			LoadFirst(ref x, ref y, t);
 			Load(y);
 			Conv(ref y, t);
 			switch (op)
@@ -994,7 +994,7 @@ namespace Obgen
 			}
 			string m = op == 6 ? "op_Addition" : op == 7 ? "op_Subtraction" : op == 1 ? "op_Multiply" : op == 2 ? "op_Division" : null;
 			if (m == null) { S.Mark("type mismatch"); return; }
-			LoadFirst(ref x, ref y); Load(y);
+			LoadFirst(ref x, ref y, x.type); Load(y);
 			Emit("call " + SetMember(GetTypeName(setType), m + "(" + GetTypeName(setType) + ", " + GetTypeName(setType) + ")"));
 			x.mode = stk;
 		}
@@ -1031,7 +1031,7 @@ namespace Obgen
 				for (int e = x.val; e <= y.val; e++) s |= 1 << e;
 				x.val = s; x.type = setType; return;
 			}
-			LoadFirst(ref x, ref y); Load(y);
+			LoadFirst(ref x, ref y, x.type); Load(y);
 			Emit("call " + SetMember(GetTypeName(setType), "Range(int32, int32)"));
 			x.mode = stk; x.type = setType;
 		}

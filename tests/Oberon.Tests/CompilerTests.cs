@@ -112,7 +112,7 @@ BEGIN
   WRITELN();
   i := 1; k := 2; Swap(i, k); WRITELN(i * 10 + k);
   g[1, 2] := 7; WRITELN(g[1, 2] + LEN(g, 1));
-  r := 7 / 2; WRITELN(r); WRITELN(1.5); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
+  r := 7 / 2; WRITELN(r); WRITELN(i + r * 2.0); WRITELN(1.5); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
   c := 'A'; WRITELN(ORD(c), CHR(ORD(c) + 1), ABS(-3));
   y := 250; INC(y, 10); WRITELN(y); WRITELN(MIN(INTEGER), MAX(INTEGER));
   s[0] := 'o'; s[1] := 'k'; str := SYSSTR(s); WRITELN(str); WRITELN(LEN(str), CHARR(str)[1]);
@@ -121,7 +121,7 @@ BEGIN
   HALT(0); WRITELN(""not reached"")
 END Job2.
 ";
-        Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "1.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
+        Assert.Equal(new[] { "14", "5", "zssmmb", "21", "10", "3.5", "9", "1.5", "-4", "-41", "65B3", "4", "-21474836482147483647", "ok", "2k", "42", "42" },
             Lines(CompileAndRun("Job2", src, "41\n", true)));
     }
 
