@@ -198,9 +198,12 @@ namespace Obgen
 		// ---- the type registry: types by name, and the forward types that are used before they
 		// are declared or imported
 
+		// t stays as it is where name is not registered
 		public static bool GetRegisteredType(string name, ref Type t)
 		{
-			return registry.TryGetValue(name, out t);
+			Type f;
+			if (!registry.TryGetValue(name, out f)) return false;
+			t = f; return true;
 		}
 
 		public static void RegisterType(string name, Type t)

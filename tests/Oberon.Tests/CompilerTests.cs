@@ -303,7 +303,7 @@ END Lib.
     public void OberonModuleImportsALibraryModule()
     {
         var src = @"MODULE Use;
-IMPORT Lib;
+IMPORT Lib, Lib2;
 TYPE
   Sq = OBJECT IMPLEMENTS Lib.Shape;
     PROCEDURE NEW*();
@@ -315,10 +315,11 @@ TYPE
   END Sq;
 VAR a: Lib.Acc; q: Sq;
 BEGIN
-  WRITELN(Lib.count, Lib.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice())
+  WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice())
 END Use.
 ";
-        Assert.Equal(new[] { "Lib body", "549", "105", "32" }, Lines(CompileAndRun("Use", src, "", Lib)));
+        var lib2 = "MODULE Lib2;\nVAR count*: INTEGER;\nPROCEDURE Square*(x: INTEGER): INTEGER;\nBEGIN RETURN x + 1\nEND Square;\nBEGIN count := 3\nEND Lib2.\n";
+        Assert.Equal(new[] { "Lib body", "54938", "105", "32" }, Lines(CompileAndRun("Use", src, "", Lib, lib2)));
     }
 
     [Fact]
