@@ -105,6 +105,7 @@ namespace Obgen
 
 		static string Ref(string asmName, string className)
 		{
+			if (className.Contains("'")) className = "'" + className.Replace("'", "") + "'"; // Mono's ilasm refuses Kw.'value'
 			return asmName == "" ? className : "[" + asmName + "]" + className;
 		}
 
@@ -143,16 +144,22 @@ namespace Obgen
 			{
 				if (p.mode != var && p.mode != varPar) continue;
 				if (!first) s += ", ";
-				s += GetTypeName(p.type) + (p.mode == varPar ? "&" : "") + (withNames ? " '" + p.name + "'" : "");
+				s += GetTypeName(p.type) + (p.mode == varPar ? "&" : "") + (withNames ? " " + Quote(p.name) : "");
 				first = false;
 			}
 			return s + ")";
 		}
 
+		// a name as IL writes it: in quotes, which the scanner has already put around an IL keyword
+		static string Quote(string name)
+		{
+			return name.StartsWith("'") ? name : "'" + name + "'";
+		}
+
 		// the result, name and parameters of a method, as its .method line has them
 		static string Head(Type result, string name, Obj scope)
 		{
-			return GetTypeName(result) + " '" + name + "'" + ParamTypes(scope, true);
+			return GetTypeName(result) + " " + Quote(name) + ParamTypes(scope, true);
 		}
 
 		public static string paramStr(ref Obj self, Obj scope, bool b)
@@ -162,20 +169,20 @@ namespace Obgen
 
 		public static void MetaSignature(ref int val, Obj scope, Type result, char[] className, char[] asmName, char[] name)
 		{
-			val = Str(GetTypeName(result) + " " + Ref(Trim(asmName), Trim(className)) + "::'" + Trim(name) + "'" + ParamTypes(scope, false));
+			val = Str(GetTypeName(result) + " " + Ref(Trim(asmName), Trim(className)) + "::" + Quote(Trim(name)) + ParamTypes(scope, false));
 		}
 
 		public static void SetVal(Obj o, string className, string qualName, string asmName, int nr)
 		{
 			if (System.Math.Abs(o.mode) == meth) o.val = nr;
-			else o.val = Str(GetTypeName(o.type) + " " + Ref(asmName, className) + "::'" + o.name + "'");
+			else o.val = Str(GetTypeName(o.type) + " " + Ref(asmName, className) + "::" + Quote(o.name));
 		}
 
 		public static void MetaFields(Obj scope, StreamWriter w)
 		{
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
 				if (System.Math.Abs(o.mode) == fld)
-					OutLn(w, (".field " + (o.Export ? "public " : "assembly ") + (o.mode < 0 ? "static " : "") + GetTypeName(o.type) + " '" + o.name + "'").ToCharArray());
+					OutLn(w, (".field " + (o.Export ? "public " : "assembly ") + (o.mode < 0 ? "static " : "") + GetTypeName(o.type) + " " + Quote(o.name)).ToCharArray());
 		}
 
 		public static void MetaLocals(Obj proc, Obj scope, StreamWriter w, int mode, bool export)
@@ -191,7 +198,7 @@ namespace Obgen
 			string l = "";
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
 				if (System.Math.Abs(o.mode) == meth)
-					l += (l == "" ? "" : ", ") + "[" + o.val + "] " + GetTypeName(o.type) + " '" + o.name + "'";
+					l += (l == "" ? "" : ", ") + "[" + o.val + "] " + GetTypeName(o.type) + " " + Quote(o.name);
 			if (l != "") OutLn(w, (".locals init (" + l + ")").ToCharArray());
 		}
 
@@ -1196,7 +1203,7 @@ namespace Obgen
 			if (!GetRegisteredType(className, ref c)) return;
 			for (Obj d = c.link.next; d != null && d != Guard; d = d.next)
 				if (d.mode == mthp && d.name == progName)
-					Emit(".override " + ClassName(d.type) + (d.type.del == Guard ? "" : "I") + "::'" + pName + "'");
+					Emit(".override " + ClassName(d.type) + (d.type.del == Guard ? "" : "I") + "::" + Quote(pName));
 		}
 
 		public static void PrintItem(Item x, int indent)

@@ -400,6 +400,29 @@ END Defs.
     }
 
     [Fact]
+    public void NamesThatAreILKeywordsAssemble()
+    {
+        var src = @"MODULE Kw;
+TYPE
+  value = OBJECT
+    VAR box: INTEGER;
+    PROCEDURE add*(to: INTEGER);
+    VAR call: INTEGER;
+    BEGIN call := to; box := box + call
+    END add;
+  END value;
+VAR int: INTEGER; v: value;
+PROCEDURE ret(method: INTEGER): INTEGER;
+BEGIN RETURN method + 1
+END ret;
+BEGIN
+  int := ret(4); NEW(v); v.add(int); WRITELN(v.box)
+END Kw.
+";
+        Assert.Equal(new[] { "5" }, Lines(CompileAndRun("Kw", src)));
+    }
+
+    [Fact]
     public void ProcedureVariablesCallThroughPointers()
     {
         var src = @"MODULE Procs;
