@@ -175,14 +175,18 @@ namespace Obgen
 		public static void SetVal(Obj o, string className, string qualName, string asmName, int nr)
 		{
 			if (System.Math.Abs(o.mode) == meth) o.val = nr;
-			else o.val = Str(GetTypeName(o.type) + " " + Ref(asmName, className) + "::" + Quote(o.name));
+			else if (o.mode != Const) o.val = Str(GetTypeName(o.type) + " " + Ref(asmName, className) + "::" + Quote(o.name));
 		}
 
+		// fields, and the constants that an importer reads back: INTEGER, BYTE, CHAR and REAL
 		public static void MetaFields(Obj scope, StreamWriter w)
 		{
 			for (Obj o = scope.next; o != null && o != Guard; o = o.next)
 				if (System.Math.Abs(o.mode) == fld)
 					OutLn(w, (".field " + (o.Export ? "public " : "assembly ") + (o.mode < 0 ? "static " : "") + GetTypeName(o.type) + " " + Quote(o.name)).ToCharArray());
+				else if (o.mode == Const && (o.type == intType || o.type == byteType || o.type == charType || o.type == realType))
+					OutLn(w, (".field " + (o.Export ? "public " : "assembly ") + "static literal " + GetTypeName(o.type) + " " + Quote(o.name) + " = " +
+						(o.type == byteType ? "uint8" : GetTypeName(o.type)) + "(" + (o.type == realType ? o.realVal.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : o.val.ToString()) + ")").ToCharArray());
 		}
 
 		public static void MetaLocals(Obj proc, Obj scope, StreamWriter w, int mode, bool export)

@@ -267,11 +267,11 @@ BEGIN
   System.Console.WriteLine(""dotnet""); System.Console.WriteLine{(INTEGER)}(42);
   WRITELN(System.Math.Sqrt(16.0), System.Math.Max{(INTEGER, INTEGER): INTEGER}(3, 9));
   NEW(sb); sb := sb.Append(""ab""); sb := sb.Append{(INTEGER): System.Text.StringBuilder}(7);
-  WRITELN(sb.ToString(), sb.get_Length());
+  WRITELN(sb.ToString(), sb.get_Length(), System.Threading.Timeout.Infinite);
   NEW(l); i := l.Add(sb); WRITELN(l.get_Count())
 END Net.
 ";
-        Assert.Equal(new[] { "dotnet", "42", "49", "ab73", "1" }, Lines(CompileAndRun("Net", src)));
+        Assert.Equal(new[] { "dotnet", "42", "49", "ab73-1", "1" }, Lines(CompileAndRun("Net", src)));
     }
 
     const string Lib = @"MODULE Lib;
@@ -315,11 +315,12 @@ TYPE
   END Sq;
 VAR a: Lib.Acc; q: Sq;
 BEGIN
-  WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice())
+  WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice());
+  WRITELN(Lib2.max, ORD(Lib2.Color.Green), Lib2.half * 4.0)
 END Use.
 ";
-        var lib2 = "MODULE Lib2;\nVAR count*: INTEGER;\nPROCEDURE Square*(x: INTEGER): INTEGER;\nBEGIN RETURN x + 1\nEND Square;\nBEGIN count := 3\nEND Lib2.\n";
-        Assert.Equal(new[] { "Lib body", "54938", "105", "32" }, Lines(CompileAndRun("Use", src, "", Lib, lib2)));
+        var lib2 = "MODULE Lib2;\nCONST max* = 5; half* = 0.5; title* = \"t\";\nTYPE Color* = (Red, Green);\nVAR count*: INTEGER;\nPROCEDURE Square*(x: INTEGER): INTEGER;\nBEGIN RETURN x + 1\nEND Square;\nBEGIN count := 3\nEND Lib2.\n";
+        Assert.Equal(new[] { "Lib body", "54938", "105", "32", "512" }, Lines(CompileAndRun("Use", src, "", Lib, lib2)));
     }
 
     [Fact]
