@@ -103,7 +103,7 @@ namespace Obgen
 			return new System.String(s).TrimEnd('\0');
 		}
 
-		static string Ref(string asmName, string className)
+		public static string Ref(string asmName, string className)
 		{
 			if (className.Contains("'")) className = "'" + className.Replace("'", "") + "'"; // Mono's ilasm refuses Kw.'value'
 			return asmName == "" ? className : "[" + asmName + "]" + className;
@@ -150,10 +150,10 @@ namespace Obgen
 			return s + ")";
 		}
 
-		// a name as IL writes it: in quotes, which the scanner has already put around an IL keyword
+		// a name as IL writes it: in quotes, once; the scanner has already quoted an IL keyword ('field'I is 'fieldI')
 		static string Quote(string name)
 		{
-			return name.StartsWith("'") ? name : "'" + name + "'";
+			return "'" + name.Replace("'", "") + "'";
 		}
 
 		// the result, name and parameters of a method, as its .method line has them
@@ -1091,7 +1091,7 @@ namespace Obgen
 		// call those of source, and its abstract methods throw NotImplementedException
 		public static void ConcreteClassFromAbstract(Type source, string name, bool export, StreamWriter w)
 		{
-			w.WriteLine(".class " + (export ? "public " : "") + "'" + name + "' extends " + ClassName(source) + " {");
+			w.WriteLine(".class " + (export ? "public " : "") + Quote(name) + " extends " + ClassName(source) + " {");
 			for (Obj o = source.link.next; o != null && o != Guard; o = o.next)
 			{
 				if (o.mode != proc || o.type.form != Signature) continue;
@@ -1153,7 +1153,7 @@ namespace Obgen
 		public static void InterfaceFromClass(Type t, string name, string qualName, StreamWriter w)
 		{
 			t.isIntf = true; t.isAbstract = true;
-			w.WriteLine(".class interface public abstract '" + name + "' {");
+			w.WriteLine(".class interface public abstract " + Quote(name) + " {");
 			for (Obj o = t.link.next; o != null && o != Guard; o = o.next)
 				if (o.mode == proc && o.type.form == Signature)
 				{

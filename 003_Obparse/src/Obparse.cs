@@ -863,6 +863,12 @@ namespace Obparse
 		return false;
 	}
 
+	// a reflected name as the scanner reads it: an IL keyword in quotes
+	static System.String ILName(System.String name)
+	{
+		return S.IsILkeyword(name) ? Conc("'", name, "'") : name;
+	}
+
 	internal static System.Boolean ReflectClass(System.String ClassName, Obgen.Type dest)
 	{
 		if (Obgen.Obgen.LogLevel > 0)
@@ -922,7 +928,7 @@ namespace Obparse
                     field = fields[i];
                     if ((field.IsPublic) && (field.IsLiteral))
                     {
-                        NewObj(ref tmpObj, field.Name, 4);
+                        NewObj(ref tmpObj, ILName(field.Name), 4);
                         tmpObj.val = System.Convert.ToInt32(field.GetValue(field));
                         tmpObj.type = dest;
                     }
@@ -994,7 +1000,7 @@ namespace Obparse
 					methType.isAbstract = method.IsAbstract;
 					methType.isFinal = method.IsFinal;
 					methType.isVirtual = method.IsVirtual;
-					symbId = method.Name;
+					symbId = ILName(method.Name);
 					methType.isAccessor = (symbId.StartsWith(getPrefix) || symbId.StartsWith(setPrefix));
 					if (method.IsStatic)
 					{
@@ -1026,7 +1032,7 @@ namespace Obparse
 					{
 						if (field.IsLiteral)
 						{
-							NewObj(ref o, field.Name, 4);
+							NewObj(ref o, ILName(field.Name), 4);
 							varType = field.FieldType;
 							if ((varType == Int32) || (varType == Char) || (varType == Byte))
 							{
@@ -1046,11 +1052,11 @@ namespace Obparse
 						}
 						else if (field.IsStatic)
 						{
-							NewObj(ref o, field.Name, - 7);
+							NewObj(ref o, ILName(field.Name), - 7);
 						}
 						else
 						{
-							NewObj(ref o, field.Name, 7);
+							NewObj(ref o, ILName(field.Name), 7);
 						}
 						o.type = GetType(field.FieldType);
                         if (o.mode == 4 && o.type == Obgen.Obgen.intType && o.val>=0 && o.val <= 255)
@@ -4148,7 +4154,7 @@ namespace Obparse
 							{
 								signature = Conc(" extends ", ident.type.fullName);
 								if (ident.type.isDef)
-									conS = Conc(ident.type.fullName, "VI"); // SELF is the definition's typeInst
+									conS = Obgen.Obgen.Ref("", Conc(ident.type.fullName, "VI")); // SELF is the definition's typeInst
 							}
 							else if (n == 1)
 							{
@@ -4605,7 +4611,7 @@ namespace Obparse
 			if (isExport)
 				xObjSig = xObjSig + "public ";
 			xObjSig = xObjSig + "abstract " + defName;
-			xObjSig = xObjSig + " implements " + className + "I";
+			xObjSig = xObjSig + " implements " + Obgen.Obgen.Ref("", className + "I");
 			Obgen.Obgen.OutLn(CW, ((xObjSig + " {") + new System.String(new Char[]{(Char)0})).ToCharArray());
 			Obgen.Obgen.OutLn(CW, ((".field static public bool $OberonDefinition" + new System.String(new Char[]{(Char)0})).ToCharArray()));
 			Obgen.Obgen.ImplementForwardType(className, ref type);

@@ -297,7 +297,7 @@ namespace Obscan
 		internal bool IsILkeyword(string name)
 
 		{
-			return false;
+			return Obscan.ILkeywordsCollection.ContainsValue(name);
 		}
 
 		internal void GetIdent()
@@ -322,7 +322,7 @@ namespace Obscan
 			key = 0;
 			str = new String(word);
 			str = str.Substring(0, i);
-			if (Obscan.ILkeywordsCollection.ContainsValue(str))
+			if (IsILkeyword(str))
 				str = Conc("'", str, "'"); // quote IL keyword
 			while ((key < 68) && (Obscan.keyTab[key].CompareTo(str) != 0))
 			{

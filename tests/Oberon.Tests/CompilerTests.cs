@@ -404,23 +404,31 @@ END Defs.
     public void NamesThatAreILKeywordsAssemble()
     {
         var src = @"MODULE Kw;
+IMPORT KwLib;
+DEFINITION field;
+  PROCEDURE get*(): INTEGER;
+END field;
 TYPE
-  value = OBJECT
+  value = OBJECT IMPLEMENTS field;
     VAR box: INTEGER;
     PROCEDURE add*(to: INTEGER);
     VAR call: INTEGER;
     BEGIN call := to; box := box + call
     END add;
+    PROCEDURE get*(): INTEGER IMPLEMENTS field.get;
+    BEGIN RETURN box
+    END get;
   END value;
 VAR int: INTEGER; v: value;
 PROCEDURE ret(method: INTEGER): INTEGER;
 BEGIN RETURN method + 1
 END ret;
 BEGIN
-  int := ret(4); NEW(v); v.add(int); WRITELN(v.box)
+  int := ret(4); NEW(v); v.add(int); WRITELN(v.box, field(v).get(), KwLib.get(KwLib.size))
 END Kw.
 ";
-        Assert.Equal(new[] { "5" }, Lines(CompileAndRun("Kw", src)));
+        var lib = "MODULE KwLib;\nVAR size*: INTEGER;\nPROCEDURE get*(k: INTEGER): INTEGER;\nBEGIN RETURN k * 2\nEND get;\nBEGIN size := 10\nEND KwLib.\n";
+        Assert.Equal(new[] { "5520" }, Lines(CompileAndRun("Kw", src, "", lib)));
     }
 
     [Fact]
