@@ -105,7 +105,7 @@ namespace Obgen
 
 		public static string Ref(string asmName, string className)
 		{
-			if (className.Contains("'")) className = "'" + className.Replace("'", "") + "'"; // Mono's ilasm refuses Kw.'value'
+			if (className.Contains("'")) className = Quote(className); // Mono's ilasm refuses Kw.'value'
 			return asmName == "" ? className : "[" + asmName + "]" + className;
 		}
 
@@ -793,8 +793,7 @@ namespace Obgen
 		{
 			if (x.mode != cjump) { Load(x); return; }
 			int L = 0;
-			Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
-			FixLink(x.b);
+			CJump(ref x);
 			Emit("ldc.i4 1"); FJump(ref L);
 			FixLink(x.val);
 			Emit("ldc.i4 0");
