@@ -2142,6 +2142,7 @@ namespace Obparse
 					{
 						S.Mark("CHAR or enumeration type expected");
 					}
+					x.type = Obgen.Obgen.intType;
 					break;
 				
 				case 10: // CHR

@@ -203,10 +203,11 @@ BEGIN
   NEW(c, 10); c.Inc(); c.Add(5); WRITELN(c.n);
   p.x := 3; p.y := 4; p.a[2] := 5; WRITELN(p.x * p.y + p.a[2]);
   col := Color.Blue; IF col = Color.Blue THEN WRITELN(ORD(col)) END;
+  p.a[ORD(Color.Green)] := ORD(col) + 1; IF ORD(col) > 1 THEN WRITELN(p.a[1] * 10) END;
   NEW(w, c)
 END Objs.
 ";
-        Assert.Equal(new[] { "17", "17", "2", "118" }, Lines(CompileAndRun("Objs", src, "", true)));
+        Assert.Equal(new[] { "17", "17", "2", "30", "118" }, Lines(CompileAndRun("Objs", src, "", true)));
     }
 
     // a new folder with OBERON.dll and the module Name.Mod
