@@ -233,7 +233,7 @@ namespace Obgen
 			if (registry.TryGetValue(name, out f) || forwards.TryGetValue(name, out f)) { t = f; return true; }
 			if (t == null || t.name != null) t = new Type();
 			t.form = kind == record || isRecord ? Record : Object; t.kind = isRecord ? record : kind;
-			t.link = Guard; t.@base = objType;
+			t.link = NewScope(); t.@base = objType;
 			SetTypeName(t, name, asmName ?? "");
 			t.isFwdImport = t.assemblyName != "";
 			forwards[name] = t;
@@ -247,11 +247,18 @@ namespace Obgen
 			return false;
 		}
 
+		// an empty scope of its own for the members of an imported type
+		static Obj NewScope()
+		{
+			Obj scope = new Obj(); scope.name = ""; scope.next = Guard;
+			return scope;
+		}
+
 		public static void ImplementForwardType(string name, ref Type t)
 		{
 			Type f;
 			if (forwards.TryGetValue(name, out f)) { t = f; forwards.Remove(name); }
-			else if (t == null || t.name != null) { t = new Type(); t.link = Guard; SetTypeName(t, name, ""); } // not a basic type such as voidType
+			else if (t == null || t.name != null) { t = new Type(); t.link = NewScope(); SetTypeName(t, name, ""); } // not a basic type such as voidType
 			t.isFwdImport = false;
 		}
 

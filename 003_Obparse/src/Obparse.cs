@@ -1141,6 +1141,7 @@ namespace Obparse
 				GetSysTypeInfo(sysType, ref className, ref assemblyName, ref typeKind, ref isSealed);
 				Obgen.Obgen.ImplementForwardType(className, ref dest);
 				dest.kind = typeKind;
+				dest.form = typeKind == 2 ? Obgen.Obgen.Record : Obgen.Obgen.Object;
 				dest.isSealed = isSealed;
 				if (dest.val == 0)
 					Obgen.Obgen.SetTypeName(dest, className, assemblyName);

@@ -317,11 +317,12 @@ TYPE
 VAR a: Lib.Acc; q: Sq;
 BEGIN
   WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice());
+  WRITELN(Lib.Shape(q).Area(), Lib.Shape(q).Twice());
   WRITELN(Lib2.max, ORD(Lib2.Color.Green), Lib2.half * 4.0)
 END Use.
 ";
         var lib2 = "MODULE Lib2;\nCONST max* = 5; half* = 0.5; title* = \"t\";\nTYPE Color* = (Red, Green);\nVAR count*: INTEGER;\nPROCEDURE Square*(x: INTEGER): INTEGER;\nBEGIN RETURN x + 1\nEND Square;\nBEGIN count := 3\nEND Lib2.\n";
-        Assert.Equal(new[] { "Lib body", "54938", "105", "32", "512" }, Lines(CompileAndRun("Use", src, "", Lib, lib2)));
+        Assert.Equal(new[] { "Lib body", "54938", "105", "32", "1632", "512" }, Lines(CompileAndRun("Use", src, "", true, Lib, lib2)));
     }
 
     [Fact]
