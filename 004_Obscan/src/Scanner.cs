@@ -165,13 +165,16 @@ namespace Obscan
 			int digit;
 			int len;
 
-			word = new char[32];
+			word = new char[1024];
 			val = 0;
 			len = 0;
 			do
 			{
-				word[len] = ch;
-				len++;
+				if (len < (1024 - 1))
+				{
+					word[len] = ch;
+					len++;
+				}
 				GetCh();
 			} while (!((ch < '0') || (ch > '9')));
 			n = 0;
@@ -203,15 +206,21 @@ namespace Obscan
 				sym = 69;
 				do
 				{
-					word[len] = ch;
-					len++;
+					if (len < (1024 - 1))
+					{
+						word[len] = ch;
+						len++;
+					}
 					GetCh();
 				} while (!((ch < '0') || (ch > '9')));
 				if ((ch == 'E') || (ch == 'D'))
 				{
 					ch = 'e';
-					word[len] = ch;
-					len++;
+					if (len < (1024 - 1))
+					{
+						word[len] = ch;
+						len++;
+					}
 					GetCh();
 					if (ch == '+')
 					{
@@ -219,8 +228,11 @@ namespace Obscan
 					}
 					do
 					{
-						word[len] = ch;
-						len++;
+						if (len < (1024 - 1))
+						{
+							word[len] = ch;
+							len++;
+						}
 						GetCh();
 					} while (!((ch < '0') || (ch > '9')));
 				}
@@ -230,13 +242,16 @@ namespace Obscan
 					sym = 31;
 					nextSym = 64;
 				}
-				realVal = double.Parse(new String(word), Obscan.realFormat);
+				if (!double.TryParse(new String(word), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, Obscan.realFormat, out realVal))
+				{
+					Mark("illegal number");
+				}
 			}
 			else if (ch == 'X')
 			{
 				sym = 32;
 				GetCh();
-				word[0] = Convert.ToChar(val);
+				word[0] = (char)val;
 				word[1] = '\0';
 				str = new String(word);
 				str = str.Substring(0, str.IndexOf('\0'));
@@ -518,9 +533,7 @@ namespace Obscan
 						case '}': sym = 21; break;
 						case '~': sym = 29; break;
 						case '|': sym = 63; break;
-						case '@':
-							Console.WriteLine(index);
-							throw null;
+						case '@': goto default;
 						default: sym = 0; /* undefined */ break;
 					}
 					;
