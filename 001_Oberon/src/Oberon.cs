@@ -2184,8 +2184,8 @@ namespace Oberon
                   }
                   else
                   {
-                     if(x.val < lb.val) lb.val = i;
-                     if(x.val > lb.mode) lb.mode = i;
+                     if(i < lb.val) lb.val = i;
+                     if(i > lb.mode) lb.mode = i;
                   }
                   label = LabelList;
                   // Duplicate labels are found by a linear scan of the labels entered so far.
@@ -3463,7 +3463,10 @@ namespace Oberon
                         return false;
                   }
                   else
-                     Obgen.Obgen.ConcreteClassFromAbstract(classType, concClass.name, false, Oberon.CW);
+                  {
+                     qualName2 = qualName2.Replace('.', '_');
+                     ConcreteClassFromAbstract(classType, qualName2, Conc(nameSpace, ".", qualName2), false, ref concClass);
+                  }
                }
                else
                   concClass = classType;

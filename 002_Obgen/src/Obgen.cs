@@ -1213,7 +1213,7 @@ namespace Obgen
 			if (!GetRegisteredType(className, ref c)) return;
 			for (Obj d = c.link.next; d != null && d != Guard; d = d.next)
 				if (d.mode == mthp && d.name == progName)
-					Emit(".override " + ClassName(d.type) + (d.type.del == Guard ? "" : "I") + "::" + Quote(pName));
+					Emit(".override " + ClassName(d.type.del == Guard ? d.type : d.type.@base) + "::" + Quote(pName));
 		}
 
 		public static void PrintItem(Item x, int indent)

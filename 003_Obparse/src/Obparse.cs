@@ -2316,7 +2316,7 @@ namespace Obparse
 					{
 						x.mode = 4;
 						x.type = Obgen.Obgen.realType;
-						x.realVal = - 1.79769313486232E+307;
+						x.realVal = System.Double.MinValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("SET") == 0)
@@ -2353,7 +2353,7 @@ namespace Obparse
 					{
 						x.mode = 4;
 						x.type = Obgen.Obgen.realType;
-						x.realVal = 1.79769313486232E+307;
+						x.realVal = System.Double.MaxValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("SET") == 0)
@@ -2484,11 +2484,11 @@ namespace Obparse
 					}
 					else
 					{
-						if (x.val < cases.val)
+						if (switch_k < cases.val)
 						{
 							cases.val = switch_k;
 						}
-						if (x.val > cases.mode)
+						if (switch_k > cases.mode)
 						{
 							cases.mode = switch_k;
 						}
@@ -3947,7 +3947,8 @@ namespace Obparse
 					}
 					else
 					{
-						Obgen.Obgen.ConcreteClassFromAbstract(importedType, concClass.name, false, CW);
+						concSysClassName = concSysClassName.Replace('.', '_');
+						ConcreteClassFromAbstract(importedType, concSysClassName, Conc(nameSpace, ".", concSysClassName), false, ref concClass);
 					}
 				}
 				else

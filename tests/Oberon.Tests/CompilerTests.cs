@@ -112,7 +112,7 @@ BEGIN
   WRITELN();
   i := 1; k := 2; Swap(i, k); WRITELN(i * 10 + k);
   g[1, 2] := 7; WRITELN(g[1, 2] + LEN(g, 1));
-  r := 7 / 2; WRITELN(r); WRITELN(i + r * 2.0); WRITELN(1.5); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
+  r := 7 / 2; WRITELN(r); WRITELN(i + r * 2.0); WRITELN(1.50000000000000000000000000000000001); WRITELN(ENTIER(-r)); k := -7; WRITELN(k DIV 2, k MOD 2);
   c := 'A'; WRITELN(ORD(c), CHR(ORD(c) + 1), ABS(-3));
   y := 250; INC(y, 10); WRITELN(y); WRITELN(MIN(INTEGER), MAX(INTEGER));
   s[0] := 'o'; s[1] := 'k'; str := SYSSTR(s); WRITELN(str); WRITELN(LEN(str), CHARR(str)[1]);
@@ -249,11 +249,12 @@ END Objs.
     public void FaultyModuleReportsWhereAndMakesNothing()
     {
         var dir = Folder("Bad", "MODULE Bad;\nVAR i: INTEGER; b: BOOLEAN;\nPROCEDURE G(): INTEGER;\nBEGIN i := 0\nEND G;\n" +
-            "BEGIN\n  i := 1\n  b := TRUE;\n  i := b + 1;\n  WRITELN(i)\nEND Bad.\n");
+            "BEGIN\n  i := 1\n  b := TRUE;\n  i := b + 1;\n  WRITELN(i @ 2)\nEND Bad.\n");
         var lines = Lines(Oberon(dir, "Bad"));
         Assert.Contains("Line:5 Column:5 (Pos:81) - missing return", lines);
         Assert.Contains("Line:8 Column:5 (Pos:103) - ; ?", lines);
         Assert.Contains("Line:10 Column:1 (Pos:126) - type mismatch", lines);
+        Assert.Contains("Line:10 Column:15 (Pos:140) - ) expected.", lines);
         Assert.False(File.Exists(Path.Combine(dir, "Bad.IL")) || File.Exists(Path.Combine(dir, "Bad.exe")));
         Directory.Delete(dir, true);
     }
@@ -304,25 +305,31 @@ END Lib.
     public void OberonModuleImportsALibraryModule()
     {
         var src = @"MODULE Use;
-IMPORT Lib, Lib2;
+IMPORT Lib, Lib2, System;
 TYPE
-  Sq = OBJECT IMPLEMENTS Lib.Shape;
+  Sq = OBJECT IMPLEMENTS Lib.Shape, System.Text.EncodingProvider;
     PROCEDURE NEW*();
     BEGIN
     END NEW;
     PROCEDURE Area*(): INTEGER IMPLEMENTS Lib.Shape.Area;
     BEGIN RETURN 16
     END Area;
+    PROCEDURE ByCode*(cp: INTEGER): System.Text.Encoding IMPLEMENTS System.Text.EncodingProvider.GetEncoding;
+    BEGIN RETURN System.Text.Encoding.get_UTF8()
+    END ByCode;
+    PROCEDURE ByName*(s: System.String): System.Text.Encoding IMPLEMENTS System.Text.EncodingProvider.GetEncoding;
+    BEGIN RETURN NIL
+    END ByName;
   END Sq;
 VAR a: Lib.Acc; q: Sq;
 BEGIN
-  WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice());
+  WRITELN(Lib.count, Lib.Square(7), Lib2.count, Lib2.Square(7)); NEW(a); a.Add(5); WRITELN(a.total); NEW(q); WRITELN(q.Twice(), q.ByCode(1).get_WebName());
   WRITELN(Lib.Shape(q).Area(), Lib.Shape(q).Twice());
   WRITELN(Lib2.max, ORD(Lib2.Color.Green), Lib2.half * 4.0)
 END Use.
 ";
         var lib2 = "MODULE Lib2;\nCONST max* = 5; half* = 0.5; title* = \"t\";\nTYPE Color* = (Red, Green);\nVAR count*: INTEGER;\nPROCEDURE Square*(x: INTEGER): INTEGER;\nBEGIN RETURN x + 1\nEND Square;\nBEGIN count := 3\nEND Lib2.\n";
-        Assert.Equal(new[] { "Lib body", "54938", "105", "32", "1632", "512" }, Lines(CompileAndRun("Use", src, "", true, Lib, lib2)));
+        Assert.Equal(new[] { "Lib body", "54938", "105", "32utf-8", "1632", "512" }, Lines(CompileAndRun("Use", src, "", true, Lib, lib2)));
     }
 
     [Fact]
