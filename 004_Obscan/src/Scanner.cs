@@ -402,7 +402,6 @@ namespace Obscan
 
 		{
 			char ch1;
-			int index = -1;
 
 			char[] chA;
 
