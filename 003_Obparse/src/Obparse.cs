@@ -144,7 +144,7 @@ namespace Obparse
 			{
 				System.Console.Write("<Name is NIL>");
 			}
-			else if (tmp.mode == 0)
+			else if (tmp.mode == Obgen.Obgen.head)
 			{
 				System.Console.Write("<Head>");
 			}
@@ -345,7 +345,7 @@ namespace Obparse
 	{
 		Obgen.Obj scope;
 		scope = new Obgen.Obj();
-		scope.mode = 0;
+		scope.mode = Obgen.Obgen.head;
 		scope.name = "";
 		scope.dsc = TopScope;
 		scope.next = Guard;
@@ -463,7 +463,7 @@ namespace Obparse
 			Obj = new Obgen.Obj();
 			Obj.name = Name;
 			Obj.next = Guard;
-			Obj.mode = 1;
+			Obj.mode = Obgen.Obgen.mdl;
 			Obj.type = Obgen.Obgen.voidType; // to avoid NIL pointers
 			next.next = Obj;
 			R = Obj;
@@ -498,8 +498,8 @@ namespace Obparse
 				switch (kind)
 				{
 					
-					case 2: 
-					case 4:  
+					case tpChk: 
+					case EDecl:  
 						while ((o2.mode == 5) || (o2.mode == 6))
 						{
 							if ((o1.mode != o2.mode) || (!CheckTypes(o1.type, o2.type, 2)))
@@ -509,8 +509,8 @@ namespace Obparse
 						}
 						break;
 					
-					case 0: 
-					case 1:
+					case PCall: 
+					case CCall:
 						while ((o2.mode == 5) || (o2.mode == 6))
 						{
 							if (!CheckAssign(o1.type, o2.type))
@@ -520,7 +520,7 @@ namespace Obparse
 						}
 						break;
 					
-					case 3: 
+					case CDecl: 
 						while ((o2.mode == 5) || (o2.mode == 6))
 						{
 							if ((!CheckAssign(o1.type, o2.type)) && (!CheckAssign(o2.type, o1.type)))
@@ -536,14 +536,14 @@ namespace Obparse
 						break;
 					
 				}
-				if (kind >= 1)
+				if (kind >= CCall)
 				{
 					if ((o1.mode == 5) || (o1.mode == 6))
 						return false;
 				}
 				if (tp2.@base == null)
 					tp2.@base = tp1.@base;
-				combined = (kind == 3) || (CheckTypes(tp1.@base, tp2.@base, 2));
+				combined = (kind == CDecl) || (CheckTypes(tp1.@base, tp2.@base, 2));
 				return combined;
 			}
 			else if (tp1.form == Obgen.Obgen.Array)
@@ -552,14 +552,14 @@ namespace Obparse
 				switch (kind)
 				{
 					
-					case 0: 
-					case 1: 
-					case 3: 
+					case PCall: 
+					case CCall: 
+					case CDecl: 
 						combined = combined && (CheckAssign(tp1.next, tp2.next));
 						break;
 					
-					case 2: 
-					case 4:  
+					case tpChk: 
+					case EDecl:  
 						combined = combined && (CheckTypes(tp1.next, tp2.next, 2));
 						break;
 					
@@ -642,7 +642,7 @@ namespace Obparse
 	internal static void  NewProc(ref Obgen.Obj obj, ref System.Boolean exp, System.String name, Obgen.Type type, Obgen.Obj oScope)
 	{
 		Obgen.Obj next, any = null;
-		if (FindProc(ref obj, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, 4) && !obj.next.alias)
+		if (FindProc(ref obj, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, EDecl) && !obj.next.alias)
 		{
 			obj = obj.next;
 			if (obj.type.isFinal)
@@ -663,15 +663,15 @@ namespace Obparse
 		else
 		{
 			next = new Obgen.Obj();
-			if (FindProc(ref any, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, 3))
+			if (FindProc(ref any, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, CDecl))
 			{
-				CheckCompliance(1, name, type);
+				CheckCompliance(retChk, name, type);
 				do 
 				{
 					any = any.next;
 					any.sigReq = true;
 				}
-				while (FindProc(ref any, null, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, 3));
+				while (FindProc(ref any, null, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, CDecl));
 				next.sigReq = true;
 			}
 			else
@@ -680,7 +680,7 @@ namespace Obparse
 				any.next.sigReq = false;
 			}
 			next.name = name;
-			next.mode = 4;
+			next.mode = Obgen.Obgen.proc;
 			next.type = type;
 			next.dsc = oScope;
 			exp = false;
@@ -797,9 +797,9 @@ namespace Obparse
 				System.Boolean found;
 				System.Int32 kind;
 				if (sysType.IsValueType)
-					kind = 2;
+					kind = Obgen.Obgen.record;
 				else
-					kind = 1;
+					kind = Obgen.Obgen.reference;
 				asm = System.Reflection.Assembly.GetAssembly(sysType);
 				assemblyName = asm.GetName().Name;
 				if (Obgen.Obgen.LogLevel > 2)
@@ -838,9 +838,9 @@ namespace Obparse
 		while (parNr <= PA.Length - 1)
 		{
 			if (PA[parNr].ParameterType.IsByRef)
-				converted = 6;
+				converted = Obgen.Obgen.varPar;
 			else
-				converted = 5;
+				converted = Obgen.Obgen.var;
 			NewObj(ref obj, Conc("arg", System.Convert.ToString(parNr)), converted);
 			obj.val = parNr + selfplus;
 			obj.type = GetType(PA[parNr].ParameterType);
@@ -928,7 +928,7 @@ namespace Obparse
                     field = fields[i];
                     if ((field.IsPublic) && (field.IsLiteral))
                     {
-                        NewObj(ref tmpObj, ILName(field.Name), 4);
+                        NewObj(ref tmpObj, ILName(field.Name), Obgen.Obgen.con);
                         tmpObj.val = System.Convert.ToInt32(field.GetValue(field));
                         tmpObj.type = dest;
                     }
@@ -944,11 +944,11 @@ namespace Obparse
 		{
 			if (sysType.IsValueType)
             {
-				dest.kind = 2;
+				dest.kind = Obgen.Obgen.record;
             }
 			else
             {
-				dest.kind = 1;
+				dest.kind = Obgen.Obgen.reference;
             }
 			if (sysType.IsSubclassOf(Delegate))
             {
@@ -969,7 +969,7 @@ namespace Obparse
 					methType.form = Obgen.Obgen.Signature;
 					OpenScope();
 					methType.link = TopScope;
-					TopScope.mode = 4;
+					TopScope.mode = Obgen.Obgen.proc;
 					ImportParList(ctor.GetParameters(), 1); // after SELF, as in the constructors declared here
 					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + new System.String(new Char[]{(Char)0})).ToCharArray(), (assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (ctor.Name + new System.String(new Char[]{(Char)0})).ToCharArray());
 					CloseScope();
@@ -1012,7 +1012,7 @@ namespace Obparse
 					}
 					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + new System.String(new Char[]{(Char)0})).ToCharArray(), (assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (symbId + new System.String(new Char[]{(Char)0})).ToCharArray());
 					CloseScope();
-					if (!FindProc(ref procObj, TopScope, (symbId + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, 4))
+					if (!FindProc(ref procObj, TopScope, (symbId + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, EDecl))
 					{
 						NewProc(ref constructor, ref eList, symbId, methType, dest.link);
 					}
@@ -1032,7 +1032,7 @@ namespace Obparse
 					{
 						if (field.IsLiteral)
 						{
-							NewObj(ref o, ILName(field.Name), 4);
+							NewObj(ref o, ILName(field.Name), Obgen.Obgen.con);
 							varType = field.FieldType;
 							if ((varType == Int32) || (varType == Char) || (varType == Byte))
 							{
@@ -1052,14 +1052,14 @@ namespace Obparse
 						}
 						else if (field.IsStatic)
 						{
-							NewObj(ref o, ILName(field.Name), - 7);
+							NewObj(ref o, ILName(field.Name), - Obgen.Obgen.fld);
 						}
 						else
 						{
-							NewObj(ref o, ILName(field.Name), 7);
+							NewObj(ref o, ILName(field.Name), Obgen.Obgen.fld);
 						}
 						o.type = GetType(field.FieldType);
-                        if (o.mode == 4 && o.type == Obgen.Obgen.intType && o.val>=0 && o.val <= 255)
+                        if (o.mode == Obgen.Obgen.con && o.type == Obgen.Obgen.intType && o.val>=0 && o.val <= 255)
                         {
                             o.type = Obgen.Obgen.byteType;
                         }
@@ -1080,7 +1080,7 @@ namespace Obparse
 				if ((tmpObj.mode == 4) && (tmpObj.type.form == Obgen.Obgen.Signature) && (tmpObj.name.StartsWith(getPrefix)))
 				{
 					symbId = tmpObj.name.Substring(getPrefix.Length);
-					NewObj(ref o, symbId, 11);
+					NewObj(ref o, symbId, Obgen.Obgen.pfield);
 					o.type = tmpObj.type.@base;
 				}
 				tmpObj = tmpObj.next;
@@ -1109,11 +1109,11 @@ namespace Obparse
 		assemblyName = System.Reflection.Assembly.GetAssembly(sysType).GetName().Name;
 		if (sysType.IsValueType)
         {
-			typeKind = 2;
+			typeKind = Obgen.Obgen.record;
         }
 		else
         {
-			typeKind = 1;
+			typeKind = Obgen.Obgen.reference;
         }
 		isSealed = sysType.IsSealed;
 	}
@@ -1198,11 +1198,11 @@ namespace Obparse
 		S.Next();
 		if (obj == Guard)
 		{ // ident missing
-			if (S.sym == 16)
+			if (S.sym == Scanner.period)
 			{ // add new namespace
 				obj = new Obgen.Obj();
 				obj.name = name;
-				obj.mode = 1;
+				obj.mode = Obgen.Obgen.mdl;
 				obj.type = Obgen.Obgen.voidType; // to avoid NIL pointers
 				obj.type = new Obgen.Type();
 				obj.type.link = NewScope(TopScope);
@@ -1224,10 +1224,10 @@ namespace Obparse
 		{
 			scope = obj.type.link;
 			ident = ".";
-			while ((S.sym == 16) && ((obj.mode == 1) || (obj.mode == 2) || (obj.mode == 9)))
+			while ((S.sym == Scanner.period) && ((obj.mode == 1) || (obj.mode == 2) || (obj.mode == 9)))
 			{
 				S.Next();
-				if (S.sym != 34)
+				if (S.sym != Scanner.ident)
 				{
 					S.MarkAlways("ident. expected");
 					n = "_noIdent_";
@@ -1247,7 +1247,7 @@ namespace Obparse
 						scope = obj.type.link;
 					}
 				}
-				else if (S.sym == 16)
+				else if (S.sym == Scanner.period)
 				{ // ident. has following ident.
 					if (GetOrCreateObj(n, scope, ref obj))
 					{
@@ -1258,11 +1258,11 @@ namespace Obparse
 					}
 					else if (ImportClass(name, ref obj.type))
 					{ // belongs to assembly
-						obj.mode = 2;
+						obj.mode = Obgen.Obgen.typ;
 					}
 					else
 					{
-						obj.mode = 1;
+						obj.mode = Obgen.Obgen.mdl;
 						obj.type = new Obgen.Type();
 						obj.type.link = NewScope(scope);
 					}
@@ -1273,7 +1273,7 @@ namespace Obparse
 					ffident = name;
 					if (Obgen.Obgen.GetRegisteredType(ffident, ref existingType))
 					{
-						AppendObj(ref obj, n, 2, scope);
+						AppendObj(ref obj, n, Obgen.Obgen.typ, scope);
 						obj.type = existingType;
 					}
 					else
@@ -1282,7 +1282,7 @@ namespace Obparse
 						if (sysType != null && sysType.IsPublic)
 						{
 							GetSysTypeInfo(sysType, ref ffident, ref asmName, ref typeKind, ref isSealed);
-							AppendObj(ref obj, n, 2, scope);
+							AppendObj(ref obj, n, Obgen.Obgen.typ, scope);
 							System.Boolean ok = Obgen.Obgen.GetForwardType(ffident, asmName, typeKind, (sysType.GetField("IsOberonForDotNetRecordType") != null), ref obj.type);
 							obj.type.isDef = IsOberonDef(sysType);
 							if (IsEnumType(sysType))
@@ -1308,7 +1308,7 @@ namespace Obparse
 					scope = obj.type.link;
 				}
 				
-				if (obj.mode == 2)
+				if (obj.mode == Obgen.Obgen.typ)
 				{
 					ident = "/";
 				}
@@ -1323,7 +1323,7 @@ namespace Obparse
 		Obgen.Item y = null;
 		while ((S.sym == 27) || (S.sym == 16) || (S.sym == 26) || (S.sym == 28))
 		{
-			if (S.sym == 27)
+			if (S.sym == Scanner.lbrak)
 			{
 				Obgen.Obgen.Load(x);
 				x.dimension = 0;
@@ -1338,7 +1338,7 @@ namespace Obparse
 						{
 							S.Mark("not an integer");
 						}
-						else if (y.mode == 4)
+						else if (y.mode == Obgen.Obgen.Const)
 						{
 							if ((y.val < 0) || ((x.type.val != - 1) && (y.val >= x.type.val)))
 							{
@@ -1354,17 +1354,17 @@ namespace Obparse
 					{
 						S.Mark("not an array");
 					}
-					if (S.sym == 17)
+					if (S.sym == Scanner.comma)
 					{
-						sym = 27;
+						sym = Scanner.lbrak;
 					}
 					else
 					{
-						Eat(20);
+						Eat(Scanner.rbrak);
 						sym = S.sym;
 					}
 				}
-				while (sym == 27);
+				while (sym == Scanner.lbrak);
 				if (x.type.form == Obgen.Obgen.Array)
 				{
 					S.Mark("smaller than array rank");
@@ -1379,7 +1379,7 @@ namespace Obparse
 			else if ((x.obj.mode == 2) || (x.obj.type.isDef))
 			{
 				// in .NET you can cast to any known type
-				Eat(26);
+				Eat(Scanner.lparen);
 				Factor(ref y);
 				if (Obgen.Obgen.LogLevel > 1)
 				{
@@ -1396,14 +1396,14 @@ namespace Obparse
 					System.Console.Write("x.val -> ");
 					System.Console.WriteLine(Obgen.Obgen.GetString(x.val));
 				}
-				Eat(19);
+				Eat(Scanner.rparen);
 			}
 			else if ((x.type.form == Obgen.Obgen.Object) || (x.type.form == Obgen.Obgen.Record))
 			{
-				if (S.sym != 16)
-					S.MarkSym(16);
+				if (S.sym != Scanner.period)
+					S.MarkSym(Scanner.period);
 				S.Next();
-				if (S.sym == 34)
+				if (S.sym == Scanner.ident)
 				{
 					if ((x.type == Obgen.Obgen.objType) && (x.type.link == Guard))
 					{
@@ -1489,14 +1489,14 @@ namespace Obparse
 	
 	internal static void  Factor(ref Obgen.Item x)
 	{
-		if (S.sym < 26)
+		if (S.sym < Scanner.lparen)
 		{
 			S.Mark("ident? [Factor]");
 			do 
 			{
 				S.Next();
 			}
-			while (S.sym < 26);
+			while (S.sym < Scanner.lparen);
 		}
 		Obgen.Obj obj = null, prevObj = null;
 		System.Int32 sgn, str = 0;
@@ -1504,7 +1504,7 @@ namespace Obparse
 		System.Char[] uch;
 		System.String fullName = "";
 		
-		if (S.sym == 34)
+		if (S.sym == Scanner.ident)
 		{
 			QualIdent(ref obj, ref prevObj, ref fullName);
 			Obgen.Obgen.MakeItem(ref x, obj);
@@ -1525,7 +1525,7 @@ namespace Obparse
 			viaObjInstanceRef = (sgn >= 5) && (sgn <= 8) && (prevObj.type.form != Obgen.Obgen.Signature);
 			viaTypeRef = (prevObj.mode == 2) && (!prevObj.type.isDef);
 			Selector(ref x, viaObjInstanceRef, viaTypeRef);
-			if (S.sym == 55)
+			if (S.sym == Scanner.@is)
 			{
 				S.Next();
 				QualIdent(ref obj, ref prevObj, ref fullName);
@@ -1537,22 +1537,22 @@ namespace Obparse
 				Obgen.Obgen.MakeItem(ref y, obj);
 				if ((x.type.form != Obgen.Obgen.Object) || (!((y.obj.mode == 2) || (y.obj.mode == 9))))
 					S.Mark("type object required");
-				Obgen.Obgen.Relation(55, ref x, ref y);
+				Obgen.Obgen.Relation(Scanner.@is, ref x, ref y);
 			}
 		}
-		else if (S.sym == 33)
+		else if (S.sym == Scanner.@string)
 		{
 			Obgen.Obgen.EnterString(ref str, S.str);
 			Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.strType, str);
 			S.Next();
 		}
-		else if (S.sym == 32)
+		else if (S.sym == Scanner.@char)
 		{
 			uch = (S.str + new System.String(new Char[]{(Char)0})).ToCharArray();
 			Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.charType, System.Convert.ToInt32(uch[0]));
 			S.Next();
 		}
-		else if (S.sym == 31)
+		else if (S.sym == Scanner.num)
 		{
 			if ((S.val >= 0) && (S.val <= 255))
 				Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.byteType, S.val);
@@ -1560,7 +1560,7 @@ namespace Obparse
 				Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.intType, S.val);
 			S.Next();
 		}
-		else if (S.sym == 69)
+		else if (S.sym == Scanner.real)
 		{
 			Obgen.Obgen.MakeConstItem2(ref x, Obgen.Obgen.realType, S.realVal);
 			if (Obgen.Obgen.LogLevel > 0)
@@ -1570,17 +1570,17 @@ namespace Obparse
 			}
 			S.Next();
 		}
-		else if (S.sym == 26)
+		else if (S.sym == Scanner.lparen)
 		{
 			S.Next();
 			Expression(ref x);
-			Eat(19);
+			Eat(Scanner.rparen);
 		}
-		else if (S.sym == 29)
+		else if (S.sym == Scanner.not)
 		{
 			S.Next();
 			Factor(ref x);
-			Obgen.Obgen.Op1(29, ref x);
+			Obgen.Obgen.Op1(Scanner.not, ref x);
 		}
 		else if (S.sym == 28)
 		{
@@ -1603,9 +1603,9 @@ namespace Obparse
 		{
 			System.Int32 op = S.sym;
 			S.Next();
-			if (System.Math.Abs(x.mode) > 4)
+			if (System.Math.Abs(x.mode) > Obgen.Obgen.Const)
 				Obgen.Obgen.Load(x);
-			if (op == 5)
+			if (op == Scanner.and)
 				Obgen.Obgen.Op1(op, ref x);
 			Factor(ref y);
 			Obgen.Obgen.Op2(op, ref x, ref y);
@@ -1614,13 +1614,13 @@ namespace Obparse
 	
 	internal static void  SimpleExpression(ref Obgen.Item x)
 	{
-		if (S.sym == 7)
+		if (S.sym == Scanner.minus)
 		{
 			Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.intType, 0);
 		}
 		else
 		{
-			if (S.sym == 6)
+			if (S.sym == Scanner.plus)
 				S.Next();
 			Term(ref x);
 		}
@@ -1629,16 +1629,16 @@ namespace Obparse
 		{
 			System.Int32 op = S.sym;
 			S.Next();
-			if (System.Math.Abs(x.mode) > 4)
+			if (System.Math.Abs(x.mode) > Obgen.Obgen.Const)
 				Obgen.Obgen.Load(x);
 			if ((S.val == System.Int32.MinValue) && (S.sym == 31) && (op == 7))
 			{
 				Factor(ref y);
 				if ((S.sym >= 1) && (S.sym <= 5))
 					S.Mark("overflow");
-				op = 6;
+				op = Scanner.plus;
 			}
-			else if (op == 8)
+			else if (op == Scanner.or)
 			{
 				Obgen.Obgen.Op1(op, ref x);
 				Term(ref y);
@@ -1670,11 +1670,11 @@ namespace Obparse
 	internal static void  ConstExpression(ref Obgen.Item x)
 	{
 		Expression(ref x);
-		if (x.mode != 4)
+		if (x.mode != Obgen.Obgen.Const)
 		{
 			Obgen.Obgen.PrintItem(x, 0);
 			S.Mark("not constant");
-			x.mode = 4;
+			x.mode = Obgen.Obgen.Const;
 			x.type = Obgen.Obgen.intType;
 			x.val = 1;
 		}
@@ -1687,7 +1687,7 @@ namespace Obparse
 		apar.next = new Obgen.Obj();
 		apar = apar.next;
 		apar.type = y.type;
-		apar.mode = 5;
+		apar.mode = Obgen.Obgen.var;
 		apar.next = Guard;
 		fpar = fpar.next;
 		tp.@base = null;
@@ -1736,10 +1736,10 @@ namespace Obparse
 		while ((fpar.next != Guard) && (fpar.next.mode != 5) && (fpar.next.mode != 6))
 			fpar = fpar.next;
 		
-		if (S.sym != 19)
+		if (S.sym != Scanner.rparen)
 		{
 			Param(ref tp, ref x, ref scope, ref obj, ref apar, ref fpar);
-			while (S.sym == 17)
+			while (S.sym == Scanner.comma)
 			{
 				S.Next();
 				Param(ref tp, ref x, ref scope, ref obj, ref apar, ref fpar);
@@ -1747,7 +1747,7 @@ namespace Obparse
 		}
 		
 		fpar = fpar.next;
-		if (S.sym != 19)
+		if (S.sym != Scanner.rparen)
 		{
 			S.Mark(") or , ?");
 		}
@@ -1755,7 +1755,7 @@ namespace Obparse
 		{
 			if (!x.sigReq)
 			{
-				if (FindProc(ref obj, null, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, 1))
+				if (FindProc(ref obj, null, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, CCall))
 				{
 					S.Mark("provide signature or cast generic type(s)");
 				}
@@ -1792,36 +1792,36 @@ namespace Obparse
 			obj.mode = x.type.link.mode;
 			oName = x.obj.name;
 		}
-		Eat(26);
-		while (S.sym != 19)
+		Eat(Scanner.lparen);
+		while (S.sym != Scanner.rparen)
 		{
 			obj.next = new Obgen.Obj();
 			obj = obj.next;
-			if (S.sym == 51)
+			if (S.sym == Scanner.var)
 			{
 				S.Next();
-				obj.mode = 6;
+				obj.mode = Obgen.Obgen.varPar;
 			}
 			else
 			{
-				obj.mode = 5;
+				obj.mode = Obgen.Obgen.var;
 			}
-			Type(ref obj.type, "", "", "", - 8, false, false);
-			if (S.sym == 17)
+			Type(ref obj.type, "", "", "", - Obgen.Obgen.meth, false, false);
+			if (S.sym == Scanner.comma)
 			{
 				S.Next();
 			}
-			else if (S.sym != 19)
+			else if (S.sym != Scanner.rparen)
 			{
 				S.Mark(", or ) expected");
 			}
 		}
-		Eat(19);
+		Eat(Scanner.rparen);
 		obj.next = Guard;
-		if (S.sym == 18)
+		if (S.sym == Scanner.colon)
 		{
 			S.Next();
-			Type(ref tp.@base, "", "", "", - 8, false, false);
+			Type(ref tp.@base, "", "", "", - Obgen.Obgen.meth, false, false);
 		}
 		else
 			tp.@base = Obgen.Obgen.voidType;
@@ -1829,7 +1829,7 @@ namespace Obparse
 		{
 			x.type = tp;
 		}
-		else if (FindProc(ref obj, scope, (oName + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, 2))
+		else if (FindProc(ref obj, scope, (oName + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, ECall))
 		{
 			Obgen.Obgen.MakeItem(ref x, obj.next);
 		}
@@ -1837,7 +1837,7 @@ namespace Obparse
 		{
 			S.Mark("no procedure matches signature");
 		}
-		Eat(21);
+		Eat(Scanner.rbrace);
 		x.sigReq = true;
 	}
 	
@@ -1854,10 +1854,10 @@ namespace Obparse
 		
 		if (x.type == Obgen.Obgen.sprocType)
 		{
-			if (x.val == 1)
+			if (x.val == Obgen.Obgen.NEW)
 			{
 				y = new Obgen.Item();
-				if (S.sym == 28)
+				if (S.sym == Scanner.lbrace)
 				{
 					S.Next();
 					Signature(ref y, x.type.link, true);
@@ -1869,12 +1869,12 @@ namespace Obparse
 				}
 			}
 			
-			Eat(26);
+			Eat(Scanner.lparen);
 			
 			switch (x.val)
 			{
 				
-				case 1: // NEW
+				case Obgen.Obgen.NEW: // NEW
 					Factor(ref x); 
 					if (x.type.isFwdImport)
 						ImportForwardType(x.type);
@@ -1883,12 +1883,12 @@ namespace Obparse
 						Obgen.Obgen.PrepStore(ref x);
 						if (x.type != Obgen.Obgen.objType)
 						{
-							if (S.sym == 17)
+							if (S.sym == Scanner.comma)
 								S.Next();
 							top = x.type.link;
 							if (hasPar)
 							{
-								if (!FindProc(ref obj, top, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), y.type, 2))
+								if (!FindProc(ref obj, top, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), y.type, ECall))
 									S.Mark("no constructor with this signature");
 								y.obj = obj.next;
 								y.val = obj.next.val;
@@ -1905,7 +1905,7 @@ namespace Obparse
 						}
 						else
 						{
-							Eat(19);
+							Eat(Scanner.rparen);
 							y = Obgen.Obgen.CloneItem(x);
 							y.type = y.type.@base;
 						}
@@ -1926,7 +1926,7 @@ namespace Obparse
 						len = 0;
 						do 
 						{
-							Eat(17);
+							Eat(Scanner.comma);
 							Expression(ref y);
 							Obgen.Obgen.Load(y);
 							if (y.type.form != Obgen.Obgen.Integer)
@@ -1936,7 +1936,7 @@ namespace Obparse
 							len++;
 						}
 						while (! ((len == n) || (S.sym != 17)));
-						Eat(19);
+						Eat(Scanner.rparen);
 						Obgen.Obgen.AllocArr(len, x, rt);
 						x.type = Obgen.Obgen.voidType;
 					}
@@ -1951,9 +1951,9 @@ namespace Obparse
 						y.obj = obj.next;
 						y.val = obj.next.val;
 						Obgen.Obgen.MakeItem(ref y, obj);
-						Eat(17);
+						Eat(Scanner.comma);
 						Expression(ref z);
-						z.mode = 4;
+						z.mode = Obgen.Obgen.Const;
 						if ((z.obj.dsc == ObjScope) && !z.type.isStatic) // a static procedure has no object
 						{
 							Obgen.Obgen.LoadSelf();
@@ -1962,57 +1962,57 @@ namespace Obparse
 						Obgen.Obgen.New(ref y);
 						Obgen.Obgen.Store(ref x, ref y);
 						x.type = Obgen.Obgen.voidType;
-						Eat(19);
+						Eat(Scanner.rparen);
 					}
 					else
 						S.Mark("not an object or dynamic array");
 					break;
 				
-				case 2: // HALT
+				case Obgen.Obgen.HALT: // HALT
 					Expression(ref x);
 					Obgen.Obgen.Halt(ref x);
-					Eat(19);
+					Eat(Scanner.rparen);
 					x.type = Obgen.Obgen.voidType;
 					break;
 				
-				case 3: // READ
-					while (S.sym == 34)
+				case Obgen.Obgen.read: // READ
+					while (S.sym == Scanner.ident)
 					{
 						Factor(ref x);
 						Obgen.Obgen.PrepStore(ref x);
 						Obgen.Obgen.Read(ref x, ref y);
 						Obgen.Obgen.Store(ref x, ref y);
-						if (S.sym == 17)
+						if (S.sym == Scanner.comma)
 						{
 							S.Next();
 						}
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					x.type = Obgen.Obgen.voidType;
 					break;
 				
-				case 4:  // WRITE
-				case 5: 
+				case Obgen.Obgen.write:  // WRITE
+				case Obgen.Obgen.writeL: 
 					 // WRITELN
 					pl = false;
 					while ((S.sym == 6) || (S.sym == 7) || (S.sym == 26) || (S.sym == 28) || (S.sym == 29) || (S.sym == 31) || (S.sym == 32) || (S.sym == 33) || (S.sym == 34) || (S.sym == 69))
 					{
 						pl = true;
 						Expression(ref y);
-						if (y.mode == 3)
+						if (y.mode == Obgen.Obgen.cjump)
 						{
 							Obgen.Obgen.Cond2Bool(ref y);
 						}
 						Obgen.Obgen.Load(y);
 						Obgen.Obgen.Write(ref y, (x.val == 5) && (S.sym != 17));
-						if (S.sym == 17)
+						if (S.sym == Scanner.comma)
 						{
 							S.Next();
 						}
 					}
 					if (!pl)
 						Obgen.Obgen.WriteLn();
-					Eat(19);
+					Eat(Scanner.rparen);
 					x.type = x.type.@base;
 					break;
 				
@@ -2030,7 +2030,7 @@ namespace Obparse
 					{
 						S.Mark("INTEGER expected");
 					}
-					if (S.sym == 17)
+					if (S.sym == Scanner.comma)
 					{
 						S.Next();
 						Expression(ref z);
@@ -2038,12 +2038,12 @@ namespace Obparse
 					else
 					{
 						z = new Obgen.Item();
-						z.mode = 4;
+						z.mode = Obgen.Obgen.Const;
 						z.type = x.type;
 						z.val = 1;
 					}
 					Obgen.Obgen.Op2(6, ref y, ref z);
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
 					break;
@@ -2062,7 +2062,7 @@ namespace Obparse
 					{
 						S.Mark("INTEGER expected");
 					}
-					if (S.sym == 17)
+					if (S.sym == Scanner.comma)
 					{
 						S.Next();
 						Expression(ref z);
@@ -2070,19 +2070,19 @@ namespace Obparse
 					else
 					{
 						z = new Obgen.Item();
-						z.mode = 4;
+						z.mode = Obgen.Obgen.Const;
 						z.type = x.type;
 						z.val = 1;
 					}
 					Obgen.Obgen.Op2(7, ref y, ref z);
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
 					break;
 				
-				case 8: // LEN
+				case Obgen.Obgen.LEN: // LEN
 					Factor(ref x);
-					if (S.sym == 17)
+					if (S.sym == Scanner.comma)
 					{
 						S.Next();
 						ConstExpression(ref y);
@@ -2093,7 +2093,7 @@ namespace Obparse
 					{
 						Obgen.Obgen.MakeConstItem(ref y, Obgen.Obgen.intType, 0);
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					if (x.type.form == Obgen.Obgen.Array)
 					{
 						rt = x.type;
@@ -2110,7 +2110,7 @@ namespace Obparse
 						else if (rt.val != - 1)
 						{
 							// we (the compiler) know the length of the array
-							x.mode = 4;
+							x.mode = Obgen.Obgen.Const;
 							x.type = Obgen.Obgen.intType;
 							x.val = rt.val;
 						}
@@ -2131,10 +2131,10 @@ namespace Obparse
 					}
 					break;
 				
-				case 9: // ORD
+				case Obgen.Obgen.Ord: // ORD
 					Expression(ref x);
 					Obgen.Obgen.Load(x);
-					Eat(19);
+					Eat(Scanner.rparen);
 					if (x.type == Obgen.Obgen.charType)
 					{
 						Obgen.Obgen.ConvertCharToInt(ref x);
@@ -2146,29 +2146,29 @@ namespace Obparse
 					x.type = Obgen.Obgen.intType;
 					break;
 				
-				case 10: // CHR
+				case Obgen.Obgen.Chr: // CHR
 					Expression(ref x);
 					Obgen.Obgen.Load(x);
 					if (x.type.form != Obgen.Obgen.Integer)
 					{
 						S.Mark("INTEGER expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.ConvertIntToChar(ref x);
 					break;
 				
-				case 11: // ABS
+				case Obgen.Obgen.Abs: // ABS
 					Expression(ref x);
 					Obgen.Obgen.Load(x);
 					if (x.type.form != Obgen.Obgen.Integer)
 					{
 						S.Mark("INTEGER expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.Put(Obgen.Obgen.Abs, System.Int32.MinValue);
 					break;
 				
-				case 12: // ODD
+				case Obgen.Obgen.odd: // ODD
 					Expression(ref x);
 					Obgen.Obgen.Load(x);
 					if (x.type.form != Obgen.Obgen.Integer)
@@ -2176,17 +2176,17 @@ namespace Obparse
 						S.Mark("INTEGER expected");
 					}
 					y = new Obgen.Item();
-					y.mode = 4;
+					y.mode = Obgen.Obgen.Const;
 					y.type = x.type;
 					y.val = 2;
-					Obgen.Obgen.Op2(4, ref x, ref y);
-					y.mode = 4;
+					Obgen.Obgen.Op2(Scanner.mod, ref x, ref y);
+					y.mode = Obgen.Obgen.Const;
 					y.val = 0;
-					Obgen.Obgen.Relation(10, ref x, ref y);
-					Eat(19);
+					Obgen.Obgen.Relation(Scanner.neq, ref x, ref y);
+					Eat(Scanner.rparen);
 					break;
 				
-				case 13: // ASM
+				case Obgen.Obgen.halt: // ASM
 					Expression(ref x);
 					if ((x.mode != 4) || (x.type != Obgen.Obgen.strType))
 					{
@@ -2195,12 +2195,12 @@ namespace Obparse
 					else
 					{
 						Obgen.Obgen.PutLine(x.val);
-						Eat(19);
+						Eat(Scanner.rparen);
 					}
 					x.type = Obgen.Obgen.voidType;
 					break;
 				
-				case 14: // SETPRIORITY
+				case Obgen.Obgen.setPriority: // SETPRIORITY
 					if (IsInConstructor)
 					{
 						S.Mark("Thread only starts in the active object's body. Priority cannot be set in constructor!");
@@ -2212,7 +2212,7 @@ namespace Obparse
 					{
 						S.Mark("INTEGER expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.Put(Obgen.Obgen.SetThreadPriority, System.Int32.MinValue);
 					x.type = Obgen.Obgen.voidType;
 					break;
@@ -2382,7 +2382,7 @@ namespace Obparse
 				top = x.obj.dsc;
 			else
 				top = TopScope;
-			if (S.sym == 28)
+			if (S.sym == Scanner.lbrace)
 			{
 				S.Next();
 				Signature(ref x, top, false);
@@ -2406,7 +2406,7 @@ namespace Obparse
 					pl = true;
 				}
 			}
-			Eat(26);
+			Eat(Scanner.lparen);
 			ParamList(ref x, top);
 
             if (viaInstanceRef && x.type.isStatic)
@@ -2444,7 +2444,7 @@ namespace Obparse
 		Obgen.Item x = null;
 		Expression(ref x);
 		Obgen.Obgen.Load(x);
-		Eat(22);
+		Eat(Scanner.of);
 		cases = new Obgen.Obj();
 		Obgen.Obgen.PutSwitch(cases);
 		elseLink = 0;
@@ -2456,15 +2456,15 @@ namespace Obparse
 		{
 			if (exitLink > 0)
 			{
-				if (S.sym == 63)
-					Eat(63);
+				if (S.sym == Scanner.bar)
+					Eat(Scanner.bar);
 			}
 			while (true)
 			{
 				ConstExpression(ref x);
 				CaseLow = x.val;
 				CaseHigh = CaseLow;
-				if (S.sym == 64)
+				if (S.sym == Scanner.upto)
 				{
 					S.Next();
 					ConstExpression(ref x);
@@ -2509,26 +2509,26 @@ namespace Obparse
 					p.mode = Obgen.Obgen.pc;
 					switch_k = switch_k + 1;
 				}
-				if (S.sym != 17)
+				if (S.sym != Scanner.comma)
 				{
 					break;
 				}
 				S.Next();
 			}
-			Eat(18);
+			Eat(Scanner.colon);
 			// CREATE NEW LABEL
 			Obgen.Obgen.Label(Obgen.Obgen.pc);
 			StatSequence(retType, ref endsWithReturn);
 			Obgen.Obgen.FJump(ref exitLink);
 		}
-		while (S.sym == 63);
+		while (S.sym == Scanner.bar);
 		cases.next = p;
 		p = cases;
 		p.dsc = new Obgen.Obj();
 		Obgen.Obgen.FixLink(elseLink);
-		if (S.sym == 38)
+		if (S.sym == Scanner.@else)
 		{
-			Eat(38);
+			Eat(Scanner.@else);
 			p.dsc.val = Obgen.Obgen.pc;
 			Obgen.Obgen.Label(Obgen.Obgen.pc);
 			StatSequence(retType, ref endsWithReturn);
@@ -2538,7 +2538,7 @@ namespace Obparse
 			p.dsc.val = Obgen.Obgen.pc;
 		}
 		Obgen.Obgen.FixLink(exitLink);
-		Eat(36);
+		Eat(Scanner.end);
 	}
 
 	internal static void  StatSequence(Obgen.Type retType, ref System.Boolean endsWithReturn)
@@ -2550,33 +2550,33 @@ namespace Obparse
 		do  // statement
 		{
 			obj = Guard;
-			if (S.sym < 34)
+			if (S.sym < Scanner.ident)
 			{
 				S.Mark("statement?[1]");
 				do 
 				{
 					S.Next();
 				}
-				while (S.sym < 34);
+				while (S.sym < Scanner.ident);
 			}
 			switch (S.sym)
 			{
 				
-				case 34: // identifier
+				case Scanner.ident: // identifier
 					haveReturn = false;
 					Factor(ref x);
-					if (S.sym == 9)
+					if (S.sym == Scanner.eql)
 					{
-						S.MarkSym(30);
-						S.sym = 30;
+						S.MarkSym(Scanner.becomes);
+						S.sym = Scanner.becomes;
 					}
-					if (S.sym == 30)
+					if (S.sym == Scanner.becomes)
 					{
 						// we must not store into a constant or callee
 						Obgen.Obgen.PrepStore(ref x);
 						S.Next();
 						Expression(ref y);
-						if (y.mode == 3)
+						if (y.mode == Obgen.Obgen.cjump)
 						{
 							Obgen.Obgen.Cond2Bool(ref y);
 						}
@@ -2588,7 +2588,7 @@ namespace Obparse
 							}
 							else
 							{
-								if (!FindProc(ref obj, TopScope, (y.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), x.type, 2))
+								if (!FindProc(ref obj, TopScope, (y.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), x.type, ECall))
 								{
 									S.Mark("procedure types must match exactly");
 								}
@@ -2612,16 +2612,16 @@ namespace Obparse
 					}
 					break;
 				
-				case 40: // IF
+				case Scanner.@if: // IF
 					haveReturn = false;
 					S.Next();
 					Expression(ref x);
 					Obgen.Obgen.CJump(ref x);
-					Eat(23);
+					Eat(Scanner.then);
 					haveReturn = true;
 					StatSequence(retType, ref haveReturn);
 					L0 = 0;
-					while (S.sym == 39)
+					while (S.sym == Scanner.elsif)
 					{
 						S.Next();
 						if (! haveReturn)
@@ -2631,11 +2631,11 @@ namespace Obparse
 						Obgen.Obgen.FixLink(x.val);
 						Expression(ref x);
 						Obgen.Obgen.CJump(ref x);
-						Eat(23);
+						Eat(Scanner.then);
 						StatSequence(retType, ref haveReturn);
 					}
 					
-					if (S.sym == 38)
+					if (S.sym == Scanner.@else)
 					{
 						S.Next();
 						if (! haveReturn)
@@ -2652,28 +2652,28 @@ namespace Obparse
 					}
 					
 					Obgen.Obgen.FixLink(L0);
-					Eat(36);
+					Eat(Scanner.end);
 					break;
 				
-				case 41: // WHILE
+				case Scanner.@while: // WHILE
 					haveReturn = false;
 					S.Next();
 					L1 = Obgen.Obgen.pc;
 					Expression(ref x);
 					Obgen.Obgen.CJump(ref x);
-					Eat(24);
+					Eat(Scanner.@do);
 					StatSequence(retType, ref test);
 					Obgen.Obgen.BJump(L1);
 					Obgen.Obgen.FixLink(x.val);
-					Eat(36);
+					Eat(Scanner.end);
 					break;
 				
-				case 42: // REPEAT
+				case Scanner.repeat: // REPEAT
 					haveReturn = false;
 					S.Next();
 					L1 = Obgen.Obgen.pc;
 					StatSequence(retType, ref test);
-					if (S.sym != 37)
+					if (S.sym != Scanner.until)
 					{
 						S.Mark("UNTIL?");
 					}
@@ -2683,7 +2683,7 @@ namespace Obparse
 					Obgen.Obgen.FixLink2(x.val, L1);
 					break;
 				
-				case 46: // FOR
+				case Scanner.@for: // FOR
 					haveReturn = false;
 					S.Next();
 					Factor(ref x);
@@ -2708,11 +2708,11 @@ namespace Obparse
 						}
 						Obgen.Obgen.Store(ref x, ref y);
 						L1 = Obgen.Obgen.pc;
-						Eat(25);
+						Eat(Scanner.to);
 						z2 = Obgen.Obgen.CloneItem(z);
 						Obgen.Obgen.Load(z);
 						Expression(ref y);
-						if (S.sym == 47)
+						if (S.sym == Scanner.by)
 						{
 							S.Next();
 							ConstExpression(ref x);
@@ -2733,9 +2733,9 @@ namespace Obparse
 						Obgen.Obgen.CJump(ref z);
 						L2 = z.val;
 						Obgen.Obgen.MakeConstItem(ref y, Obgen.Obgen.intType, L0);
-						Eat(24);
+						Eat(Scanner.@do);
 						StatSequence(retType, ref test);
-						Eat(36);
+						Eat(Scanner.end);
 						z = Obgen.Obgen.CloneItem(z2);
 						Obgen.Obgen.PrepStore(ref z2);
 						Obgen.Obgen.Op2(6, ref z, ref y);
@@ -2746,7 +2746,7 @@ namespace Obparse
 					
 					break;
 				
-				case 43: // LOOP
+				case Scanner.loop: // LOOP
 					haveReturn = false;
 					S.Next();
 					if (LoopLevel < MaxLoopLevels - 1)
@@ -2763,10 +2763,10 @@ namespace Obparse
 					Obgen.Obgen.BJump(L1);
 					Obgen.Obgen.FixLink(Exits[LoopLevel]);
 					LoopLevel--;
-					Eat(36);
+					Eat(Scanner.end);
 					break;
 				
-				case 44: // EXIT
+				case Scanner.exit: // EXIT
 					haveReturn = false;
 					S.Next();
 					if (LoopLevel >= 0)
@@ -2779,7 +2779,7 @@ namespace Obparse
 					}
 					break;
 				
-				case 45: // RETURN
+				case Scanner.@return: // RETURN
 					haveReturn = false;
 					S.Next();
 					if (retType != Obgen.Obgen.voidType)
@@ -2798,16 +2798,16 @@ namespace Obparse
 					haveReturn = true;
 					break;
 					
-				case 62: // CASE
+				case Scanner.@case: // CASE
 					haveReturn = false;
 					Case(retType);
 					break;
 			}
-			if ((S.sym > 45) || ((S.sym >= 36) && (S.sym <= 39)))
+			if ((S.sym > 45) || ((S.sym >= 36) && (S.sym <= Scanner.elsif)))
 			{
 				break;
 			}
-			if (S.sym == 35)
+			if (S.sym == Scanner.semicolon)
 			{
 				S.Next();
 			}
@@ -2824,26 +2824,26 @@ namespace Obparse
 	internal static void  IdentList(System.Int32 mode, ref Obgen.Obj first)
 	{
 		Obgen.Obj obj = null;
-		if (S.sym == 34)
+		if (S.sym == Scanner.ident)
 		{
 			NewObj(ref first, S.str, mode);
 			S.Next();
-			if (S.sym == 1)
+			if (S.sym == Scanner.times)
 			{
 				first.Export = true;
-				Eat(1);
+				Eat(Scanner.times);
 			}
-			while (S.sym == 17)
+			while (S.sym == Scanner.comma)
 			{
 				S.Next();
-				if (S.sym == 34)
+				if (S.sym == Scanner.ident)
 				{
 					NewObj(ref obj, S.str, mode);
 					S.Next();
-					if (S.sym == 1)
+					if (S.sym == Scanner.times)
 					{
 						obj.Export = true;
-						Eat(1);
+						Eat(Scanner.times);
 					}
 				}
 				else
@@ -2862,16 +2862,16 @@ namespace Obparse
 	{
 		Obgen.Obj first = null;
 		Obgen.Type tp = null;
-		if (S.sym == 51)
+		if (S.sym == Scanner.var)
 		{
 			S.Next();
-			IdentList(6, ref first);
+			IdentList(Obgen.Obgen.varPar, ref first);
 		}
 		else
 		{
-			IdentList(5, ref first);
+			IdentList(Obgen.Obgen.var, ref first);
 		}
-		Eat(18);
+		Eat(Scanner.colon);
 		Type(ref tp, Str(nameSpace), Str(className), "", mode, false, false);
 		Obgen.Obj tmp = first;
 		while ((tmp != null) && (tmp != Guard))
@@ -2887,7 +2887,7 @@ namespace Obparse
 	{
 		type = new Obgen.Type();
 		type.form = Obgen.Obgen.Signature;
-		type.kind = 1;
+		type.kind = Obgen.Obgen.reference;
 		type.isStatic = mode < 0;
 		OpenScope();
 		System.Int32 parnr;
@@ -2895,25 +2895,25 @@ namespace Obparse
             parnr = 1; // Self
 		else
 			parnr = 0;
-		if (S.sym == 26)
+		if (S.sym == Scanner.lparen)
 		{
 			S.Next();
-			if (S.sym == 19)
+			if (S.sym == Scanner.rparen)
 			{
 				S.Next();
 			}
 			else
 			{
 				FPSection(ref parnr, ref mode, nameSpace, className);
-				while (S.sym == 35)
+				while (S.sym == Scanner.semicolon)
 				{
 					S.Next();
 					FPSection(ref parnr, ref mode, nameSpace, className);
 				}
-				Eat(19);
+				Eat(Scanner.rparen);
 			}
 		}
-		if (S.sym == 18)
+		if (S.sym == Scanner.colon)
 		{
 			S.Next();
 			Type(ref type.@base, Str(nameSpace), Str(className), "", mode, false, false);
@@ -2944,34 +2944,34 @@ namespace Obparse
 		System.Boolean pure;
 		System.String fullName = "";
 		
-		if (S.sym == 34)
+		if (S.sym == Scanner.ident)
 		{
 			QualIdent(ref obj, ref prevObj, ref fullName);
-			if (obj.mode == 2)
+			if (obj.mode == Obgen.Obgen.typ)
 			{
 				System.Int32 OType;
 				if ((obj.type == Obgen.Obgen.objType) && (name.CompareTo("") != 0))
 				{
 					pure = false;
-					if (S.sym == 28) // options in braces: ACTIVE makes the object a thread
+					if (S.sym == Scanner.lbrace) // options in braces: ACTIVE makes the object a thread
 					{
-						while (S.sym != 21)
+						while (S.sym != Scanner.rbrace)
 						{
 							S.Next();
-							if (S.sym == 67) pure = true; else S.Mark("unknown option");
+							if (S.sym == Scanner.@this) pure = true; else S.Mark("unknown option");
 							S.Next();
 						}
-						Eat(21);
+						Eat(Scanner.rbrace);
 					}
 					OType = 1;
 					if (type == Obgen.Obgen.voidType)
 					{
-						Object(ref type, nameSpace, name, 7, null, OType, pure, false, forward, Export, false);
+						Object(ref type, nameSpace, name, Obgen.Obgen.fld, null, OType, pure, false, forward, Export, false);
 					}
 					else
 					{
 						type.link.dsc = TopScope;
-						Object(ref type, nameSpace, name, 7, type.link, OType, pure, false, forward, Export, false);
+						Object(ref type, nameSpace, name, Obgen.Obgen.fld, type.link, OType, pure, false, forward, Export, false);
 					}
 				}
 				else if ((obj.type == Obgen.Obgen.recType) && (name.CompareTo("") != 0))
@@ -3003,12 +3003,12 @@ namespace Obparse
 				type = obj.type;
 			}
 		}
-		else if (S.sym == 48)
+		else if (S.sym == Scanner.array)
 		{
 			type = new Obgen.Type();
 			type.form = Obgen.Obgen.Array;
 			type.link = Guard;
-			type.kind = 1;
+			type.kind = Obgen.Obgen.reference;
 			t = type;
 			do 
 			{
@@ -3016,13 +3016,13 @@ namespace Obparse
 				dim = new Obgen.Type();
 				dim.form = Obgen.Obgen.Array;
 				dim.link = Guard;
-				dim.kind = 1;
-				if (S.sym == 1)
+				dim.kind = Obgen.Obgen.reference;
+				if (S.sym == Scanner.times)
 				{
 					S.Next();
 					dim.val = - 1;
 				}
-				else if (S.sym == 22)
+				else if (S.sym == Scanner.of)
 				{
 					dim.val = - 1;
 				}
@@ -3049,28 +3049,28 @@ namespace Obparse
 				t.next = dim;
 				t = dim;
 			}
-			while (S.sym == 17);
-			Eat(22);
+			while (S.sym == Scanner.comma);
+			Eat(Scanner.of);
 			Type(ref t.next, nameSpace, className, "", mode, false, false);
 			type = type.next;
 		}
-		else if (S.sym == 52)
+		else if (S.sym == Scanner.procedure)
 		{
 			S.Next();
 			NamedSignature(ref type, mode, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), (nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray());
 		}
-		else if (S.sym == 26)
+		else if (S.sym == Scanner.lparen)
 		{
 			S.Next();
 			type = new Obgen.Type();
 			type.form = Obgen.Obgen.Enum;
-			type.kind = 2;
+			type.kind = Obgen.Obgen.record;
 			Obgen.Obgen.SetTypeName(type, Conc(nameSpace, ".", name), "");
 			OpenScope();
 			type.link = TopScope;
-			IdentList(4, ref last);
+			IdentList(Obgen.Obgen.con, ref last);
 			CloseScope();
-			Eat(19);
+			Eat(Scanner.rparen);
 			obj = type.link.next;
 			System.Int32 i = 0;
 			while (obj != Guard)
@@ -3255,13 +3255,13 @@ namespace Obparse
 
     internal static void Declarations(char[] nameSpace, char[] className, int mode)
     {
-        if (S.sym < 49 && S.sym != 36)
+        if (S.sym < Scanner.@const && S.sym != Scanner.end)
         {
             S.Mark("declaration expected");
             do
             {
                 S.Next();
-            } while (S.sym < 49 && S.sym != 36);
+            } while (S.sym < Scanner.@const && S.sym != Scanner.end);
         }
         int parNr = 0;
         bool cont;
@@ -3291,7 +3291,7 @@ namespace Obparse
             {
                 InInterface = true;
                 S.Next();
-                ProcDecl(nameSpace, className, - 7, false, false, false, SystemObjectCtor, null);
+                ProcDecl(nameSpace, className, - Obgen.Obgen.fld, false, false, false, SystemObjectCtor, null);
                 InInterface = false;
                 cont = true;
             }
@@ -3353,7 +3353,7 @@ namespace Obparse
 		Obgen.Obj par;
 		while (obj != Guard)
 		{
-			if (obj.mode == 9)
+			if (obj.mode == Obgen.Obgen.mthp)
 			{
 				par = obj.type.link;
 				par = par.next;
@@ -3385,7 +3385,7 @@ namespace Obparse
 		Obgen.Obj par;
 		while (obj != Guard)
 		{
-			if (obj.mode == 9)
+			if (obj.mode == Obgen.Obgen.mthp)
 			{
 				par = obj.type.link;
 				par = par.next;
@@ -3407,7 +3407,7 @@ namespace Obparse
 	{
 		Obgen.Obj obj = scope.next;
 		Obgen.Item target = null, ctorItem = null;
-		while (obj.mode == 9)
+		while (obj.mode == Obgen.Obgen.mthp)
 		{
 			if (obj.type.del != Guard)
 			{
@@ -3428,9 +3428,9 @@ namespace Obparse
 		Obgen.Type methType;
 		Obgen.Item item = null;
 		System.String oName = ".ctor";
-		NewObj(ref constructor, oName, 4);
+		NewObj(ref constructor, oName, Obgen.Obgen.proc);
 		OpenScope();
-		TopScope.mode = 4;
+		TopScope.mode = Obgen.Obgen.proc;
 		methType = new Obgen.Type();
 		methType.form = Obgen.Obgen.Signature;
 		methType.@base = Obgen.Obgen.voidType;
@@ -3442,7 +3442,7 @@ namespace Obparse
 		if (!InInterface)
 		{
 			Obgen.Obgen.OutLn(CW, ("// default constructor" + new System.String(new Char[]{(Char)0})).ToCharArray());
-			Obgen.Obgen.MetaLocals(constructor, constructor.type.link, CW, 7, true);
+			Obgen.Obgen.MetaLocals(constructor, constructor.type.link, CW, Obgen.Obgen.fld, true);
 			Obgen.Obgen.LoadSelf();
 			Obgen.Obgen.PassArgs(baseCtor, 0, !inDefinition);
 			Obgen.Obgen.MakeItem(ref item, baseCtor);
@@ -3479,39 +3479,39 @@ namespace Obparse
 			// PROCEDURE <ident>[*] FormalPars; DeclSeq [BEGIN StatSeq] END [<ident>]
 			forward = false;
 			exp = false;
-			if (S.sym == 60)
+			if (S.sym == Scanner.@static)
 			{
 				if (!InInterface)
 				{
 					S.Mark("STATIC only in interfaces to other languages");
 				}
-				pMode = - 8;
+				pMode = - Obgen.Obgen.meth;
 				S.Next();
 			}
-			else if (S.sym == 61)
+			else if (S.sym == Scanner.@virtual)
 			{
 				if (!InInterface)
 				{
 					S.Mark("VIRTUAL only in interfaces to other languages");
 				}
-				pMode = 8;
+				pMode = Obgen.Obgen.meth;
 				S.Next();
 			}
 			else if (mode > 0)
 			{
-				pMode = 8;
+				pMode = Obgen.Obgen.meth;
 			}
 			else
 			{
-				pMode = - 8;
+				pMode = - Obgen.Obgen.meth;
 			}
-			Eat(52);
-			if (S.sym == 66)
+			Eat(Scanner.procedure);
+			if (S.sym == Scanner.arrow)
 			{
 				forward = true;
-				Eat(66);
+				Eat(Scanner.arrow);
 			}
-			if (S.sym == 34)
+			if (S.sym == Scanner.ident)
 			{
 				oName = S.str;
 				S.Next();
@@ -3524,15 +3524,15 @@ namespace Obparse
 				{
 					IsInConstructor = false;
 				}
-				if (S.sym == 1)
+				if (S.sym == Scanner.times)
 				{
 					exp = true;
-					Eat(1);
+					Eat(Scanner.times);
 				}
 				NamedSignature(ref methType, pMode, (oName + new System.String(new Char[]{(Char)0})).ToCharArray(), nameSpace, className);
 				methType.isAbstract = isDefinition;
 				methType.isVirtual = isDefinition;
-				if (S.sym != 55)
+				if (S.sym != Scanner.implements)
 				{
 					NewProc(ref p, ref procExp, oName, methType, ObjScope);
 				}
@@ -3543,7 +3543,7 @@ namespace Obparse
 					{
 						S.Next();
 					}
-					while (S.sym != 35);
+					while (S.sym != Scanner.semicolon);
 				}
 				else
 				{
@@ -3551,7 +3551,7 @@ namespace Obparse
 					progName = "";
 					pName = S.str;
 					S.Next();
-					while (S.sym == 16)
+					while (S.sym == Scanner.period)
 					{
 						S.Next();
 						if (progName.CompareTo("") == 0)
@@ -3563,19 +3563,19 @@ namespace Obparse
 							progName = Conc(progName, ".", pName);
 						}
 						pName = S.str;
-						Eat(34);
+						Eat(Scanner.ident);
 					}
-					if (Find(ref defObj, progName, ObjScope) && defObj.mode == 9)
+					if (Find(ref defObj, progName, ObjScope) && defObj.mode == Obgen.Obgen.mthp)
 					{
 						if (forward)
 						{
 							S.Mark("forward declaration not allowed");
 							forward = false;
 						}
-						if (!FindProc(ref q, defObj.type.link, (pName + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, 2))
+						if (!FindProc(ref q, defObj.type.link, (pName + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, ECall))
 						{
 							msg = Conc("procedure ", pName, " not in interface");
-							if (Find(ref last, pName, defObj.type.link) && last.mode == 4 && last.type.form == Obgen.Obgen.Signature)
+							if (Find(ref last, pName, defObj.type.link) && last.mode == Obgen.Obgen.proc && last.type.form == Obgen.Obgen.Signature)
 							{
 								msg = Conc(msg, " (signature mismatch)");
 							}
@@ -3608,9 +3608,9 @@ namespace Obparse
 						NewProc(ref p, ref procExp, oName, methType, ObjScope);
 					}
 				}
-				Eat(35);
+				Eat(Scanner.semicolon);
 				
-				hasCode = (S.sym == 51 || S.sym == 49 || S.sym == 53);
+				hasCode = (S.sym == Scanner.var || S.sym == Scanner.@const || S.sym == 53);
 				if (forward)
 				{
 					if (hasCode)
@@ -3672,9 +3672,9 @@ namespace Obparse
 							Obgen.Obgen.CALL(ref item);
 							GenInitDelegatesCode(ObjScope); // the definitions implemented are in the object's scope
 						}
-						NewObj(ref selfObj, "SELF", 10);
+						NewObj(ref selfObj, "SELF", MaxIdentDepth);
 						selfObj.type = selfhack;
-						Eat(53);
+						Eat(Scanner.begin);
 						hRet = true;
 						Obgen.Obgen.AllocateVariables(TopScope);
 						StatSequence(p.type.@base, ref hRet);
@@ -3682,16 +3682,16 @@ namespace Obparse
 						{
 							S.Mark("missing return");
 						}
-						Eat(36);
-						if (S.sym == 34)
+						Eat(Scanner.end);
+						if (S.sym == Scanner.ident)
 						{
 							oName = S.str;
 							S.Next();
-							while (S.sym == 16)
+							while (S.sym == Scanner.period)
 							{
 								S.Next();
 								oName = Conc(oName, ".", S.str);
-								Eat(34);
+								Eat(Scanner.ident);
 							}
 							if (oName.CompareTo("NEW") == 0)
 							{
@@ -3716,7 +3716,7 @@ namespace Obparse
 						Obgen.Obgen.GenErrorCode();
 						Obgen.Obgen.OutCode(CW);
 						CloseScope();
-						Eat(35);
+						Eat(Scanner.semicolon);
 					}
 				}
 				if (!hasCode)
@@ -3769,7 +3769,7 @@ namespace Obparse
 		Obgen.Obj tmp = null;
 		while (obj != Guard)
 		{
-			if (obj.mode == 1)
+			if (obj.mode == Obgen.Obgen.mdl)
 			{
 				if (Find(ref tmp, BodyName, obj.type.link) || MethodExists(Conc(obj.name, ".", obj.name), BodyName))
 				{
@@ -3783,7 +3783,7 @@ namespace Obparse
     internal static void InterfaceForDef(Obgen.Type source, string name, string qualName, ref Obgen.Type itfClass)
 	{
 		//create interface class
-		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", 1, ref itfClass);
+		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", Obgen.Obgen.reference, ref itfClass);
 		Obgen.Obgen.ImplementForwardType(qualName, ref itfClass);
 		Obgen.Obgen.RegisterType(qualName, itfClass);
 		itfClass.form = Obgen.Obgen.Object;
@@ -3794,7 +3794,7 @@ namespace Obparse
 	internal static void  VarInterfaceForDef(Obgen.Type source, System.String name, System.String qualName, ref Obgen.Type itfClass)
 	{
 		//create interface class
-		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", 1, ref itfClass);
+		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", Obgen.Obgen.reference, ref itfClass);
 		Obgen.Obgen.ImplementForwardType(qualName, ref itfClass);
 		Obgen.Obgen.RegisterType(qualName, itfClass);
 		itfClass.form = Obgen.Obgen.Object;
@@ -3804,7 +3804,7 @@ namespace Obparse
 	
 	internal static void  ConcreteClassFromAbstract(Obgen.Type source, System.String name, System.String qualName, System.Boolean Export, ref Obgen.Type concClass)
 	{
-		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", 1, ref concClass);
+		System.Boolean ok = Obgen.Obgen.GetForwardType(qualName, "", Obgen.Obgen.reference, ref concClass);
 		Obgen.Obgen.ImplementForwardType(qualName, ref concClass);
 		Obgen.Obgen.RegisterType(qualName, concClass);
 		concClass.form = Obgen.Obgen.Object;
@@ -4006,14 +4006,14 @@ namespace Obparse
 		src = scope.next;
 		while (src != Guard)
 		{
-			if (src.mode == 9)
+			if (src.mode == Obgen.Obgen.mthp)
 			{ // Definition
 				promoted = src.type.link.next;
 				while (promoted != Guard)
 				{
 					if ((promoted.mode == 4) && (promoted.type.form == Obgen.Obgen.Signature) && (promoted.name.CompareTo(".ctor") != 0))
 					{
-						if (FindProc(ref dup, scope, (promoted.name + new System.String(new Char[]{(Char)0})).ToCharArray(), promoted.type, 4))
+						if (FindProc(ref dup, scope, (promoted.name + new System.String(new Char[]{(Char)0})).ToCharArray(), promoted.type, EDecl))
 						{
 							// promoted method is a duplicate => remove
 							dup.next = dup.next.next;
@@ -4053,7 +4053,7 @@ namespace Obparse
 		System.String xx = null;
 		System.String conS = "";
 		baseCtor = SystemObjectCtor;
-		if (S.sym == 55)
+		if (S.sym == Scanner.implements)
 		{
 			System.Int32 n = 0;
 			interfaceSrc = null;
@@ -4075,7 +4075,7 @@ namespace Obparse
 				}
 				else if ((S.sym != 17) && (S.sym != 35))
 				{
-					while ((S.sym != 17) && (S.sym != 35) && (S.sym < 49))
+					while ((S.sym != 17) && (S.sym != 35) && (S.sym < Scanner.@const))
 					{
 						S.Next();
 					}
@@ -4084,16 +4084,16 @@ namespace Obparse
 				{
 					if (!ident.type.isDef)
 					{
-						if (ident.mode != 2 || ident.type.assemblyName.CompareTo("") == 0)
+						if (ident.mode != Obgen.Obgen.typ || ident.type.assemblyName.CompareTo("") == 0)
 						{
-							if (ident.mode != 1)
+							if (ident.mode != Obgen.Obgen.mdl)
 							{
 								S.Mark("not a definition");
 								continue ;
 							}
 						}
 					}
-					if (ident.type.kind != 1)
+					if (ident.type.kind != Obgen.Obgen.reference)
 					{
 						S.Mark("cannot implement value classes");
 					}
@@ -4113,9 +4113,9 @@ namespace Obparse
 							delegClss.form = Obgen.Obgen.Signature;
 							delegClss.@base = Obgen.Obgen.voidType;
 							delegClss.link = NewScope(implClsSrc.link);
-							delegClss.link.mode = 4;
+							delegClss.link.mode = Obgen.Obgen.proc;
 							delegClss.kind = implClsSrc.kind;
-							if (FindProc(ref baseCtor, implClsSrc.link, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), delegClss, 4))
+							if (FindProc(ref baseCtor, implClsSrc.link, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), delegClss, EDecl))
 							{
 								if (Obgen.Obgen.LogLevel > 0)
 								{
@@ -4133,7 +4133,7 @@ namespace Obparse
 								delegClss.kind = implClsSrc.kind;
 								Obgen.Obgen.MetaSignature(ref delegClss.val, implClsSrc.link, delegClss.@base, (implClsSrc.name + new System.String(new Char[]{(Char)0})).ToCharArray(), (implClsSrc.assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray());
 								baseCtor = new Obgen.Obj();
-								baseCtor.mode = 4;
+								baseCtor.mode = Obgen.Obgen.proc;
 								baseCtor.name = ".ctor";
 								baseCtor.type = delegClss;
 							}
@@ -4178,7 +4178,7 @@ namespace Obparse
 									conS = Conc(conS, ", ", interfaceSlv.fullName);
 								}
 							}
-							NewObj(ref implIdent, xx, 9);
+							NewObj(ref implIdent, xx, Obgen.Obgen.mthp);
 							if (implClsSrc == null)
 							{
 								implIdent.type = Obgen.Obgen.CloneType(interfaceSrc);
@@ -4217,8 +4217,8 @@ namespace Obparse
 					}
 				}
 			}
-			while (S.sym == 17);
-			Eat(35);
+			while (S.sym == Scanner.comma);
+			Eat(Scanner.semicolon);
 			
 			// add or check list
 			
@@ -4428,7 +4428,7 @@ namespace Obparse
 
             ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, (TopScope.dsc.dsc != Universe) && (!isDefinition) && (typeKind == 1), isThread, isDefinition, constructor, type);
 			Obgen.Obgen.needTmp = false;
-			if (S.sym == 53)
+			if (S.sym == Scanner.begin)
 			{
 				S.Next();
 				IsInConstructor = false; // the body follows the procedures, the constructor among them
@@ -4476,14 +4476,14 @@ namespace Obparse
 			ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, false, false, false, constructor, type);
 		}
 
-		Eat(36);
+		Eat(Scanner.end);
 		if (S.sym != 35)
 		{
 			if (S.str.CompareTo(name) != 0)
 			{
 				S.Mark("syntax: END [<record_name>];");
 			}
-			Eat(34);
+			Eat(Scanner.ident);
 		}
 		CloseScope();
 		ObjScope = oldScope;
@@ -4498,14 +4498,14 @@ namespace Obparse
         Obgen.Type type, instType = null;
         System.Boolean bl;
         name = defName + "VI";
-        if (Obgen.Obgen.GetRegisteredType(name, ref instType) || Obgen.Obgen.GetForwardType(name, g_AssemblyName, 1, ref instType))
+        if (Obgen.Obgen.GetRegisteredType(name, ref instType) || Obgen.Obgen.GetForwardType(name, g_AssemblyName, Obgen.Obgen.reference, ref instType))
             S.Mark(name + " is reserved for internal type");
         Obgen.Obgen.RegisterType(name, instType);
-        NewObj(ref obj, "$typeInst", 7);
+        NewObj(ref obj, "$typeInst", Obgen.Obgen.fld);
         obj.type = instType;
         Obgen.Obgen.SetVal(obj, defName, "", g_AssemblyName, 0);
         name = ".ctor";
-        NewObj(ref ctor, name, 4);
+        NewObj(ref ctor, name, Obgen.Obgen.proc);
         ctor.dsc = ObjScope;
         ctor.Export = true;
         OpenScope();
@@ -4515,7 +4515,7 @@ namespace Obparse
         type.@base = Obgen.Obgen.voidType;
         type.link = TopScope;
         type.kind = typeKind;
-        NewObj(ref par, "typeInst", 5);
+        NewObj(ref par, "typeInst", Obgen.Obgen.var);
         par.val = 1; // PassArgs(baseCtor, 0, ...) hands SELF on as typeInst
         par.type = instType;
         Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), (g_AssemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (name + new System.String(new Char[]{(Char)0})).ToCharArray());
@@ -4539,7 +4539,7 @@ namespace Obparse
         n = TopScope;
         while (n != Guard)
         {
-            if (n.mode == 11)
+            if (n.mode == Obgen.Obgen.pfield)
             {
                 name = Conc(defName.Replace('.', '_'), "_", n.name);
                 type = new Obgen.Type();
@@ -4557,7 +4557,7 @@ namespace Obparse
                 type.link = TopScope;
                 type.kind = typeKind;
                 type.isAccessor = true;
-                NewObj(ref par, "val", 5);
+                NewObj(ref par, "val", Obgen.Obgen.var);
                 par.type = n.type;
                 par.val = 1;
                 CloseScope();
@@ -4586,19 +4586,19 @@ namespace Obparse
 		Obgen.Type type = null;
 		
 		Obgen.Obj oldObjScope = ObjScope;
-		while (S.sym == 57)
+		while (S.sym == Scanner.definition)
 		{
 			// get def name
 			S.Next();
-			if (S.sym != 34)
+			if (S.sym != Scanner.ident)
 			{
-				S.MarkSym(34);
+				S.MarkSym(Scanner.ident);
 				return ;
 			}
 			defName = S.str;
 			className = nameSpace + "." + defName;
 			S.Next();
-			if (S.sym == 1)
+			if (S.sym == Scanner.times)
 			{
 				S.Next();
 				isExport = true;
@@ -4607,7 +4607,7 @@ namespace Obparse
 			{
 				isExport = false;
 			}
-			Eat(35);
+			Eat(Scanner.semicolon);
             Obgen.Obgen.OutLn(CW, ("" + new System.String(new Char[]{(Char)0})).ToCharArray());
 			Obgen.Obgen.OutLn(CW, (("// Definition " + className) + new System.String(new Char[]{(Char)0})).ToCharArray());
 			xObjSig = ".class ";
@@ -4620,23 +4620,23 @@ namespace Obparse
 			Obgen.Obgen.ImplementForwardType(className, ref type);
 			Obgen.Obgen.RegisterType(className, type);
 			type.form = Obgen.Obgen.Object;
-			type.kind = 1;
+			type.kind = Obgen.Obgen.reference;
 			type.isAbstract = true;
 			type.isDef = true;
-			NewObj(ref defObj, defName, 2);
+			NewObj(ref defObj, defName, Obgen.Obgen.typ);
 			OpenScope();
 			ObjScope = TopScope;
 			defObj.type = type;
 			type.link = TopScope;
 			Obgen.Obgen.SetTypeName(type, className, g_AssemblyName);
 			varImplList = NewScope(varImplList);
-			Declarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), 11);
+			Declarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), Obgen.Obgen.pfield);
 			varImplList = varImplList.dsc;
 			GenDefVarAccessors(className, type.kind);
 			Obgen.Obgen.MetaFields(TopScope, CW);
-			if (S.sym == 52)
+			if (S.sym == Scanner.procedure)
 			{
-                ProcDecl(((defName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), 7, false, false, true, SystemObjectCtor, type);
+                ProcDecl(((defName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), Obgen.Obgen.fld, false, false, true, SystemObjectCtor, type);
 			}
 			ident = TopScope.next;
 			while (ident != Guard)
@@ -4657,13 +4657,13 @@ namespace Obparse
 			ObjScope = null;
 			
 			Obgen.Obgen.OutLn(CW, (("} // end of definition " + defName) + new System.String(new Char[]{(Char)0})).ToCharArray());
-            Eat(36);
+            Eat(Scanner.end);
 			if (S.str.CompareTo(defName) != 0)
 			{
 				S.Mark("no match");
 			}
-			Eat(34);
-			Eat(35);
+			Eat(Scanner.ident);
+			Eat(Scanner.semicolon);
 			
             InterfaceForDef(defObj.type, defName + "I", className + "I", ref defObj.type.@base);
 			if (Obgen.Obgen.LogLevel > 5)
@@ -4701,7 +4701,7 @@ namespace Obparse
 		do 
 		{
 			S.Next();
-			if (S.sym != 34)
+			if (S.sym != Scanner.ident)
 			{
 				S.Mark("module name expected");
 			}
@@ -4719,10 +4719,10 @@ namespace Obparse
 			}
 			prevObj = ident;
 			S.Next();
-			while (S.sym == 16)
+			while (S.sym == Scanner.period)
 			{
 				S.Next();
-				if (S.sym != 34)
+				if (S.sym != Scanner.ident)
 				{
 					S.Mark("identifier expected");
 				}
@@ -4752,7 +4752,7 @@ namespace Obparse
 						System.Console.WriteLine("### Oberon.ImportList: fatal error");
 					}
 					Obgen.Obgen.RegisterType(wholeName, ident.type);
-					AppendObj(ref prevObj, wholeName, 2, ident.type.link);
+					AppendObj(ref prevObj, wholeName, Obgen.Obgen.typ, ident.type.link);
 					prevObj.type = ident.type;
 				}
 			}
@@ -4767,10 +4767,10 @@ namespace Obparse
 				ImportInterfaces(wholeName, wholeName);
 			}
 		}
-		while (S.sym == 17);
+		while (S.sym == Scanner.comma);
 		Assemblies[i] = null;
 		
-		Eat(35);
+		Eat(Scanner.semicolon);
 	}
 		
 	internal static void  Interface(System.String Name, System.String AssemblyName)
@@ -4783,7 +4783,7 @@ namespace Obparse
 		System.String clName;
 		Obgen.Obj prevScope = TopScope;
 		S.Next();
-		if (S.sym != 34)
+		if (S.sym != Scanner.ident)
 		{
 			S.Mark("Namespace ident expected");
 		}
@@ -4827,22 +4827,22 @@ namespace Obparse
 				ident.type = new Obgen.Type();
 				ident.type.link = TopScope;
 			}
-			Eat(34);
+			Eat(Scanner.ident);
 		}
-		Eat(35);
+		Eat(Scanner.semicolon);
 		moduleName = clName;
 		className = Conc(clName, ".", nameIdentifier);
 		varImplList = NewScope(varImplList);
-		Declarations((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), - 7);
+		Declarations((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), - Obgen.Obgen.fld);
 		varImplList = varImplList.dsc;
 		ObjScope = TopScope;
-		ProcDecl(((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), - 7, false, false, false, SystemObjectCtor, null);
+		ProcDecl(((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), - Obgen.Obgen.fld, false, false, false, SystemObjectCtor, null);
 		ObjScope = null;
-		Eat(36);
+		Eat(Scanner.end);
 		clName = S.str;
 
         S.Next();
-        while (S.sym == 16)
+        while (S.sym == Scanner.period)
         {
 			S.Next();
 			clName = Conc(clName, ".", S.str);
@@ -4853,7 +4853,7 @@ namespace Obparse
 		{
 			S.Mark(Conc("END does not match [1]", moduleName, clName));
 		}
-		Eat(35);
+		Eat(Scanner.semicolon);
 		InInterface = false;
 		g_AssemblyName = "";
 	}
@@ -4872,7 +4872,7 @@ namespace Obparse
 			S.Next();
 			while (!(S.EOF || (S.sym == 58)))
 			{
-				if (S.sym == 59)
+				if (S.sym == Scanner.@interface)
 				{
 					Interface(Name, AssemblyName);
 				}
@@ -5120,37 +5120,37 @@ namespace Obparse
 		S = new Obscan.Scanner(FileName);
 		Obgen.Obgen.Open(S);
 		S.Next();
-		if (S.sym != 58)
+		if (S.sym != Scanner.module)
 		{
 			S.Mark("module?");
 			return ;
 		}
 		S.Next();
-		if (S.sym != 34)
+		if (S.sym != Scanner.ident)
 		{
-			S.MarkSym(34);
+			S.MarkSym(Scanner.ident);
 			return ;
 		}
 		Obgen.Obj varObj = null;
 		System.IO.FileStream file;
 		System.String nameSpace = S.str;
 		S.Next();
-		Eat(35);
+		Eat(Scanner.semicolon);
 		file = new System.IO.FileStream("Temp.IL", System.IO.FileMode.Create, System.IO.FileAccess.Write);
 		CW = new System.IO.StreamWriter(file);
-		NewObj(ref varObj, nameSpace, 2);
+		NewObj(ref varObj, nameSpace, Obgen.Obgen.typ);
 		varObj.type = new Obgen.Type();
 		Obgen.Obgen.OutLn(CW, (Conc(Conc(".namespace ", nameSpace), " {") + new System.String(new Char[]{Convert.ToChar(0)})).ToCharArray());
 		OpenScope();
-		if (S.sym == 54)
+		if (S.sym == Scanner.import)
 		{
 			ImportList();
 		}
 		if (! S.hasError)
 		{
 			Definition(nameSpace);
-			Object(ref varObj.type, nameSpace, nameSpace, - 7, null, 1, false, false, false, true, true);
-			Eat(16);
+			Object(ref varObj.type, nameSpace, nameSpace, - Obgen.Obgen.fld, null, Obgen.Obgen.reference, false, false, false, true, true);
+			Eat(Scanner.period);
 		}
 		Obgen.Obgen.OutLn(CW, (("}" + new System.String(new Char[]{Convert.ToChar(0)}))).ToCharArray());
 		CloseScope();
