@@ -563,7 +563,7 @@ namespace Oberon
                switch(kind) {
                // Exact matching: each pair must have the same parameter mode and types that match
                // exactly under tpChk.
-               case Oberon.tpChk: case Oberon.EDecl:
+               case Oberon.ECall: case Oberon.EDecl:
                   while(p2.mode == Obgen.Obgen.var || p2.mode == Obgen.Obgen.varPar) {
                      if(p1.mode != p2.mode || !CheckTypes(p1.type, p2.type, Oberon.tpChk)) return false;
                      p1 = p1.next; p2 = p2.next;
@@ -607,7 +607,7 @@ namespace Oberon
                switch(kind) {
                case Oberon.PCall: case Oberon.CCall: case Oberon.CDecl:
                   b = b && CheckAssign(tp1.next, tp2.next); break;
-               case Oberon.tpChk: case Oberon.EDecl:
+               case Oberon.ECall: case Oberon.EDecl:
                   b = b && CheckTypes(tp1.next, tp2.next, Oberon.tpChk);
                   break;
                } /* case */
@@ -2059,7 +2059,7 @@ namespace Oberon
                   Eat(Scanner.rparen); break;
                // The argument must be a string literal, and its text is written into the generated
                // code as a line of its own.
-               case Obgen.Obgen.halt:
+               case Obgen.Obgen.asm:
                   Expression(ref x);
                   if(x.mode != Obgen.Obgen.Const || x.type != Obgen.Obgen.strType) S.Mark("string literal expected");
                   else {

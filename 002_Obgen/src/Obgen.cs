@@ -19,7 +19,7 @@ namespace Obgen
 		public const int reference = 1, record = 2;
 		// standard procedures (x.val of sprocType)
 		public const int NEW = 1, HALT = 2, read = 3, write = 4, writeL = 5, increment = 6, decrement = 7,
-			LEN = 8, Ord = 9, Chr = 10, Abs = 11, odd = 12, halt = 13, setPriority = 14;
+			LEN = 8, Ord = 9, Chr = 10, Abs = 11, odd = 12, asm = 13, setPriority = 14;
 		// operation codes of Put: a line of text, jumps (Jrel + relation), switch, and calls
 		const int Line = 0, Jmp = 20, Jfalse = 21, Jtrue = 22, Jrel = 30, Switch = 50;
 		public const int GetCurrentThread = 100, SetThreadPriority = 101;

@@ -169,7 +169,7 @@ namespace Obparse
 				Obgen.Obgen.PrintType(tmp.type, 0);
 				System.Console.Write("]");
 			}
-			if ((tmp.mode == 1) || (((tmp.mode == 2) || (tmp.mode == 9)) && ((tmp.type.form == Obgen.Obgen.Object) || (tmp.type.form == Obgen.Obgen.Record))))
+			if ((tmp.mode == Obgen.Obgen.mdl) || (((tmp.mode == Obgen.Obgen.typ) || (tmp.mode == Obgen.Obgen.mthp)) && ((tmp.type.form == Obgen.Obgen.Object) || (tmp.type.form == Obgen.Obgen.Record))))
 			{
 				System.Console.WriteLine(":");
 				if (tmp.type.link == scope)
@@ -226,7 +226,7 @@ namespace Obparse
 		{
 			return ;
 		}
-		if ((check == 2) && (type.form != Obgen.Obgen.Object))
+		if ((check == tpChk) && (type.form != Obgen.Obgen.Object))
 			S.MarkAlways("implementation restriction: export of types other than OBJECT");
 		else if (CLS)
 		{
@@ -234,7 +234,7 @@ namespace Obparse
 			switch (check)
 			{
 				
-				case 1:  o = TopScope.next;
+				case retChk:  o = TopScope.next;
 					while (true)
 					{
 						if (o.name.CompareTo(str) == 0)
@@ -252,7 +252,7 @@ namespace Obparse
 					}
 					break;
 				
-				case 3:
+				case fldChk:
 					S.MarkAlways("not CLS compliant: export of fields or variables");
 					break;
 				
@@ -266,7 +266,7 @@ namespace Obparse
 	internal static Obgen.Obj NewScope(Obgen.Obj dsc)
 	{
 		Obgen.Obj scope = new Obgen.Obj();
-		scope.mode = 0;
+		scope.mode = Obgen.Obgen.head;
 		scope.name = "";
 		scope.dsc = dsc;
 		scope.next = Guard;
@@ -292,7 +292,7 @@ namespace Obparse
 				dst.next = Obgen.Obgen.CloneObj(src);
 				dst = dst.next;
 				src = src.next;
-				if ((dst.mode == 4) && (dst.type.form == Obgen.Obgen.Signature))
+				if ((dst.mode == Obgen.Obgen.proc) && (dst.type.form == Obgen.Obgen.Signature))
 					dst.type = Obgen.Obgen.CloneType(dst.type);
 				dst.forward = false;
 			}
@@ -318,7 +318,7 @@ namespace Obparse
 				{
 					break;
 				}
-				else if ((src.mode == 4) && (src.type.form == Obgen.Obgen.Signature))
+				else if ((src.mode == Obgen.Obgen.proc) && (src.type.form == Obgen.Obgen.Signature))
 				{
 					if ((src.type.isAccessor == onlyAccessors) && (src.name.CompareTo(".ctor") != 0))
 					{
@@ -488,7 +488,7 @@ namespace Obparse
 			System.Boolean combined;
 			if (tp1.form == Obgen.Obgen.Signature)
 			{
-				if ((kind == 2) || (kind == 4))
+				if ((kind == ECall) || (kind == EDecl))
 				{
 					if (tp1.link.mode != tp2.link.mode)
 						return false;
@@ -498,11 +498,11 @@ namespace Obparse
 				switch (kind)
 				{
 					
-					case tpChk: 
+					case ECall: 
 					case EDecl:  
-						while ((o2.mode == 5) || (o2.mode == 6))
+						while ((o2.mode == Obgen.Obgen.var) || (o2.mode == Obgen.Obgen.varPar))
 						{
-							if ((o1.mode != o2.mode) || (!CheckTypes(o1.type, o2.type, 2)))
+							if ((o1.mode != o2.mode) || (!CheckTypes(o1.type, o2.type, ECall)))
 								return false;
 							o1 = o1.next;
 							o2 = o2.next;
@@ -511,7 +511,7 @@ namespace Obparse
 					
 					case PCall: 
 					case CCall:
-						while ((o2.mode == 5) || (o2.mode == 6))
+						while ((o2.mode == Obgen.Obgen.var) || (o2.mode == Obgen.Obgen.varPar))
 						{
 							if (!CheckAssign(o1.type, o2.type))
 								return false;
@@ -521,11 +521,11 @@ namespace Obparse
 						break;
 					
 					case CDecl: 
-						while ((o2.mode == 5) || (o2.mode == 6))
+						while ((o2.mode == Obgen.Obgen.var) || (o2.mode == Obgen.Obgen.varPar))
 						{
 							if ((!CheckAssign(o1.type, o2.type)) && (!CheckAssign(o2.type, o1.type)))
 								return false;
-							if ((o1.mode != o2.mode) || (!CheckTypes(o1.type, o2.type, 2)))
+							if ((o1.mode != o2.mode) || (!CheckTypes(o1.type, o2.type, ECall)))
 								return true;
 							o1 = o1.next;
 							o2 = o2.next;
@@ -538,12 +538,12 @@ namespace Obparse
 				}
 				if (kind >= CCall)
 				{
-					if ((o1.mode == 5) || (o1.mode == 6))
+					if ((o1.mode == Obgen.Obgen.var) || (o1.mode == Obgen.Obgen.varPar))
 						return false;
 				}
 				if (tp2.@base == null)
 					tp2.@base = tp1.@base;
-				combined = (kind == CDecl) || (CheckTypes(tp1.@base, tp2.@base, 2));
+				combined = (kind == CDecl) || (CheckTypes(tp1.@base, tp2.@base, ECall));
 				return combined;
 			}
 			else if (tp1.form == Obgen.Obgen.Array)
@@ -558,9 +558,9 @@ namespace Obparse
 						combined = combined && (CheckAssign(tp1.next, tp2.next));
 						break;
 					
-					case tpChk: 
+					case ECall: 
 					case EDecl:  
-						combined = combined && (CheckTypes(tp1.next, tp2.next, 2));
+						combined = combined && (CheckTypes(tp1.next, tp2.next, ECall));
 						break;
 					
 					default: 
@@ -576,7 +576,7 @@ namespace Obparse
 	internal static System.Boolean CheckAssign(Obgen.Type tp1, Obgen.Type tp2)
 	{
 		
-		return !((tp1 != tp2) && (!CheckTypes(tp1, tp2, 1)) && (!((tp1.form == Obgen.Obgen.Integer) && (tp2.form == Obgen.Obgen.Integer) && (tp1.val > tp2.val))) && (!((tp1 == Obgen.Obgen.realType) && (tp2.form == Obgen.Obgen.Integer))) && (!((tp1.form == Obgen.Obgen.Object) && (tp2.form == Obgen.Obgen.Object) && ((tp1 == Obgen.Obgen.objType) || ((tp1.kind == 1) && (tp2 == Obgen.Obgen.nilType))))) && ((tp1.form != Obgen.Obgen.Signature) || (tp2 != Obgen.Obgen.nilType)) && ((tp1.form != Obgen.Obgen.Enum) || (tp2.form != Obgen.Obgen.Enum)) && ((tp1.form != Obgen.Obgen.Set) || (tp2.form != Obgen.Obgen.Set)) && (!((tp1.form == Obgen.Obgen.Array) && (tp2.form == Obgen.Obgen.Array) && (tp1.next == Obgen.Obgen.charType) && (tp2.next == Obgen.Obgen.charType))));
+		return !((tp1 != tp2) && (!CheckTypes(tp1, tp2, CCall)) && (!((tp1.form == Obgen.Obgen.Integer) && (tp2.form == Obgen.Obgen.Integer) && (tp1.val > tp2.val))) && (!((tp1 == Obgen.Obgen.realType) && (tp2.form == Obgen.Obgen.Integer))) && (!((tp1.form == Obgen.Obgen.Object) && (tp2.form == Obgen.Obgen.Object) && ((tp1 == Obgen.Obgen.objType) || ((tp1.kind == Obgen.Obgen.reference) && (tp2 == Obgen.Obgen.nilType))))) && ((tp1.form != Obgen.Obgen.Signature) || (tp2 != Obgen.Obgen.nilType)) && ((tp1.form != Obgen.Obgen.Enum) || (tp2.form != Obgen.Obgen.Enum)) && ((tp1.form != Obgen.Obgen.Set) || (tp2.form != Obgen.Obgen.Set)) && (!((tp1.form == Obgen.Obgen.Array) && (tp2.form == Obgen.Obgen.Array) && (tp1.next == Obgen.Obgen.charType) && (tp2.next == Obgen.Obgen.charType))));
 	}
 
 	internal static System.Boolean FindProc(ref Obgen.Obj proc, Obgen.Obj scope, System.Char[] name, Obgen.Type type, System.Int32 kind)
@@ -613,7 +613,7 @@ namespace Obparse
 					proc = next;
 					continue ;
 				}
-				if ((kind == 3) || (kind == 4))
+				if ((kind == CDecl) || (kind == EDecl))
 				{
 					return false;
 				}
@@ -776,7 +776,7 @@ namespace Obparse
 			arrayType = new Obgen.Type();
 			arrayType.form = Obgen.Obgen.Array;
 			arrayType.val = - 1;
-			arrayType.kind = 1;
+			arrayType.kind = Obgen.Obgen.reference;
 			arrayType = GetType(sysType.GetElementType());
 		}
 		else
@@ -1077,7 +1077,7 @@ namespace Obparse
 			tmpObj = TopScope.next;
 			while (tmpObj != Guard)
 			{
-				if ((tmpObj.mode == 4) && (tmpObj.type.form == Obgen.Obgen.Signature) && (tmpObj.name.StartsWith(getPrefix)))
+				if ((tmpObj.mode == Obgen.Obgen.proc) && (tmpObj.type.form == Obgen.Obgen.Signature) && (tmpObj.name.StartsWith(getPrefix)))
 				{
 					symbId = tmpObj.name.Substring(getPrefix.Length);
 					NewObj(ref o, symbId, Obgen.Obgen.pfield);
@@ -1141,7 +1141,7 @@ namespace Obparse
 				GetSysTypeInfo(sysType, ref className, ref assemblyName, ref typeKind, ref isSealed);
 				Obgen.Obgen.ImplementForwardType(className, ref dest);
 				dest.kind = typeKind;
-				dest.form = typeKind == 2 ? Obgen.Obgen.Record : Obgen.Obgen.Object;
+				dest.form = typeKind == Obgen.Obgen.record ? Obgen.Obgen.Record : Obgen.Obgen.Object;
 				dest.isSealed = isSealed;
 				if (dest.val == 0)
 					Obgen.Obgen.SetTypeName(dest, className, assemblyName);
@@ -1220,11 +1220,11 @@ namespace Obparse
 		System.Int32 typeKind = 0;
 		System.Boolean isSealed = false;
 		System.String asmName = null;
-		if ((obj.mode == 1) || (obj.mode == 2) || (obj.mode == 9))
+		if ((obj.mode == Obgen.Obgen.mdl) || (obj.mode == Obgen.Obgen.typ) || (obj.mode == Obgen.Obgen.mthp))
 		{
 			scope = obj.type.link;
 			ident = ".";
-			while ((S.sym == Scanner.period) && ((obj.mode == 1) || (obj.mode == 2) || (obj.mode == 9)))
+			while ((S.sym == Scanner.period) && ((obj.mode == Obgen.Obgen.mdl) || (obj.mode == Obgen.Obgen.typ) || (obj.mode == Obgen.Obgen.mthp)))
 			{
 				S.Next();
 				if (S.sym != Scanner.ident)
@@ -1321,7 +1321,7 @@ namespace Obparse
 	{
 		Obgen.Obj obj = null;
 		Obgen.Item y = null;
-		while ((S.sym == 27) || (S.sym == 16) || (S.sym == 26) || (S.sym == 28))
+		while ((S.sym == Scanner.lbrak) || (S.sym == Scanner.period) || (S.sym == Scanner.lparen) || (S.sym == Scanner.lbrace))
 		{
 			if (S.sym == Scanner.lbrak)
 			{
@@ -1376,7 +1376,7 @@ namespace Obparse
 				viaInstanceRef = false;
 				viaTypeRef = false;
 			}
-			else if ((x.obj.mode == 2) || (x.obj.type.isDef))
+			else if ((x.obj.mode == Obgen.Obgen.typ) || (x.obj.type.isDef))
 			{
 				// in .NET you can cast to any known type
 				Eat(Scanner.lparen);
@@ -1450,13 +1450,13 @@ namespace Obparse
 	{
 		Obgen.Item y = null;
 		Expression(ref x);
-		if (System.Math.Abs(x.mode) != 4)
+		if (System.Math.Abs(x.mode) != Obgen.Obgen.Const)
 			Obgen.Obgen.Load(x);
-		if (S.sym == 64)
+		if (S.sym == Scanner.upto)
 		{
-			Eat(64);
+			Eat(Scanner.upto);
 			Expression(ref y);
-			if (System.Math.Abs(y.mode) != 4)
+			if (System.Math.Abs(y.mode) != Obgen.Obgen.Const)
 				Obgen.Obgen.Load(y);
 			Obgen.Obgen.MakeSetFromRange(ref x, ref y);
 		}
@@ -1470,12 +1470,12 @@ namespace Obparse
 	{
 		System.Int32 op;
 		Obgen.Item y = null;
-		if (S.sym != 21)
+		if (S.sym != Scanner.rbrace)
 		{
 			SetElement(ref x);
-			while (S.sym == 17)
+			while (S.sym == Scanner.comma)
 			{
-				op = 6; // is a set union
+				op = Scanner.plus; // is a set union
 				S.Next();
 				SetElement(ref y);
 				Obgen.Obgen.Op2(op, ref x, ref y);
@@ -1523,7 +1523,7 @@ namespace Obparse
 			}
 			sgn = System.Math.Abs(prevObj.mode);
 			viaObjInstanceRef = (sgn >= 5) && (sgn <= 8) && (prevObj.type.form != Obgen.Obgen.Signature);
-			viaTypeRef = (prevObj.mode == 2) && (!prevObj.type.isDef);
+			viaTypeRef = (prevObj.mode == Obgen.Obgen.typ) && (!prevObj.type.isDef);
 			Selector(ref x, viaObjInstanceRef, viaTypeRef);
 			if (S.sym == Scanner.@is)
 			{
@@ -1535,7 +1535,7 @@ namespace Obparse
 					obj.type = obj.type.@base;
 				}
 				Obgen.Obgen.MakeItem(ref y, obj);
-				if ((x.type.form != Obgen.Obgen.Object) || (!((y.obj.mode == 2) || (y.obj.mode == 9))))
+				if ((x.type.form != Obgen.Obgen.Object) || (!((y.obj.mode == Obgen.Obgen.typ) || (y.obj.mode == Obgen.Obgen.mthp))))
 					S.Mark("type object required");
 				Obgen.Obgen.Relation(Scanner.@is, ref x, ref y);
 			}
@@ -1582,11 +1582,11 @@ namespace Obparse
 			Factor(ref x);
 			Obgen.Obgen.Op1(Scanner.not, ref x);
 		}
-		else if (S.sym == 28)
+		else if (S.sym == Scanner.lbrace)
 		{
 			S.Next();
 			Set(ref x);
-			Eat(21);
+			Eat(Scanner.rbrace);
 		}
 		else
 		{
@@ -1599,7 +1599,7 @@ namespace Obparse
 	{
 		Factor(ref x);
 		Obgen.Item y = null;
-		while ((S.sym >= 1) && (S.sym <= 5))
+		while ((S.sym >= Scanner.times) && (S.sym <= Scanner.and))
 		{
 			System.Int32 op = S.sym;
 			S.Next();
@@ -1625,16 +1625,16 @@ namespace Obparse
 			Term(ref x);
 		}
 		Obgen.Item y = null;
-		while ((S.sym >= 6) && (S.sym <= 8))
+		while ((S.sym >= Scanner.plus) && (S.sym <= Scanner.or))
 		{
 			System.Int32 op = S.sym;
 			S.Next();
 			if (System.Math.Abs(x.mode) > Obgen.Obgen.Const)
 				Obgen.Obgen.Load(x);
-			if ((S.val == System.Int32.MinValue) && (S.sym == 31) && (op == 7))
+			if ((S.val == System.Int32.MinValue) && (S.sym == Scanner.num) && (op == Scanner.minus))
 			{
 				Factor(ref y);
-				if ((S.sym >= 1) && (S.sym <= 5))
+				if ((S.sym >= Scanner.times) && (S.sym <= Scanner.and))
 					S.Mark("overflow");
 				op = Scanner.plus;
 			}
@@ -1655,7 +1655,7 @@ namespace Obparse
 	{
 		SimpleExpression(ref x);
 		Obgen.Item y = null;
-		if ((S.sym >= 9) && (S.sym <= 15))
+		if ((S.sym >= Scanner.eql) && (S.sym <= Scanner.@in))
 		{
 			System.Int32 relation = S.sym;
 			S.Next();
@@ -1733,7 +1733,7 @@ namespace Obparse
 		Obgen.Obj apar = tp.link;
 		
 		fpar = x.type.link;
-		while ((fpar.next != Guard) && (fpar.next.mode != 5) && (fpar.next.mode != 6))
+		while ((fpar.next != Guard) && (fpar.next.mode != Obgen.Obgen.var) && (fpar.next.mode != Obgen.Obgen.varPar))
 			fpar = fpar.next;
 		
 		if (S.sym != Scanner.rparen)
@@ -1751,7 +1751,7 @@ namespace Obparse
 		{
 			S.Mark(") or , ?");
 		}
-		else if ((fpar.mode != 5) && (fpar.mode != 6))
+		else if ((fpar.mode != Obgen.Obgen.var) && (fpar.mode != Obgen.Obgen.varPar))
 		{
 			if (!x.sigReq)
 			{
@@ -1763,7 +1763,7 @@ namespace Obparse
 		}
 		else
 		{
-			if (x.sigReq || (!FindProc(ref obj, scope, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, 1)))
+			if (x.sigReq || (!FindProc(ref obj, scope, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, CCall)))
 			{
 				S.Mark("too few parameters");
 			}
@@ -1784,7 +1784,7 @@ namespace Obparse
 		if (isCtor)
 		{
 			tp.isVirtual = true;
-			obj.mode = 4; // as the scopes of the constructors (ReflectClass, GenDefaultConstructor)
+			obj.mode = Obgen.Obgen.proc; // as the scopes of the constructors (ReflectClass, GenDefaultConstructor)
 			oName = ".ctor";
 		}
 		else
@@ -1935,7 +1935,7 @@ namespace Obparse
 							}
 							len++;
 						}
-						while (! ((len == n) || (S.sym != 17)));
+						while (! ((len == n) || (S.sym != Scanner.comma)));
 						Eat(Scanner.rparen);
 						Obgen.Obgen.AllocArr(len, x, rt);
 						x.type = Obgen.Obgen.voidType;
@@ -1995,7 +1995,7 @@ namespace Obparse
 				case Obgen.Obgen.writeL: 
 					 // WRITELN
 					pl = false;
-					while ((S.sym == 6) || (S.sym == 7) || (S.sym == 26) || (S.sym == 28) || (S.sym == 29) || (S.sym == 31) || (S.sym == 32) || (S.sym == 33) || (S.sym == 34) || (S.sym == 69))
+					while ((S.sym == Scanner.plus) || (S.sym == Scanner.minus) || (S.sym == Scanner.lparen) || (S.sym == Scanner.lbrace) || (S.sym == Scanner.not) || (S.sym == Scanner.num) || (S.sym == Scanner.@char) || (S.sym == Scanner.@string) || (S.sym == Scanner.ident) || (S.sym == Scanner.real))
 					{
 						pl = true;
 						Expression(ref y);
@@ -2004,7 +2004,7 @@ namespace Obparse
 							Obgen.Obgen.Cond2Bool(ref y);
 						}
 						Obgen.Obgen.Load(y);
-						Obgen.Obgen.Write(ref y, (x.val == 5) && (S.sym != 17));
+						Obgen.Obgen.Write(ref y, (x.val == Obgen.Obgen.writeL) && (S.sym != Scanner.comma));
 						if (S.sym == Scanner.comma)
 						{
 							S.Next();
@@ -2016,7 +2016,7 @@ namespace Obparse
 					x.type = x.type.@base;
 					break;
 				
-				case 6: // INC
+				case Obgen.Obgen.increment: // INC
 					Obgen.Obgen.ClearPutBuffer();
 					Obgen.Obgen.EnablePutBuffer();
 					Factor(ref x);
@@ -2042,13 +2042,13 @@ namespace Obparse
 						z.type = x.type;
 						z.val = 1;
 					}
-					Obgen.Obgen.Op2(6, ref y, ref z);
+					Obgen.Obgen.Op2(Scanner.plus, ref y, ref z);
 					Eat(Scanner.rparen);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
 					break;
 				
-				case 7: // DEC
+				case Obgen.Obgen.decrement: // DEC
 					Obgen.Obgen.ClearPutBuffer();
 					Obgen.Obgen.EnablePutBuffer();
 					Factor(ref x);
@@ -2074,7 +2074,7 @@ namespace Obparse
 						z.type = x.type;
 						z.val = 1;
 					}
-					Obgen.Obgen.Op2(7, ref y, ref z);
+					Obgen.Obgen.Op2(Scanner.minus, ref y, ref z);
 					Eat(Scanner.rparen);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
@@ -2186,9 +2186,9 @@ namespace Obparse
 					Eat(Scanner.rparen);
 					break;
 				
-				case Obgen.Obgen.halt: // ASM
+				case Obgen.Obgen.asm: // ASM
 					Expression(ref x);
-					if ((x.mode != 4) || (x.type != Obgen.Obgen.strType))
+					if ((x.mode != Obgen.Obgen.Const) || (x.type != Obgen.Obgen.strType))
 					{
 						S.Mark("string literal expected");
 					}
@@ -2224,7 +2224,7 @@ namespace Obparse
 					{
 						S.Mark("ARRAY OF CHAR expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.ConvertArrOfCharToSysStr(ref x);
 					break;
 				
@@ -2235,7 +2235,7 @@ namespace Obparse
 					{
 						S.Mark("System.String expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.ConvertSysStrToArrOfChar(ref x);
 					break;
 				
@@ -2246,7 +2246,7 @@ namespace Obparse
 					{
 						S.Mark("REAL expected");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.Entier(ref x);
 					break;
 				
@@ -2264,11 +2264,11 @@ namespace Obparse
 					{
 						S.Mark("SET expected");
 					}
-					Eat(17);
+					Eat(Scanner.comma);
 					Expression(ref z);
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.MakeSetFromInteger(ref z);
-					Obgen.Obgen.Op2(6, ref y, ref z);
+					Obgen.Obgen.Op2(Scanner.plus, ref y, ref z);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
 					break;
@@ -2287,11 +2287,11 @@ namespace Obparse
 					{
 						S.Mark("SET expected");
 					}
-					Eat(17);
+					Eat(Scanner.comma);
 					Expression(ref z);
-					Eat(19);
+					Eat(Scanner.rparen);
 					Obgen.Obgen.MakeSetFromInteger(ref z);
-					Obgen.Obgen.Op2(7, ref y, ref z);
+					Obgen.Obgen.Op2(Scanner.minus, ref y, ref z);
 					Obgen.Obgen.Store(ref x, ref y);
 					x.type = Obgen.Obgen.voidType;
 					break;
@@ -2300,28 +2300,28 @@ namespace Obparse
 					QualIdent(ref obj, ref prevObj2, ref fn);
 					if (fn.CompareTo("INTEGER") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.intType;
 						x.val = System.Int32.MinValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("BYTE") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.byteType;
 						x.val = 0;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("REAL") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.realType;
 						x.realVal = System.Double.MinValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("SET") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.intType;
 						x.val = 0;
 						Obgen.Obgen.Load(x);
@@ -2330,35 +2330,35 @@ namespace Obparse
 					{
 						S.Mark("MIN function can only be applied on INTEGER, BYTE, REAL or SET");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					break;
 				
 				case 22: // MAX
 					QualIdent(ref obj, ref prevObj2, ref fn);
 					if (fn.CompareTo("INTEGER") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.intType;
 						x.val = System.Int32.MaxValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("BYTE") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.byteType;
 						x.val = 255;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("REAL") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.realType;
 						x.realVal = System.Double.MaxValue;
 						Obgen.Obgen.Load(x);
 					}
 					else if (fn.CompareTo("SET") == 0)
 					{
-						x.mode = 4;
+						x.mode = Obgen.Obgen.Const;
 						x.type = Obgen.Obgen.intType;
 						x.val = 31;
 						Obgen.Obgen.Load(x);
@@ -2367,7 +2367,7 @@ namespace Obparse
 					{
 						S.Mark("MAX function can only be applied on INTEGER, BYTE, REAL or SET");
 					}
-					Eat(19);
+					Eat(Scanner.rparen);
 					break;
 				
 				default: 
@@ -2580,7 +2580,7 @@ namespace Obparse
 						{
 							Obgen.Obgen.Cond2Bool(ref y);
 						}
-						if ((System.Math.Abs(x.mode) > 4) && (x.type.form == Obgen.Obgen.Signature))
+						if ((System.Math.Abs(x.mode) > Obgen.Obgen.Const) && (x.type.form == Obgen.Obgen.Signature))
 						{
 							if (y.type == Obgen.Obgen.nilType)
 							{
@@ -2691,12 +2691,12 @@ namespace Obparse
 					{
 						S.Mark("INTEGER type required");
 					}
-					if (S.sym == 9)
+					if (S.sym == Scanner.eql)
 					{
-						S.MarkSym(30);
-						S.sym = 30;
+						S.MarkSym(Scanner.becomes);
+						S.sym = Scanner.becomes;
 					}
-					if (S.sym == 30)
+					if (S.sym == Scanner.becomes)
 					{
 						z = Obgen.Obgen.CloneItem(x);
 						Obgen.Obgen.PrepStore(ref x);
@@ -2724,11 +2724,11 @@ namespace Obparse
 						}
 						if (L0 < 0)
 						{
-							Obgen.Obgen.Relation(12, ref z, ref y);
+							Obgen.Obgen.Relation(Scanner.geq, ref z, ref y);
 						}
 						else
 						{
-							Obgen.Obgen.Relation(14, ref z, ref y);
+							Obgen.Obgen.Relation(Scanner.leq, ref z, ref y);
 						}
 						Obgen.Obgen.CJump(ref z);
 						L2 = z.val;
@@ -2738,7 +2738,7 @@ namespace Obparse
 						Eat(Scanner.end);
 						z = Obgen.Obgen.CloneItem(z2);
 						Obgen.Obgen.PrepStore(ref z2);
-						Obgen.Obgen.Op2(6, ref z, ref y);
+						Obgen.Obgen.Op2(Scanner.plus, ref z, ref y);
 						Obgen.Obgen.Store(ref z2, ref z);
 						Obgen.Obgen.BJump(L1);
 						Obgen.Obgen.FixLink(L2);
@@ -2803,7 +2803,7 @@ namespace Obparse
 					Case(retType);
 					break;
 			}
-			if ((S.sym > 45) || ((S.sym >= 36) && (S.sym <= Scanner.elsif)))
+			if ((S.sym > Scanner.@return) || ((S.sym >= Scanner.end) && (S.sym <= Scanner.elsif)))
 			{
 				break;
 			}
@@ -2929,14 +2929,14 @@ namespace Obparse
 	
 	internal static void  Type(ref Obgen.Type type, System.String nameSpace, System.String className, System.String name, System.Int32 mode, System.Boolean forward, System.Boolean Export)
 	{
-		if ((S.sym != 34) && (S.sym != 48) && (S.sym != 52) && (S.sym != 57) && (S.sym != 26))
+		if ((S.sym != Scanner.ident) && (S.sym != Scanner.array) && (S.sym != Scanner.procedure) && (S.sym != Scanner.definition) && (S.sym != Scanner.lparen))
 		{
 			S.Mark("type?");
 			do 
 			{
 				S.Next();
 			}
-			while ((S.sym != 34) && (S.sym < 48));
+			while ((S.sym != Scanner.ident) && (S.sym < Scanner.array));
 		}
 		Obgen.Obj obj = null, prevObj = null, last = null;
 		Obgen.Type t, dim;
@@ -3114,49 +3114,49 @@ namespace Obparse
 	{
 		Obgen.Obj obj = null;
 		Obgen.Item x = null;
-		while (S.sym == 34)
+		while (S.sym == Scanner.ident)
 		{
-			CheckCompliance(3, "", null);
-			NewObj(ref obj, S.str, 4);
+			CheckCompliance(fldChk, "", null);
+			NewObj(ref obj, S.str, Obgen.Obgen.con);
 			S.Next();
-			if (S.sym == 1)
+			if (S.sym == Scanner.times)
 			{
 				obj.Export = true;
-				Eat(1);
+				Eat(Scanner.times);
 			}
-			Eat(9);
+			Eat(Scanner.eql);
 			ConstExpression(ref x);
 			obj.val = x.val;
 			obj.realVal = x.realVal;
 			obj.type = x.type;
-			Eat(35);
+			Eat(Scanner.semicolon);
 		}
 	}
 	
 	internal static void  TypeDeclarations(System.Char[] nameSpace, System.Char[] className)
 	{
 		Obgen.Obj obj = null;
-		while (S.sym == 34)
+		while (S.sym == Scanner.ident)
 		{
-			NewObj(ref obj, S.str, 2);
+			NewObj(ref obj, S.str, Obgen.Obgen.typ);
 			S.Next();
-			while ((S.sym == 1) || (S.sym == 66))
+			while ((S.sym == Scanner.times) || (S.sym == Scanner.arrow))
 			{
-				if (S.sym == 1)
+				if (S.sym == Scanner.times)
 				{
 					obj.Export = true;
-					Eat(1);
+					Eat(Scanner.times);
 				}
-				if (S.sym == 66)
+				if (S.sym == Scanner.arrow)
 				{
 					obj.forward = true;
-					Eat(66);
+					Eat(Scanner.arrow);
 				}
 			}
-			Eat(9);
+			Eat(Scanner.eql);
 			Type(ref obj.type, Str(nameSpace), Str(className), obj.name, - 8, obj.forward, obj.Export);
-			CheckCompliance(2, null, obj.type);
-			Eat(35);
+			CheckCompliance(tpChk, null, obj.type);
+			Eat(Scanner.semicolon);
 		}
 	}
 	
@@ -3165,24 +3165,24 @@ namespace Obparse
 		Obgen.Obj first = null, obj = null, defObj = null, newVar = null;
 		Obgen.Type type = null;
 		System.String name = null;
-		while (S.sym == 34)
+		while (S.sym == Scanner.ident)
 		{
-			CheckCompliance(3, null, null);
+			CheckCompliance(fldChk, null, null);
 			IdentList(mode, ref first);
-			Eat(18);
+			Eat(Scanner.colon);
 
 			System.Int32 nMode;
-			if (S.sym == 60)
+			if (S.sym == Scanner.@static)
 			{
                 nMode = System.Math.Abs(mode);
-                Eat(60);
+                Eat(Scanner.@static);
 			}
 			else
 			{
 				nMode = mode;
 			}
 
-			Type(ref type, Str(nameSpace), Str(className), "", - 8, false, false);
+			Type(ref type, Str(nameSpace), Str(className), "", - Obgen.Obgen.meth, false, false);
 			obj = first;
 			while (obj != Guard)
 			{
@@ -3204,7 +3204,7 @@ namespace Obparse
 			}
 			
 			// variable implementations of definition variables
-			if (S.sym == 55)
+			if (S.sym == Scanner.implements)
 			{
 				if (first.next != Guard)
 				{
@@ -3212,14 +3212,14 @@ namespace Obparse
 					first.next = Guard;
 				}
 				S.Next();
-				while (S.sym == 34)
+				while (S.sym == Scanner.ident)
 				{
 					QualIdent(ref obj, ref defObj, ref name);
-					if ((obj == Guard) || (defObj.mode != 9))
+					if ((obj == Guard) || (defObj.mode != Obgen.Obgen.mthp))
 					{
 						S.Mark("definition not implemented by this object type");
 					}
-					else if (obj.mode != 11)
+					else if (obj.mode != Obgen.Obgen.pfield)
 						S.Mark("not a definition variable");
 					else
 					{
@@ -3234,22 +3234,22 @@ namespace Obparse
 						
 						if (GetOrCreateObj(name, varImplList, ref newVar))
 						{
-                            if (newVar.mode != 12)
+                            if (newVar.mode != Obgen.Obgen.desig)
                                 S.Mark("name clash");
 							else if (newVar.dsc != null)
 								S.Mark(Conc("already implemented by ", newVar.dsc.name));
 						}
-						newVar.mode = 12; // need to avoid duplicates
+						newVar.mode = Obgen.Obgen.desig; // need to avoid duplicates
 						newVar.type = type;
 						newVar.dsc = first;
 					}
-					if (S.sym == 17)
+					if (S.sym == Scanner.comma)
 					{
 						S.Next();
 					}
 				}
 			}
-			Eat(35);
+			Eat(Scanner.semicolon);
 		}
 	}
 
@@ -3269,19 +3269,19 @@ namespace Obparse
         do
         {
             cont = false;
-            if (S.sym == 49)
+            if (S.sym == Scanner.@const)
             {
                 S.Next();
                 ConstDeclarations();
                 cont = true;
             }
-            if (S.sym == 50)
+            if (S.sym == Scanner.type)
             {
                 S.Next();
                 TypeDeclarations(nameSpace, className);
                 cont = true;
             }
-            if (S.sym == 51)
+            if (S.sym == Scanner.var)
             {
                 S.Next();
                 VarDeclarations(nameSpace, className, mode, ref parNr);
@@ -3318,13 +3318,13 @@ namespace Obparse
 		Obgen.Item item = null;
 		while (obj != Guard)
 		{
-			if ((obj.mode == 9) && (obj.type.del != Guard))
+			if ((obj.mode == Obgen.Obgen.mthp) && (obj.type.del != Guard))
 			{
 				par = obj.type.link;
 				par = par.next;
 				while (par != Guard)
 				{
-					if ((par.mode == 4) && (par.type.form == Obgen.Obgen.Signature) && (par.type.del != null) && (par.type.del != Guard))
+					if ((par.mode == Obgen.Obgen.proc) && (par.type.form == Obgen.Obgen.Signature) && (par.type.del != null) && (par.type.del != Guard))
 					{
 						// it's really a delegate procedure (not constructor, abstract or proc without forwarding)
 						par.type.isVirtual = true; // Obj.isVirtual is used for "virtual final" mode
@@ -3359,7 +3359,7 @@ namespace Obparse
 				par = par.next;
 				while (par != Guard)
 				{
-					if ((par.mode == 4) && (par.type.form == Obgen.Obgen.Signature) && par.type.isAbstract)
+					if ((par.mode == Obgen.Obgen.proc) && (par.type.form == Obgen.Obgen.Signature) && par.type.isAbstract)
 					{
 						S.MarkAlways(Conc("procedure ", obj.name, ".", par.name, " not implemented"));
 						par.type.isAbstract = false;
@@ -3371,7 +3371,7 @@ namespace Obparse
 			{
 				System.Console.WriteLine(Conc("WARNING: forward declaration ",obj.name," not implemented"));
 			}
-			else if ((obj.mode == 4) && (obj.type.form == Obgen.Obgen.Signature) && (obj.type.isAbstract))
+			else if ((obj.mode == Obgen.Obgen.proc) && (obj.type.form == Obgen.Obgen.Signature) && (obj.type.isAbstract))
 			{
 				S.MarkAlways(Conc("abstract procedure ", obj.name, " not implemented"));
 			}
@@ -3391,7 +3391,7 @@ namespace Obparse
 				par = par.next;
 				while (par != Guard)
 				{
-					if ((par.mode == 11) && (!par.forward))
+					if ((par.mode == Obgen.Obgen.pfield) && (!par.forward))
 					{
 						S.Mark(Conc("definition variable ", obj.name, ".", par.name, " not implemented"));
 					}
@@ -3474,7 +3474,7 @@ namespace Obparse
 		System.Int32 pMode;
 		System.Boolean hRet;
 		Obgen.Type constructorSig = null;
-		while ((S.sym == 60) || (S.sym == 61) || (S.sym == 52))
+		while ((S.sym == Scanner.@static) || (S.sym == Scanner.@virtual) || (S.sym == Scanner.procedure))
 		{
 			// PROCEDURE <ident>[*] FormalPars; DeclSeq [BEGIN StatSeq] END [<ident>]
 			forward = false;
@@ -3610,7 +3610,7 @@ namespace Obparse
 				}
 				Eat(Scanner.semicolon);
 				
-				hasCode = (S.sym == Scanner.var || S.sym == Scanner.@const || S.sym == 53);
+				hasCode = (S.sym == Scanner.var || S.sym == Scanner.@const || S.sym == Scanner.begin);
 				if (forward)
 				{
 					if (hasCode)
@@ -3647,14 +3647,14 @@ namespace Obparse
 						TopScope = p.type.link;
 						varImplList = NewScope(varImplList);
 						vn = 0;
-						if (S.sym == 51)
+						if (S.sym == Scanner.var)
 						{
 							S.Next();
 							VarDeclarations(nameSpace, className, pMode, ref vn);
 						}
 						else
 						{
-							while (S.sym == 51)
+							while (S.sym == Scanner.var)
 							{
 								S.Next();
 								VarDeclarations(nameSpace, className, pMode, ref vn);
@@ -3813,7 +3813,7 @@ namespace Obparse
 		Obgen.Obj obj = concClass.link.next;
 		while (obj != Guard)
 		{
-			if ((obj.mode == 4) && ((obj.type.form == Obgen.Obgen.Signature)))
+			if ((obj.mode == Obgen.Obgen.proc) && ((obj.type.form == Obgen.Obgen.Signature)))
 			{
 				obj.type.isAbstract = false;
 			}
@@ -3982,7 +3982,7 @@ namespace Obparse
 		abstrMeth = abstrPrev.next;
 		while (abstrMeth != Guard)
 		{
-			if ((abstrMeth.mode == 4) && ((abstrMeth.type.form == Obgen.Obgen.Signature)) && (! FindProc(ref itfMeth, itfClass.link, (abstrMeth.name + new System.String(new Char[]{(Char)0})).ToCharArray(), abstrMeth.type, 2)))
+			if ((abstrMeth.mode == Obgen.Obgen.proc) && ((abstrMeth.type.form == Obgen.Obgen.Signature)) && (! FindProc(ref itfMeth, itfClass.link, (abstrMeth.name + new System.String(new Char[]{(Char)0})).ToCharArray(), abstrMeth.type, ECall)))
 			{
 				// delete methods of the abstract class that are not in the interface
 				abstrMeth = abstrMeth.next;
@@ -4011,7 +4011,7 @@ namespace Obparse
 				promoted = src.type.link.next;
 				while (promoted != Guard)
 				{
-					if ((promoted.mode == 4) && (promoted.type.form == Obgen.Obgen.Signature) && (promoted.name.CompareTo(".ctor") != 0))
+					if ((promoted.mode == Obgen.Obgen.proc) && (promoted.type.form == Obgen.Obgen.Signature) && (promoted.name.CompareTo(".ctor") != 0))
 					{
 						if (FindProc(ref dup, scope, (promoted.name + new System.String(new Char[]{(Char)0})).ToCharArray(), promoted.type, EDecl))
 						{
@@ -4073,9 +4073,9 @@ namespace Obparse
 				{
 					S.Mark("definition not found");
 				}
-				else if ((S.sym != 17) && (S.sym != 35))
+				else if ((S.sym != Scanner.comma) && (S.sym != Scanner.semicolon))
 				{
-					while ((S.sym != 17) && (S.sym != 35) && (S.sym < Scanner.@const))
+					while ((S.sym != Scanner.comma) && (S.sym != Scanner.semicolon) && (S.sym < Scanner.@const))
 					{
 						S.Next();
 					}
@@ -4291,14 +4291,14 @@ namespace Obparse
 		Obgen.Obgen.GenErrorCode();
 		Obgen.Obgen.OutCode(CW);
 		Obgen.Obgen.OutLn(CW, ((("}")) + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Eat(36);
-		if (S.sym != 35)
+		Eat(Scanner.end);
+		if (S.sym != Scanner.semicolon)
 		{
 			if (S.str.CompareTo(name) != 0)
 			{
 				S.Mark("syntax: END [<record_name>];");
 			}
-			Eat(34);
+			Eat(Scanner.ident);
 		}
 		CloseScope();
 		ObjScope = oldScope;
@@ -4324,7 +4324,7 @@ namespace Obparse
 		ObjScope = TopScope;
 		varImplList = NewScope(varImplList);
 		Obgen.Obj par;
-		System.Boolean tIsValType = (typeKind != 1);
+		System.Boolean tIsValType = (typeKind != Obgen.Obgen.reference);
 		System.String className = Conc(nameSpace, ".", name);
 		System.Boolean tFwd = Obgen.Obgen.GetForwardType(className, "", typeKind, ref type) || isExport;
 		if (!InInterface && !isForward)
@@ -4342,10 +4342,10 @@ namespace Obparse
 		Obgen.Type definesOn = null;
 		System.String fn = "";
 		
-		if (S.sym == 26)
+		if (S.sym == Scanner.lparen)
 		{
 			S.Next();
-			if (S.sym == 34)
+			if (S.sym == Scanner.ident)
 			{
 				QualIdent(ref x, ref z, ref fn);
 				if (x == Guard)
@@ -4359,7 +4359,7 @@ namespace Obparse
 					// ProcDecl needs to access this scope
 					while (tmp != Guard)
 					{
-						if (tmp.mode != 0 && tmp.name.CompareTo(".ctor") != 0)
+						if (tmp.mode != Obgen.Obgen.head && tmp.name.CompareTo(".ctor") != 0)
 						{
 							x = Obgen.Obgen.CloneObj(tmp);
 							x.type = tmp.type;
@@ -4378,7 +4378,7 @@ namespace Obparse
 			}
 			else
 				S.Mark("identifier expected");
-			Eat(19);
+			Eat(Scanner.rparen);
 		}
 		
 		ImplementsList(ref fn, className, nameSpace, mode, ref constructor);
@@ -4389,12 +4389,12 @@ namespace Obparse
 		else
 		{
 			vn = 0;
-			if (S.sym == 51)
+			if (S.sym == Scanner.var)
 			{
 				S.Next();
 			}
 			VarDeclarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), mode, ref vn);
-			while (S.sym == 51)
+			while (S.sym == Scanner.var)
 			{
 				S.Next();
 				VarDeclarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), mode, ref vn);
@@ -4426,7 +4426,7 @@ namespace Obparse
 			}
 			Obgen.Obgen.MetaAccessorsForType(varImplList, CW);
 
-            ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, (TopScope.dsc.dsc != Universe) && (!isDefinition) && (typeKind == 1), isThread, isDefinition, constructor, type);
+            ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, (TopScope.dsc.dsc != Universe) && (!isDefinition) && (typeKind == Obgen.Obgen.reference), isThread, isDefinition, constructor, type);
 			Obgen.Obgen.needTmp = false;
 			if (S.sym == Scanner.begin)
 			{
@@ -4477,7 +4477,7 @@ namespace Obparse
 		}
 
 		Eat(Scanner.end);
-		if (S.sym != 35)
+		if (S.sym != Scanner.semicolon)
 		{
 			if (S.str.CompareTo(name) != 0)
 			{
@@ -4646,7 +4646,7 @@ namespace Obparse
 					S.Mark("forward declaration " + ident.name + " not implemented [1]");
 					ident.forward = false;
 				}
-				if ((ident.mode == 4) && (ident.type.form == Obgen.Obgen.Signature))
+				if ((ident.mode == Obgen.Obgen.proc) && (ident.type.form == Obgen.Obgen.Signature))
 				{
 					ident.type.forceNonVirt = false;
 				}
@@ -4812,7 +4812,7 @@ namespace Obparse
 			UsedAssemblies.Add(AssemblyName, null);
 		}
 		S.Next();
-		while (S.sym == 16)
+		while (S.sym == Scanner.period)
 		{
 			S.Next();
 			clName = Conc(clName, ".", S.str);
@@ -4870,7 +4870,7 @@ namespace Obparse
 		if (S != null)
 		{
 			S.Next();
-			while (!(S.EOF || (S.sym == 58)))
+			while (!(S.EOF || (S.sym == Scanner.module)))
 			{
 				if (S.sym == Scanner.@interface)
 				{
@@ -5218,7 +5218,7 @@ namespace Obparse
 	{
 		Obgen.Type tp = new Obgen.Type();
 		Obgen.Obj ctor = null;
-		NewObj(ref ctor, ".ctor", 4);
+		NewObj(ref ctor, ".ctor", Obgen.Obgen.proc);
 		tp.form = Obgen.Obgen.Signature;
 		tp.@base = Obgen.Obgen.voidType;
 		tp.link = NewScope(TopScope);
@@ -5458,7 +5458,7 @@ namespace Obparse
 		SystemEnum = System.Type.GetType("System.Enum");
 		UIntPtr = System.Type.GetType("System.UIntPtr");
 		Guard = new Obgen.Obj();
-		Guard.mode = 0;
+		Guard.mode = Obgen.Obgen.head;
 		Guard.val = 0;
 		Guard.next = Guard;
 		Guard.dsc = null;
@@ -5469,38 +5469,38 @@ namespace Obparse
 		varImplList = null;
 		TopScope = null;
 		OpenScope();
-		enter(2, 1, "BOOLEAN", Obgen.Obgen.boolType);
-		enter(2, 2, "BYTE", Obgen.Obgen.byteType);
-		enter(2, 3, "INTEGER", Obgen.Obgen.intType);
-		enter(2, 4, "REAL", Obgen.Obgen.realType);
-		enter(2, 5, "CHAR", Obgen.Obgen.charType);
-		enter(2, 6, "OBJECT", Obgen.Obgen.objType);
-		enter(2, 7, "RECORD", Obgen.Obgen.recType);
-		enter(4, undef, "NIL", Obgen.Obgen.nilType);
-		enter(4, undef, "FALSE", Obgen.Obgen.boolType);
-		enter(4, def, "TRUE", Obgen.Obgen.boolType);
-		enter(4, 1, "NEW", Obgen.Obgen.sprocType);
-		enter(4, 2, "HALT", Obgen.Obgen.sprocType);
-		enter(4, 3, "READ", Obgen.Obgen.sprocType);
-		enter(4, 4, "WRITE", Obgen.Obgen.sprocType);
-		enter(4, 5, "WRITELN", Obgen.Obgen.sprocType);
-		enter(4, 6, "INC", Obgen.Obgen.sprocType);
-		enter(4, 7, "DEC", Obgen.Obgen.sprocType);
-		enter(4, 8, "LEN", Obgen.Obgen.sprocType);
-		enter(4, 9, "ORD", Obgen.Obgen.sprocType);
-		enter(4, 10, "CHR", Obgen.Obgen.sprocType);
-		enter(4, 11, "ABS", Obgen.Obgen.sprocType);
-		enter(4, 12, "ODD", Obgen.Obgen.sprocType);
-		enter(4, 13, "ASM", Obgen.Obgen.sprocType);
-		enter(4, 14, "SETPRIORITY", Obgen.Obgen.sprocType);
-		enter(2, 15, "SET", Obgen.Obgen.setType);
-		enter(4, 16, "SYSSTR", Obgen.Obgen.sprocType);
-		enter(4, 17, "CHARR", Obgen.Obgen.sprocType);
-		enter(4, 18, "ENTIER", Obgen.Obgen.sprocType);
-		enter(4, 19, "INCL", Obgen.Obgen.sprocType);
-		enter(4, 20, "EXCL", Obgen.Obgen.sprocType);
-		enter(4, 21, "MIN", Obgen.Obgen.sprocType);
-		enter(4, 22, "MAX", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.typ, 1, "BOOLEAN", Obgen.Obgen.boolType);
+		enter(Obgen.Obgen.typ, 2, "BYTE", Obgen.Obgen.byteType);
+		enter(Obgen.Obgen.typ, 3, "INTEGER", Obgen.Obgen.intType);
+		enter(Obgen.Obgen.typ, 4, "REAL", Obgen.Obgen.realType);
+		enter(Obgen.Obgen.typ, 5, "CHAR", Obgen.Obgen.charType);
+		enter(Obgen.Obgen.typ, 6, "OBJECT", Obgen.Obgen.objType);
+		enter(Obgen.Obgen.typ, 7, "RECORD", Obgen.Obgen.recType);
+		enter(Obgen.Obgen.con, undef, "NIL", Obgen.Obgen.nilType);
+		enter(Obgen.Obgen.con, undef, "FALSE", Obgen.Obgen.boolType);
+		enter(Obgen.Obgen.con, def, "TRUE", Obgen.Obgen.boolType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.NEW, "NEW", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.HALT, "HALT", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.read, "READ", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.write, "WRITE", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.writeL, "WRITELN", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.increment, "INC", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.decrement, "DEC", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.LEN, "LEN", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.Ord, "ORD", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.Chr, "CHR", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.Abs, "ABS", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.odd, "ODD", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.asm, "ASM", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, Obgen.Obgen.setPriority, "SETPRIORITY", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.typ, 15, "SET", Obgen.Obgen.setType);
+		enter(Obgen.Obgen.proc, 16, "SYSSTR", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 17, "CHARR", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 18, "ENTIER", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 19, "INCL", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 20, "EXCL", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 21, "MIN", Obgen.Obgen.sprocType);
+		enter(Obgen.Obgen.proc, 22, "MAX", Obgen.Obgen.sprocType);
 		Universe = TopScope;
 		// Moved up in order to generate correct output
 		SystemObjectCtor = GetSysObjCtor();
