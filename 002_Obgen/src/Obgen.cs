@@ -14,7 +14,7 @@ namespace Obgen
 		// modes of objects and items (10 is SELF, 15 an array element, stk a value on the stack)
 		public const int head = 0, mdl = 1, typ = 2, cjump = 3, Const = 4, con = 4, proc = 4, var = 5,
 			varPar = 6, fld = 7, meth = 8, mthp = 9, pfield = 11, desig = 12;
-		const int self = 10, elem = 15, stk = 16;
+		public const int self = 10, elem = 15, stk = 16;
 		// kinds of types
 		public const int reference = 1, record = 2;
 		// standard procedures (x.val of sprocType)

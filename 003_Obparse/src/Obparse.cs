@@ -1346,7 +1346,7 @@ namespace Obparse
 							}
 						}
 						Obgen.Obgen.Load(y);
-						x.mode = 15;
+						x.mode = Obgen.Obgen.elem;
 						x.type = x.type.next;
 						x.dimension = x.dimension + 1;
 					}
@@ -1522,7 +1522,7 @@ namespace Obparse
 				prevObj = obj;
 			}
 			sgn = System.Math.Abs(prevObj.mode);
-			viaObjInstanceRef = (sgn >= 5) && (sgn <= 8) && (prevObj.type.form != Obgen.Obgen.Signature);
+			viaObjInstanceRef = (sgn >= Obgen.Obgen.var) && (sgn <= Obgen.Obgen.meth) && (prevObj.type.form != Obgen.Obgen.Signature);
 			viaTypeRef = (prevObj.mode == Obgen.Obgen.typ) && (!prevObj.type.isDef);
 			Selector(ref x, viaObjInstanceRef, viaTypeRef);
 			if (S.sym == Scanner.@is)
@@ -2963,7 +2963,7 @@ namespace Obparse
 						}
 						Eat(Scanner.rbrace);
 					}
-					OType = 1;
+					OType = Obgen.Obgen.reference;
 					if (type == Obgen.Obgen.voidType)
 					{
 						Object(ref type, nameSpace, name, Obgen.Obgen.fld, null, OType, pure, false, forward, Export, false);
@@ -2977,15 +2977,15 @@ namespace Obparse
 				else if ((obj.type == Obgen.Obgen.recType) && (name.CompareTo("") != 0))
 				{
 					pure = false;
-					OType = 2;
+					OType = Obgen.Obgen.record;
 					if (type == Obgen.Obgen.voidType)
 					{
-						Record(ref type, nameSpace, name, 7, null, OType, Export);
+						Record(ref type, nameSpace, name, Obgen.Obgen.fld, null, OType, Export);
 					}
 					else
 					{
 						type.link.dsc = TopScope;
-						Record(ref type, nameSpace, name, 7, type.link, OType, Export);
+						Record(ref type, nameSpace, name, Obgen.Obgen.fld, type.link, OType, Export);
 					}
 				}
 				else
@@ -3154,7 +3154,7 @@ namespace Obparse
 				}
 			}
 			Eat(Scanner.eql);
-			Type(ref obj.type, Str(nameSpace), Str(className), obj.name, - 8, obj.forward, obj.Export);
+			Type(ref obj.type, Str(nameSpace), Str(className), obj.name, - Obgen.Obgen.meth, obj.forward, obj.Export);
 			CheckCompliance(tpChk, null, obj.type);
 			Eat(Scanner.semicolon);
 		}
@@ -5104,7 +5104,7 @@ namespace Obparse
 				}
 				i++;
 			}
-			while (! ((asm != null) || (i == 3)));
+			while (! ((asm != null) || (i == NofAssemblySuffixes)));
 		}
 		return asm;
 	}
