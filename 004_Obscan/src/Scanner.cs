@@ -165,12 +165,12 @@ namespace Obscan
 			int digit;
 			int len;
 
-			word = new char[1024];
+			word = new char[Obscan.StrLen];
 			val = 0;
 			len = 0;
 			do
 			{
-				if (len < (1024 - 1))
+				if (len < (Obscan.StrLen - 1))
 				{
 					word[len] = ch;
 					len++;
@@ -203,10 +203,10 @@ namespace Obscan
 			;
 			if (ch == '.')
 			{
-				sym = 69;
+				sym = real;
 				do
 				{
-					if (len < (1024 - 1))
+					if (len < (Obscan.StrLen - 1))
 					{
 						word[len] = ch;
 						len++;
@@ -216,7 +216,7 @@ namespace Obscan
 				if ((ch == 'E') || (ch == 'D'))
 				{
 					ch = 'e';
-					if (len < (1024 - 1))
+					if (len < (Obscan.StrLen - 1))
 					{
 						word[len] = ch;
 						len++;
@@ -228,7 +228,7 @@ namespace Obscan
 					}
 					do
 					{
-						if (len < (1024 - 1))
+						if (len < (Obscan.StrLen - 1))
 						{
 							word[len] = ch;
 							len++;
@@ -239,8 +239,8 @@ namespace Obscan
 				else if (ch == '.')
 				{
 					GetCh();
-					sym = 31;
-					nextSym = 64;
+					sym = num;
+					nextSym = upto;
 				}
 				if (!double.TryParse(new String(word), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, Obscan.realFormat, out realVal))
 				{
@@ -249,7 +249,7 @@ namespace Obscan
 			}
 			else if (ch == 'X')
 			{
-				sym = 32;
+				sym = @char;
 				GetCh();
 				word[0] = (char)val;
 				word[1] = '\0';
@@ -262,7 +262,7 @@ namespace Obscan
 			}
 			else
 			{
-				sym = 31; /* Integer */
+				sym = num; /* Integer */
 			}
 			;
 		}
@@ -272,18 +272,18 @@ namespace Obscan
 		{
 			int literalLen;
 			char[] word;
-			word = new char[1024];
+			word = new char[Obscan.StrLen];
 			literalLen = 0;
 			while ((ch != '"') && (EOF == false))
 			{
-				if (((literalLen < (1024 - 1))) && (ch == '\\')) /* -1 to always have some space for the \0 symbol */
+				if (((literalLen < (Obscan.StrLen - 1))) && (ch == '\\')) /* -1 to always have some space for the \0 symbol */
 				{
 					word[literalLen] = ch;
 					literalLen++;
 					GetCh();
 				}
 				;
-				if (literalLen < (1024 - 1))
+				if (literalLen < (Obscan.StrLen - 1))
 				{
 					word[literalLen] = ch;
 					literalLen++;
@@ -304,7 +304,7 @@ namespace Obscan
 			word[literalLen] = '\0';
 			str = new String(word); /* patch out the \0 */
 			str = str.Substring(0, literalLen);
-			sym = 33; /* String */
+			sym = @string; /* String */
 			GetCh();
 			return;
 		}
@@ -321,11 +321,11 @@ namespace Obscan
 			int i;
 			int key;
 			char[] word;
-			word = new char[1024];
+			word = new char[Obscan.StrLen];
 			i = 0;
 			do
 			{
-				if (i < (1024 - 1))
+				if (i < (Obscan.StrLen - 1))
 				{
 					word[i] = ch;
 					i++;
@@ -339,18 +339,18 @@ namespace Obscan
 			str = str.Substring(0, i);
 			if (IsILkeyword(str))
 				str = Conc("'", str, "'"); // quote IL keyword
-			while ((key < 68) && (Obscan.keyTab[key].CompareTo(str) != 0))
+			while ((key < Obscan.KW) && (Obscan.keyTab[key].CompareTo(str) != 0))
 			{
 				key++;
 			}
 			;
-			if (key < 68)
+			if (key < Obscan.KW)
 			{
 				sym = key;
 			}
 			else
 			{
-				sym = 34; /* Ident */
+				sym = ident; /* Ident */
 			};
 		}
 
@@ -420,7 +420,7 @@ namespace Obscan
 				;
 				if (EOF)
 				{
-					sym = 68; /* eof */
+					sym = Obscan.Eof; /* eof */
 				}
 				else if ((('A' <= CAP(ch)) && (CAP(ch) <= 'Z')) || (ch == '_'))
 				{
@@ -438,7 +438,7 @@ namespace Obscan
 					{ /* Keywords and special characters */
 						case '"': GetLiteral(); break;
 						case '\'':
-							sym = 32; /* Char */
+							sym = @char; /* Char */
 							chA[0] = ch;
 							chA[1] = '\0';
 							str = new String(chA);
@@ -450,22 +450,22 @@ namespace Obscan
 							}
 							;
 							GetCh(); break;
-						case '*': sym = 1; break;
-						case '/': sym = 2; break;
-						case '&': sym = 5; break;
-						case '+': sym = 6; break;
-						case '-': sym = 7; break;
-						case '=': sym = 9; break;
-						case '#': sym = 10; break;
+						case '*': sym = times; break;
+						case '/': sym = Obscan.Slash; break;
+						case '&': sym = and; break;
+						case '+': sym = plus; break;
+						case '-': sym = minus; break;
+						case '=': sym = eql; break;
+						case '#': sym = neq; break;
 						case '<':
 							if (ch == '=')
 							{
 								GetCh();
-								sym = 14;
+								sym = leq;
 							}
 							else
 							{
-								sym = 11;
+								sym = Obscan.Lss;
 							}
 							;
 							break;
@@ -473,25 +473,25 @@ namespace Obscan
 							if (ch == '=')
 							{
 								GetCh();
-								sym = 12;
+								sym = geq;
 							}
 							else
 							{
-								sym = 13;
+								sym = Obscan.Gtr;
 							}
 							;
 							break;
-						case ';': sym = 35; break;
-						case ',': sym = 17; break;
+						case ';': sym = semicolon; break;
+						case ',': sym = comma; break;
 						case ':':
 							if (ch == '=')
 							{
 								GetCh();
-								sym = 30;
+								sym = becomes;
 							}
 							else
 							{
-								sym = 18;
+								sym = colon;
 							}
 							;
 							break;
@@ -499,20 +499,20 @@ namespace Obscan
 							if (ch == '.')
 							{
 								GetCh();
-								sym = 64;
+								sym = upto;
 							}
 							else if (ch == '(')
 							{
 								GetCh();
-								sym = 65;
+								sym = Obscan.SigStart;
 							}
 							else
 							{
-								sym = 16;
+								sym = period;
 							}
 							;
 							break;
-						case '^': sym = 66; break;
+						case '^': sym = arrow; break;
 						case '(':
 							if (ch == '*')
 							{
@@ -521,19 +521,19 @@ namespace Obscan
 							}
 							else
 							{
-								sym = 26;
+								sym = lparen;
 							}
 							;
 							break;
-						case ')': sym = 19; break;
-						case '[': sym = 27; break;
-						case ']': sym = 20; break;
-						case '{': sym = 28; break;
-						case '}': sym = 21; break;
-						case '~': sym = 29; break;
-						case '|': sym = 63; break;
+						case ')': sym = rparen; break;
+						case '[': sym = lbrak; break;
+						case ']': sym = rbrak; break;
+						case '{': sym = lbrace; break;
+						case '}': sym = rbrace; break;
+						case '~': sym = not; break;
+						case '|': sym = bar; break;
 						case '@': goto default;
-						default: sym = 0; /* undefined */ break;
+						default: sym = Obscan.Null; /* undefined */ break;
 					}
 					;
 				}
