@@ -642,7 +642,7 @@ namespace Obparse
 	internal static void  NewProc(ref Obgen.Obj obj, ref System.Boolean exp, System.String name, Obgen.Type type, Obgen.Obj oScope)
 	{
 		Obgen.Obj next, any = null;
-		if (FindProc(ref obj, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, EDecl) && !obj.next.alias)
+		if (FindProc(ref obj, TopScope, (name + "\0").ToCharArray(), type, EDecl) && !obj.next.alias)
 		{
 			obj = obj.next;
 			if (obj.type.isFinal)
@@ -663,7 +663,7 @@ namespace Obparse
 		else
 		{
 			next = new Obgen.Obj();
-			if (FindProc(ref any, TopScope, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, CDecl))
+			if (FindProc(ref any, TopScope, (name + "\0").ToCharArray(), type, CDecl))
 			{
 				CheckCompliance(retChk, name, type);
 				do 
@@ -671,7 +671,7 @@ namespace Obparse
 					any = any.next;
 					any.sigReq = true;
 				}
-				while (FindProc(ref any, null, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), type, CDecl));
+				while (FindProc(ref any, null, (name + "\0").ToCharArray(), type, CDecl));
 				next.sigReq = true;
 			}
 			else
@@ -971,7 +971,7 @@ namespace Obparse
 					methType.link = TopScope;
 					TopScope.mode = Obgen.Obgen.proc;
 					ImportParList(ctor.GetParameters(), 1); // after SELF, as in the constructors declared here
-					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + new System.String(new Char[]{(Char)0})).ToCharArray(), (assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (ctor.Name + new System.String(new Char[]{(Char)0})).ToCharArray());
+					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + "\0").ToCharArray(), (assemblyName + "\0").ToCharArray(), (ctor.Name + "\0").ToCharArray());
 					CloseScope();
 					NewProc(ref constructor, ref eList, ".ctor", methType, dest.link);
 				}
@@ -1010,9 +1010,9 @@ namespace Obparse
 					{
 						ImportParList(method.GetParameters(), 1);
 					}
-					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + new System.String(new Char[]{(Char)0})).ToCharArray(), (assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (symbId + new System.String(new Char[]{(Char)0})).ToCharArray());
+					Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (ClassName + "\0").ToCharArray(), (assemblyName + "\0").ToCharArray(), (symbId + "\0").ToCharArray());
 					CloseScope();
-					if (!FindProc(ref procObj, TopScope, (symbId + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, EDecl))
+					if (!FindProc(ref procObj, TopScope, (symbId + "\0").ToCharArray(), methType, EDecl))
 					{
 						NewProc(ref constructor, ref eList, symbId, methType, dest.link);
 					}
@@ -1548,7 +1548,7 @@ namespace Obparse
 		}
 		else if (S.sym == Scanner.@char)
 		{
-			uch = (S.str + new System.String(new Char[]{(Char)0})).ToCharArray();
+			uch = (S.str + "\0").ToCharArray();
 			Obgen.Obgen.MakeConstItem(ref x, Obgen.Obgen.charType, System.Convert.ToInt32(uch[0]));
 			S.Next();
 		}
@@ -1704,7 +1704,7 @@ namespace Obparse
 			Obgen.Obgen.LoadAndCast(ref y, fpar.type);
 			Obgen.Obgen.LoadPar(fpar, ref y);
 		}
-		else if (FindProc(ref obj, scope, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, PCall))
+		else if (FindProc(ref obj, scope, (x.obj.name + "\0").ToCharArray(), tp, PCall))
 		{
 			obj = obj.next;
 			Obgen.Obgen.MakeItem(ref x, obj);
@@ -1755,7 +1755,7 @@ namespace Obparse
 		{
 			if (!x.sigReq)
 			{
-				if (FindProc(ref obj, null, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, CCall))
+				if (FindProc(ref obj, null, (x.obj.name + "\0").ToCharArray(), tp, CCall))
 				{
 					S.Mark("provide signature or cast generic type(s)");
 				}
@@ -1763,7 +1763,7 @@ namespace Obparse
 		}
 		else
 		{
-			if (x.sigReq || (!FindProc(ref obj, scope, (x.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, CCall)))
+			if (x.sigReq || (!FindProc(ref obj, scope, (x.obj.name + "\0").ToCharArray(), tp, CCall)))
 			{
 				S.Mark("too few parameters");
 			}
@@ -1829,7 +1829,7 @@ namespace Obparse
 		{
 			x.type = tp;
 		}
-		else if (FindProc(ref obj, scope, (oName + new System.String(new Char[]{(Char)0})).ToCharArray(), tp, ECall))
+		else if (FindProc(ref obj, scope, (oName + "\0").ToCharArray(), tp, ECall))
 		{
 			Obgen.Obgen.MakeItem(ref x, obj.next);
 		}
@@ -1888,7 +1888,7 @@ namespace Obparse
 							top = x.type.link;
 							if (hasPar)
 							{
-								if (!FindProc(ref obj, top, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), y.type, ECall))
+								if (!FindProc(ref obj, top, (".ctor" + "\0").ToCharArray(), y.type, ECall))
 									S.Mark("no constructor with this signature");
 								y.obj = obj.next;
 								y.val = obj.next.val;
@@ -2588,7 +2588,7 @@ namespace Obparse
 							}
 							else
 							{
-								if (!FindProc(ref obj, TopScope, (y.obj.name + new System.String(new Char[]{(Char)0})).ToCharArray(), x.type, ECall))
+								if (!FindProc(ref obj, TopScope, (y.obj.name + "\0").ToCharArray(), x.type, ECall))
 								{
 									S.Mark("procedure types must match exactly");
 								}
@@ -2922,7 +2922,7 @@ namespace Obparse
 		{
 			type.@base = Obgen.Obgen.voidType;
 		}
-		Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, className, (g_AssemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), name);
+		Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, className, (g_AssemblyName + "\0").ToCharArray(), name);
 		type.link = TopScope;
 		CloseScope();
 	}
@@ -3057,7 +3057,7 @@ namespace Obparse
 		else if (S.sym == Scanner.procedure)
 		{
 			S.Next();
-			NamedSignature(ref type, mode, (name + new System.String(new Char[]{(Char)0})).ToCharArray(), (nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray());
+			NamedSignature(ref type, mode, (name + "\0").ToCharArray(), (nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray());
 		}
 		else if (S.sym == Scanner.lparen)
 		{
@@ -3091,7 +3091,7 @@ namespace Obparse
 			{
 				declTypeStr = ".class value ";
 			}
-			Obgen.Obgen.OutLn(CW, ((Conc(declTypeStr, name, " extends [mscorlib]System.Enum {")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, (Conc(declTypeStr, name, " extends [mscorlib]System.Enum {") + "\0").ToCharArray());
 			Obgen.Obgen.OutLn(CW, (".field public specialname rtspecialname int32 value__" + new System.String(new Char[]{(Char)ENDLINE})).ToCharArray());
 			Obgen.Obgen.MetaFields(type.link, CW);
 			obj = type.link.next;
@@ -3313,7 +3313,7 @@ namespace Obparse
 	internal static void  FixDelegateProcs(Obgen.Obj scope, System.String inClass)
 	{
 		Obgen.Obj obj = scope.next;
-		Obgen.Obgen.OutLn(CW, ("// Begin FixDelegateProcs" + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("// Begin FixDelegateProcs" + "\0").ToCharArray());
 		Obgen.Obj par;
 		Obgen.Item item = null;
 		while (obj != Guard)
@@ -3337,14 +3337,14 @@ namespace Obparse
 						Obgen.Obgen.CALL(ref item);
 						Obgen.Obgen.Return();
 						Obgen.Obgen.OutCode(CW);
-						Obgen.Obgen.MetaSignature(ref par.type.val, par.type.link, par.type.@base, (inClass + new System.String(new Char[]{(Char)0})).ToCharArray(), ("" + new System.String(new Char[]{(Char)0})).ToCharArray(), (par.name + new System.String(new Char[]{(Char)0})).ToCharArray());
+						Obgen.Obgen.MetaSignature(ref par.type.val, par.type.link, par.type.@base, (inClass + "\0").ToCharArray(), ("" + "\0").ToCharArray(), (par.name + "\0").ToCharArray());
 					}
 					par = par.next;
 				}
 			}
 			obj = obj.next;
 		}
-		Obgen.Obgen.OutLn(CW, ("// End FixDelegateProcs" + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("// End FixDelegateProcs" + "\0").ToCharArray());
 	}
 	
 	internal static void  CheckIfProcsImplemented(Obgen.Obj scope)
@@ -3435,13 +3435,13 @@ namespace Obparse
 		methType.form = Obgen.Obgen.Signature;
 		methType.@base = Obgen.Obgen.voidType;
 		methType.link = TopScope;
-		Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (className + new System.String(new Char[]{(Char)0})).ToCharArray(), (g_AssemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (oName + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.MetaSignature(ref methType.val, TopScope, methType.@base, (className + "\0").ToCharArray(), (g_AssemblyName + "\0").ToCharArray(), (oName + "\0").ToCharArray());
 		CloseScope();
 		constructor.type = methType;
 		constructor.dsc = ObjScope;
 		if (!InInterface)
 		{
-			Obgen.Obgen.OutLn(CW, ("// default constructor" + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, ("// default constructor" + "\0").ToCharArray());
 			Obgen.Obgen.MetaLocals(constructor, constructor.type.link, CW, Obgen.Obgen.fld, true);
 			Obgen.Obgen.LoadSelf();
 			Obgen.Obgen.PassArgs(baseCtor, 0, !inDefinition);
@@ -3452,7 +3452,7 @@ namespace Obparse
 			Obgen.Obgen.AllocateVariables(ObjScope);
 			if (isThread == true)
             {
-				Obgen.Obgen.GenThreadStartCode((className + new System.String(new Char[]{(Char)0})).ToCharArray());
+				Obgen.Obgen.GenThreadStartCode((className + "\0").ToCharArray());
             }
 			Obgen.Obgen.Return();
 			Obgen.Obgen.OutCode(CW);
@@ -3529,7 +3529,7 @@ namespace Obparse
 					exp = true;
 					Eat(Scanner.times);
 				}
-				NamedSignature(ref methType, pMode, (oName + new System.String(new Char[]{(Char)0})).ToCharArray(), nameSpace, className);
+				NamedSignature(ref methType, pMode, (oName + "\0").ToCharArray(), nameSpace, className);
 				methType.isAbstract = isDefinition;
 				methType.isVirtual = isDefinition;
 				if (S.sym != Scanner.implements)
@@ -3572,7 +3572,7 @@ namespace Obparse
 							S.Mark("forward declaration not allowed");
 							forward = false;
 						}
-						if (!FindProc(ref q, defObj.type.link, (pName + new System.String(new Char[]{(Char)0})).ToCharArray(), methType, ECall))
+						if (!FindProc(ref q, defObj.type.link, (pName + "\0").ToCharArray(), methType, ECall))
 						{
 							msg = Conc("procedure ", pName, " not in interface");
 							if (Find(ref last, pName, defObj.type.link) && last.mode == Obgen.Obgen.proc && last.type.form == Obgen.Obgen.Signature)
@@ -3588,7 +3588,7 @@ namespace Obparse
 							q.type.link = methType.link;
 							methType = q.type;
 							methType.isAbstract = false;
-							Obgen.Obgen.MetaSignature(ref methType.val, methType.link, methType.@base, className, ("" + new System.String(new Char[]{(Char)0})).ToCharArray(), (oName + new System.String(new Char[]{(Char)0})).ToCharArray());
+							Obgen.Obgen.MetaSignature(ref methType.val, methType.link, methType.@base, className, ("" + "\0").ToCharArray(), (oName + "\0").ToCharArray());
 							if (oName.CompareTo(pName) != 0)
 							{
 								// method became a non-virtual one due to mismatching name
@@ -3731,7 +3731,7 @@ namespace Obparse
 						{
 							pName = ".method public";
 						}
-						Obgen.Obgen.OutLn(CW, ((Conc(pName, " newslot virtual abstract instance ", Conc(Obgen.Obgen.GetTypeName(p.type.@base), " ", p.name, Obgen.Obgen.paramStr(ref selfObj, p.type.link, false)), " il managed { }")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+						Obgen.Obgen.OutLn(CW, (Conc(pName, " newslot virtual abstract instance ", Conc(Obgen.Obgen.GetTypeName(p.type.@base), " ", p.name, Obgen.Obgen.paramStr(ref selfObj, p.type.link, false)), " il managed { }") + "\0").ToCharArray());
 					}
 				}
 			}
@@ -3753,18 +3753,18 @@ namespace Obparse
 	
 	internal static void  InitModule(System.String className)
 	{
-		Obgen.Obgen.OutLn(CW, (Conc(".method static public void ", BodyName, " () {") + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, (Conc(".maxstack ", System.Convert.ToString(30)) + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc(".method static public void ", BodyName, " () {") + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc(".maxstack ", System.Convert.ToString(30)) + "\0").ToCharArray());
 		if (!IsDLL)
 		{
-			Obgen.Obgen.OutLn(CW, (".entrypoint" + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, (".entrypoint" + "\0").ToCharArray());
 		}
-		Obgen.Obgen.OutLn(CW, (Conc("  ldsfld bool ", className, "::$BodyInitialized") + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, ("  brfalse L$InitBody" + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, ("  ret" + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, ("  L$InitBody:" + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, ("  ldc.i4 1" + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, (Conc("  stsfld bool ", className, "::$BodyInitialized") + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc("  ldsfld bool ", className, "::$BodyInitialized") + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("  brfalse L$InitBody" + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("  ret" + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("  L$InitBody:" + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("  ldc.i4 1" + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc("  stsfld bool ", className, "::$BodyInitialized") + "\0").ToCharArray());
 		Obgen.Obj obj = TopScope.dsc.next;
 		Obgen.Obj tmp = null;
 		while (obj != Guard)
@@ -3773,7 +3773,7 @@ namespace Obparse
 			{
 				if (Find(ref tmp, BodyName, obj.type.link) || MethodExists(Conc(obj.name, ".", obj.name), BodyName))
 				{
-					Obgen.Obgen.OutLn(CW, (Conc("  call void ", Conc("[", obj.name, "]", Conc(obj.name, ".", obj.name)), "::", BodyName, "()") + new System.String(new Char[]{(Char)0})).ToCharArray());
+					Obgen.Obgen.OutLn(CW, (Conc("  call void ", Conc("[", obj.name, "]", Conc(obj.name, ".", obj.name)), "::", BodyName, "()") + "\0").ToCharArray());
 				}
 			}
 			obj = obj.next;
@@ -3970,7 +3970,7 @@ namespace Obparse
 		delCtor = Obgen.Obgen.CloneObj(delCtor);
 		methType = Obgen.Obgen.CloneType(delCtor.type);
 		delCtor.type = methType;
-		Obgen.Obgen.MetaSignature(ref methType.val, methType.link, methType.@base, (concClass.name + new System.String(new Char[]{(Char)0})).ToCharArray(), (concClass.assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (delCtor.name + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.MetaSignature(ref methType.val, methType.link, methType.@base, (concClass.name + "\0").ToCharArray(), (concClass.assemblyName + "\0").ToCharArray(), (delCtor.name + "\0").ToCharArray());
 		// the abstract class description uses the interface type as base type.
 		abstrClass.@base = itfClass;
 		abstrClass = Obgen.Obgen.CloneType(abstrClass);
@@ -3982,7 +3982,7 @@ namespace Obparse
 		abstrMeth = abstrPrev.next;
 		while (abstrMeth != Guard)
 		{
-			if ((abstrMeth.mode == Obgen.Obgen.proc) && ((abstrMeth.type.form == Obgen.Obgen.Signature)) && (! FindProc(ref itfMeth, itfClass.link, (abstrMeth.name + new System.String(new Char[]{(Char)0})).ToCharArray(), abstrMeth.type, ECall)))
+			if ((abstrMeth.mode == Obgen.Obgen.proc) && ((abstrMeth.type.form == Obgen.Obgen.Signature)) && (! FindProc(ref itfMeth, itfClass.link, (abstrMeth.name + "\0").ToCharArray(), abstrMeth.type, ECall)))
 			{
 				// delete methods of the abstract class that are not in the interface
 				abstrMeth = abstrMeth.next;
@@ -4013,7 +4013,7 @@ namespace Obparse
 				{
 					if ((promoted.mode == Obgen.Obgen.proc) && (promoted.type.form == Obgen.Obgen.Signature) && (promoted.name.CompareTo(".ctor") != 0))
 					{
-						if (FindProc(ref dup, scope, (promoted.name + new System.String(new Char[]{(Char)0})).ToCharArray(), promoted.type, EDecl))
+						if (FindProc(ref dup, scope, (promoted.name + "\0").ToCharArray(), promoted.type, EDecl))
 						{
 							// promoted method is a duplicate => remove
 							dup.next = dup.next.next;
@@ -4115,7 +4115,7 @@ namespace Obparse
 							delegClss.link = NewScope(implClsSrc.link);
 							delegClss.link.mode = Obgen.Obgen.proc;
 							delegClss.kind = implClsSrc.kind;
-							if (FindProc(ref baseCtor, implClsSrc.link, (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray(), delegClss, EDecl))
+							if (FindProc(ref baseCtor, implClsSrc.link, (".ctor" + "\0").ToCharArray(), delegClss, EDecl))
 							{
 								if (Obgen.Obgen.LogLevel > 0)
 								{
@@ -4131,7 +4131,7 @@ namespace Obparse
 								delegClss.@base = Obgen.Obgen.voidType;
 								delegClss.link = NewScope(implClsSrc.link);
 								delegClss.kind = implClsSrc.kind;
-								Obgen.Obgen.MetaSignature(ref delegClss.val, implClsSrc.link, delegClss.@base, (implClsSrc.name + new System.String(new Char[]{(Char)0})).ToCharArray(), (implClsSrc.assemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray());
+								Obgen.Obgen.MetaSignature(ref delegClss.val, implClsSrc.link, delegClss.@base, (implClsSrc.name + "\0").ToCharArray(), (implClsSrc.assemblyName + "\0").ToCharArray(), (".ctor" + "\0").ToCharArray());
 								baseCtor = new Obgen.Obj();
 								baseCtor.mode = Obgen.Obgen.proc;
 								baseCtor.name = ".ctor";
@@ -4272,25 +4272,25 @@ namespace Obparse
 		type.link = TopScope;
 		Obgen.Obgen.SetTypeName(type, className, g_AssemblyName);
 		System.Int32 tmp = 0;
-		VarDeclarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), mode, ref tmp);
+		VarDeclarations((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode, ref tmp);
 		declTypeStr = ".class ";
 		if (isExport)
 			declTypeStr = Conc(declTypeStr, "public ");
 		declTypeStr = Conc(declTypeStr, "sealed ", name, " extends [mscorlib]System.ValueType {");
-		Obgen.Obgen.OutLn(CW, ((declTypeStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, (".field public bool IsOberonForDotNetRecordType" + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, (declTypeStr + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, (".field public bool IsOberonForDotNetRecordType" + "\0").ToCharArray());
 		Obgen.Obgen.MetaFields(TopScope, CW);
         declTypeStr = ".method ";
         if (isExport)
             declTypeStr = Conc(declTypeStr, "public ");
         declTypeStr = Conc(declTypeStr, "specialname rtspecialname instance void .ctor(bool dummy) cil managed {");
-		Obgen.Obgen.OutLn(CW, ((declTypeStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
-		Obgen.Obgen.OutLn(CW, ((Conc(".maxstack ", System.Convert.ToString(30))) + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, (declTypeStr + "\0").ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc(".maxstack ", System.Convert.ToString(30)) + "\0").ToCharArray());
 		Obgen.Obgen.InitFieldsWithinConstructor(TopScope, nameSpace, name);
 		Obgen.Obgen.Return();
 		Obgen.Obgen.GenErrorCode();
 		Obgen.Obgen.OutCode(CW);
-		Obgen.Obgen.OutLn(CW, ((("}")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("}" + "\0").ToCharArray());
 		Eat(Scanner.end);
 		if (S.sym != Scanner.semicolon)
 		{
@@ -4384,7 +4384,7 @@ namespace Obparse
 		ImplementsList(ref fn, className, nameSpace, mode, ref constructor);
 		if (moduleObject)
 		{
-			Declarations(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode);
+			Declarations((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode);
 		}
 		else
 		{
@@ -4393,11 +4393,11 @@ namespace Obparse
 			{
 				S.Next();
 			}
-			VarDeclarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), mode, ref vn);
+			VarDeclarations((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode, ref vn);
 			while (S.sym == Scanner.var)
 			{
 				S.Next();
-				VarDeclarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), mode, ref vn);
+				VarDeclarations((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode, ref vn);
 			}
 		}
 		CheckIfDefVarsImplemented(TopScope);
@@ -4418,15 +4418,15 @@ namespace Obparse
 			{
 				declTypeStr = Conc(declTypeStr, "public ");
 			}
-			Obgen.Obgen.OutLn(CW, ((Conc(declTypeStr, name, fn, " {")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, (Conc(declTypeStr, name, fn, " {") + "\0").ToCharArray());
 			Obgen.Obgen.MetaFields(TopScope, CW);
 			if (TopScope.dsc.dsc == Universe)
 			{
-				Obgen.Obgen.OutLn(CW, (".field static private bool $BodyInitialized" + new System.String(new Char[]{(Char)0})).ToCharArray());
+				Obgen.Obgen.OutLn(CW, (".field static private bool $BodyInitialized" + "\0").ToCharArray());
 			}
 			Obgen.Obgen.MetaAccessorsForType(varImplList, CW);
 
-            ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, (TopScope.dsc.dsc != Universe) && (!isDefinition) && (typeKind == Obgen.Obgen.reference), isThread, isDefinition, constructor, type);
+            ProcDecl((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode, (TopScope.dsc.dsc != Universe) && (!isDefinition) && (typeKind == Obgen.Obgen.reference), isThread, isDefinition, constructor, type);
 			Obgen.Obgen.needTmp = false;
 			if (S.sym == Scanner.begin)
 			{
@@ -4452,7 +4452,7 @@ namespace Obparse
 				}
 				else
 				{
-					Obgen.Obgen.OutLn(CW, ((".method public void run () {") + new System.String(new Char[]{(Char)0})).ToCharArray());
+					Obgen.Obgen.OutLn(CW, (".method public void run () {" + "\0").ToCharArray());
 				}
 				Obgen.Obgen.OutCode(CW);
 			}
@@ -4469,11 +4469,11 @@ namespace Obparse
 				InitModule(className);
 				Obgen.Obgen.OutCode(CW);
 			}
-			Obgen.Obgen.OutLn(CW, ((("}")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, ("}" + "\0").ToCharArray());
 		}
 		else
 		{
-			ProcDecl(((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), mode, false, false, false, constructor, type);
+			ProcDecl((nameSpace + "\0").ToCharArray(), (className + "\0").ToCharArray(), mode, false, false, false, constructor, type);
 		}
 
 		Eat(Scanner.end);
@@ -4518,21 +4518,21 @@ namespace Obparse
         NewObj(ref par, "typeInst", Obgen.Obgen.var);
         par.val = 1; // PassArgs(baseCtor, 0, ...) hands SELF on as typeInst
         par.type = instType;
-        Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), (g_AssemblyName + new System.String(new Char[]{(Char)0})).ToCharArray(), (name + new System.String(new Char[]{(Char)0})).ToCharArray());
+        Obgen.Obgen.MetaSignature(ref type.val, TopScope, type.@base, (defName + "\0").ToCharArray(), (g_AssemblyName + "\0").ToCharArray(), (name + "\0").ToCharArray());
         CloseScope();
-        Obgen.Obgen.OutLn(CW, ((("")) + new System.String(new Char[]{(Char)0})).ToCharArray());
-        Obgen.Obgen.OutLn(CW, ((("// GenDefVarAccessors")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("" + "\0").ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("// GenDefVarAccessors" + "\0").ToCharArray());
         xObjSig = ".method public specialname rtspecialname instance void .ctor (";
         xObjSig = Conc(xObjSig, Obgen.Obgen.GetTypeName(obj.type), " typeInst) {");
-        Obgen.Obgen.OutLn(CW, ((xObjSig) + new System.String(new Char[]{(Char)0})).ToCharArray());
-        Obgen.Obgen.OutLn(CW, ((".locals ()") + new System.String(new Char[]{(Char)0})).ToCharArray());
+        Obgen.Obgen.OutLn(CW, (xObjSig + "\0").ToCharArray());
+        Obgen.Obgen.OutLn(CW, (".locals ()" + "\0").ToCharArray());
         
-        Obgen.Obgen.OutLn(CW, (("  ldarg 0") + new System.String(new Char[]{(Char)0})).ToCharArray());
-        Obgen.Obgen.OutLn(CW, (("  call instance void [mscorlib]System.Object::.ctor()") + new System.String(new Char[]{(Char)0})).ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("  ldarg 0" + "\0").ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("  call instance void [mscorlib]System.Object::.ctor()" + "\0").ToCharArray());
 
-        Obgen.Obgen.OutLn(CW, (("  ldarg 0") + new System.String(new Char[]{(Char)0})).ToCharArray());
-        Obgen.Obgen.OutLn(CW, (("  ldarg 1") + new System.String(new Char[]{(Char)0})).ToCharArray());
-        Obgen.Obgen.OutLn(CW, (("  stfld " + Obgen.Obgen.GetString(obj.val)) + new System.String(new Char[]{(Char)0})).ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("  ldarg 0" + "\0").ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("  ldarg 1" + "\0").ToCharArray());
+        Obgen.Obgen.OutLn(CW, ("  stfld " + Obgen.Obgen.GetString(obj.val) + "\0").ToCharArray());
         
         Obgen.Obgen.Return();
         Obgen.Obgen.OutCode(CW);
@@ -4608,15 +4608,15 @@ namespace Obparse
 				isExport = false;
 			}
 			Eat(Scanner.semicolon);
-            Obgen.Obgen.OutLn(CW, ("" + new System.String(new Char[]{(Char)0})).ToCharArray());
-			Obgen.Obgen.OutLn(CW, (("// Definition " + className) + new System.String(new Char[]{(Char)0})).ToCharArray());
+            Obgen.Obgen.OutLn(CW, ("" + "\0").ToCharArray());
+			Obgen.Obgen.OutLn(CW, ("// Definition " + className + "\0").ToCharArray());
 			xObjSig = ".class ";
 			if (isExport)
 				xObjSig = xObjSig + "public ";
 			xObjSig = xObjSig + "abstract " + defName;
 			xObjSig = xObjSig + " implements " + Obgen.Obgen.Ref("", className + "I");
-			Obgen.Obgen.OutLn(CW, ((xObjSig + " {") + new System.String(new Char[]{(Char)0})).ToCharArray());
-			Obgen.Obgen.OutLn(CW, ((".field static public bool $OberonDefinition" + new System.String(new Char[]{(Char)0})).ToCharArray()));
+			Obgen.Obgen.OutLn(CW, (xObjSig + " {" + "\0").ToCharArray());
+			Obgen.Obgen.OutLn(CW, (".field static public bool $OberonDefinition" + "\0").ToCharArray());
 			Obgen.Obgen.ImplementForwardType(className, ref type);
 			Obgen.Obgen.RegisterType(className, type);
 			type.form = Obgen.Obgen.Object;
@@ -4630,13 +4630,13 @@ namespace Obparse
 			type.link = TopScope;
 			Obgen.Obgen.SetTypeName(type, className, g_AssemblyName);
 			varImplList = NewScope(varImplList);
-			Declarations((nameSpace + new System.String(new Char[]{(Char)0})).ToCharArray(), (defName + new System.String(new Char[]{(Char)0})).ToCharArray(), Obgen.Obgen.pfield);
+			Declarations((nameSpace + "\0").ToCharArray(), (defName + "\0").ToCharArray(), Obgen.Obgen.pfield);
 			varImplList = varImplList.dsc;
 			GenDefVarAccessors(className, type.kind);
 			Obgen.Obgen.MetaFields(TopScope, CW);
 			if (S.sym == Scanner.procedure)
 			{
-                ProcDecl(((defName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), Obgen.Obgen.fld, false, false, true, SystemObjectCtor, type);
+                ProcDecl((defName + "\0").ToCharArray(), (className + "\0").ToCharArray(), Obgen.Obgen.fld, false, false, true, SystemObjectCtor, type);
 			}
 			ident = TopScope.next;
 			while (ident != Guard)
@@ -4656,7 +4656,7 @@ namespace Obparse
 			CloseScope();
 			ObjScope = null;
 			
-			Obgen.Obgen.OutLn(CW, (("} // end of definition " + defName) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, ("} // end of definition " + defName + "\0").ToCharArray());
             Eat(Scanner.end);
 			if (S.str.CompareTo(defName) != 0)
 			{
@@ -4833,10 +4833,10 @@ namespace Obparse
 		moduleName = clName;
 		className = Conc(clName, ".", nameIdentifier);
 		varImplList = NewScope(varImplList);
-		Declarations((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray(), (className + new System.String(new Char[]{(Char)0})).ToCharArray(), - Obgen.Obgen.fld);
+		Declarations((moduleName + "\0").ToCharArray(), (className + "\0").ToCharArray(), - Obgen.Obgen.fld);
 		varImplList = varImplList.dsc;
 		ObjScope = TopScope;
-		ProcDecl(((moduleName + new System.String(new Char[]{(Char)0})).ToCharArray()), ((className + new System.String(new Char[]{(Char)0})).ToCharArray()), - Obgen.Obgen.fld, false, false, false, SystemObjectCtor, null);
+		ProcDecl((moduleName + "\0").ToCharArray(), (className + "\0").ToCharArray(), - Obgen.Obgen.fld, false, false, false, SystemObjectCtor, null);
 		ObjScope = null;
 		Eat(Scanner.end);
 		clName = S.str;
@@ -4936,17 +4936,17 @@ namespace Obparse
 		if (IsDLL)
 		{
 			dllStr = ".module " + Namespace + ".dll";
-			Obgen.Obgen.OutLn(sw, ((dllStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(sw, (dllStr + "\0").ToCharArray());
 		}
 		else
 		{
 			dllStr = ".module " + Namespace + ".exe";
-			Obgen.Obgen.OutLn(sw, ((dllStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(sw, (dllStr + "\0").ToCharArray());
 		}
 		dllStr = ".assembly " + Namespace;
-		Obgen.Obgen.OutLn(sw, ((dllStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(sw, (dllStr + "\0").ToCharArray());
 		
-		Obgen.Obgen.OutLn(sw, ((("{ .hash algorithm 0x00008004 .ver 0:0:0:0 }")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.OutLn(sw, ("{ .hash algorithm 0x00008004 .ver 0:0:0:0 }" + "\0").ToCharArray());
 		System.Int32 i = 0;
 		System.Boolean eof;
         System.IO.StreamReader sr;
@@ -4955,8 +4955,8 @@ namespace Obparse
 		System.Reflection.AssemblyName an;
 		while (i <= UsedAssemblies.Count - 1)
 		{
-			Obgen.Obgen.OutLn(sw, ((Conc(".assembly extern ", (System.String) UsedAssemblies.GetKey(i))) + new System.String(new Char[]{(Char)0})).ToCharArray());
-			Obgen.Obgen.OutLn(sw, (("{") + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(sw, (Conc(".assembly extern ", (System.String) UsedAssemblies.GetKey(i)) + "\0").ToCharArray());
+			Obgen.Obgen.OutLn(sw, ("{" + "\0").ToCharArray());
 			asm = (System.Reflection.Assembly) UsedAssemblies.GetByIndex(i);
 			if ((asm != null))
 			{
@@ -4969,21 +4969,21 @@ namespace Obparse
 			
 			if (an == null)
 			{
-				Obgen.Obgen.OutLn(sw, (("  .ver 0:0:0:0") + new System.String(new Char[]{(Char)0})).ToCharArray());
+				Obgen.Obgen.OutLn(sw, ("  .ver 0:0:0:0" + "\0").ToCharArray());
 			}
 			else
 			{
 				System.Byte[] PK = an.GetPublicKeyToken();
 				if ((PK != null) && (PK.Length > 0))
 				{
-					Obgen.Obgen.OutLn(sw, ((Conc(".publickeytoken = (", Str(HexStrFromBytes(PK)), ")")) + new System.String(new Char[]{(Char)0})).ToCharArray());
+					Obgen.Obgen.OutLn(sw, (Conc(".publickeytoken = (", Str(HexStrFromBytes(PK)), ")") + "\0").ToCharArray());
 				}
 				aVer = an.Version;
 				tmpStr = Conc(".ver ", System.Convert.ToString(aVer.Major), ":", System.Convert.ToString(aVer.Minor));
 				tmpStr = Conc(tmpStr, ":", System.Convert.ToString(aVer.Build), ":", System.Convert.ToString(aVer.Revision));
-				Obgen.Obgen.OutLn(sw, ((tmpStr) + new System.String(new Char[]{(Char)0})).ToCharArray());
+				Obgen.Obgen.OutLn(sw, (tmpStr + "\0").ToCharArray());
 			}
-			Obgen.Obgen.OutLn(sw, (("}") + new System.String(new Char[]{(Char)0})).ToCharArray());
+			Obgen.Obgen.OutLn(sw, ("}" + "\0").ToCharArray());
 			i += 1;
 		}
 		fs = new System.IO.FileStream(src, System.IO.FileMode.Open, System.IO.FileAccess.Read);
@@ -5222,7 +5222,7 @@ namespace Obparse
 		tp.form = Obgen.Obgen.Signature;
 		tp.@base = Obgen.Obgen.voidType;
 		tp.link = NewScope(TopScope);
-		Obgen.Obgen.MetaSignature(ref tp.val, TopScope, tp.@base, ("System.Object" + new System.String(new Char[]{(Char)0})).ToCharArray(), ("mscorlib" + new System.String(new Char[]{(Char)0})).ToCharArray(), (".ctor" + new System.String(new Char[]{(Char)0})).ToCharArray());
+		Obgen.Obgen.MetaSignature(ref tp.val, TopScope, tp.@base, ("System.Object" + "\0").ToCharArray(), ("mscorlib" + "\0").ToCharArray(), (".ctor" + "\0").ToCharArray());
 		ctor.type = tp;
 		ctor.dsc = ObjScope;
 		return ctor;
