@@ -40,8 +40,7 @@ namespace Obscan
                 Console.Write(" (expected ");
                 Console.Write(nkw);
                 Console.WriteLine(")");
-                int vf = 100;
-                Console.WriteLine(vf);
+                Console.WriteLine(100);
                 throw null;
             }
             keyTab[nkw] = name; nkw++;
