@@ -3023,7 +3023,7 @@ namespace Oberon
       /***************************************************************
       *
       ***************************************************************/
-      internal static void ProcDecl(char[] nameSpace, char[] className, int mode, bool genCtor, bool isThread, bool isDefinition, Obj baseCtor, Obgen.Type selfhack)
+      internal static void ProcDecl(char[] nameSpace, char[] className, int mode, bool genCtor, bool isThread, bool isDefinition, Obj baseCtor, Obgen.Type selfType)
       {
          // Parses a run of procedure declarations. Each gets a signature, is entered or matched to
          // a definition procedure named after IMPLEMENTS, and then has its body compiled, or is
@@ -3181,9 +3181,9 @@ namespace Oberon
                            Obgen.Obgen.GenThreadStartCode(className);
                      }
                      // SELF is declared in the local scope with the object's type passed in
-                     // selfhack.
+                     // selfType.
                      NewObj(ref objSelf, "SELF", Oberon.MaxIdentDepth);
-                     objSelf.type = selfhack;
+                     objSelf.type = selfType;
                      Eat(Scanner.begin);
                      // The flag asks StatSequence whether the body ends in RETURN; if it does not,
                      // a function is marked for a missing return and a Return is added at the end.

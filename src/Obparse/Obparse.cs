@@ -59,7 +59,7 @@ namespace Obparse
 	internal static System.Type UIntPtr;
 	internal static System.Char[] HexChars;
 	internal static System.String[] AssemblySuffixes;
-	private static System.Boolean f;
+	private static System.Boolean initialized;
 	internal static System.String Conc(System.String a, System.String b)
 	{
 		return (a + b);
@@ -2439,7 +2439,7 @@ namespace Obparse
 	internal static void  Case(Obgen.Type retType)
 	{
 		S.Next();
-		System.Int32 CaseLow, CaseHigh, switch_k, elseLink, exitLink;
+		System.Int32 CaseLow, CaseHigh, label, elseLink, exitLink;
 		Obgen.Obj cases, p, q;
 		Obgen.Item x = null;
 		Expression(ref x);
@@ -2474,29 +2474,29 @@ namespace Obparse
 				{
 					S.Mark("impossible range");
 				}
-				switch_k = CaseLow;
-				while (switch_k <= CaseHigh)
+				label = CaseLow;
+				while (label <= CaseHigh)
 				{
 					if (p == null)
 					{
-						cases.val = switch_k;
-						cases.mode = switch_k;
+						cases.val = label;
+						cases.mode = label;
 					}
 					else
 					{
-						if (switch_k < cases.val)
+						if (label < cases.val)
 						{
-							cases.val = switch_k;
+							cases.val = label;
 						}
-						if (switch_k > cases.mode)
+						if (label > cases.mode)
 						{
-							cases.mode = switch_k;
+							cases.mode = label;
 						}
 					}
 					q = p;
 					while (q != null)
 					{
-						if (q.val == switch_k)
+						if (q.val == label)
 						{
 							S.Mark("multiple definition of CASE label");
 						}
@@ -2505,9 +2505,9 @@ namespace Obparse
 					q = new Obgen.Obj();
 					q.next = p;
 					p = q;
-					p.val = switch_k;
+					p.val = label;
 					p.mode = Obgen.Obgen.pc;
-					switch_k = switch_k + 1;
+					label = label + 1;
 				}
 				if (S.sym != Scanner.comma)
 				{
@@ -3459,7 +3459,7 @@ namespace Obparse
 		}
 	}
 	
-	internal static void  ProcDecl(System.Char[] nameSpace, System.Char[] className, System.Int32 mode, System.Boolean genCtor, System.Boolean isThread, System.Boolean isDefinition, Obgen.Obj baseCtor, Obgen.Type selfhack)
+	internal static void  ProcDecl(System.Char[] nameSpace, System.Char[] className, System.Int32 mode, System.Boolean genCtor, System.Boolean isThread, System.Boolean isDefinition, Obgen.Obj baseCtor, Obgen.Type selfType)
 	{
 		Obgen.Obj p = null, q = null, last = null, defObj = null, selfObj = null;
 		Obgen.Type methType = null;
@@ -3673,7 +3673,7 @@ namespace Obparse
 							GenInitDelegatesCode(ObjScope); // the definitions implemented are in the object's scope
 						}
 						NewObj(ref selfObj, "SELF", MaxIdentDepth);
-						selfObj.type = selfhack;
+						selfObj.type = selfType;
 						Eat(Scanner.begin);
 						hRet = true;
 						Obgen.Obgen.AllocateVariables(TopScope);
@@ -4050,7 +4050,7 @@ namespace Obparse
 		Obgen.Type delegClss;
 		
 		Obgen.Obj ident = null, implIdent = null, delCtor = null, defCtor = null;
-		System.String xx = null;
+		System.String fullName = null;
 		System.String conS = "";
 		baseCtor = SystemObjectCtor;
 		if (S.sym == Scanner.implements)
@@ -4064,7 +4064,7 @@ namespace Obparse
 			do 
 			{
 				S.Next();
-				QualIdent(ref ident, ref implIdent, ref xx);
+				QualIdent(ref ident, ref implIdent, ref fullName);
 				if (ident.type.isFwdImport)
 				{
 					ImportForwardType(ident.type);
@@ -4104,7 +4104,7 @@ namespace Obparse
 					else
 					{
 						System.Boolean illegal = false;
-						if (!IsPureInterface(ident, xx) && n == 0)
+						if (!IsPureInterface(ident, fullName) && n == 0)
 						{
 							implClsSrc = Obgen.Obgen.CloneType(ident.type);
 							implClsSrc.link = CloneScope(implClsSrc.link);
@@ -4140,7 +4140,7 @@ namespace Obparse
 						}
 						else
 						{
-							illegal = ! FindDefinitionClasses(ident, xx, inNameSpace, ref interfaceSrc, ref interfaceSlv, ref implClsSrc, ref implClsSlv, ref defCtor);
+							illegal = ! FindDefinitionClasses(ident, fullName, inNameSpace, ref interfaceSrc, ref interfaceSlv, ref implClsSrc, ref implClsSlv, ref defCtor);
 						}
 						if (illegal)
 						{
@@ -4178,7 +4178,7 @@ namespace Obparse
 									conS = Conc(conS, ", ", interfaceSlv.fullName);
 								}
 							}
-							NewObj(ref implIdent, xx, Obgen.Obgen.mthp);
+							NewObj(ref implIdent, fullName, Obgen.Obgen.mthp);
 							if (implClsSrc == null)
 							{
 								implIdent.type = Obgen.Obgen.CloneType(interfaceSrc);
@@ -5431,9 +5431,9 @@ namespace Obparse
 
     public static void g()
 	{
-		if (f)
+		if (initialized)
 			return ;
-		f = true;
+		initialized = true;
 
         Obscan.Obscan.g();
         Obgen.Obgen.g();

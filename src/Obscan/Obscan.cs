@@ -28,7 +28,7 @@ namespace Obscan
         internal static int nkw;
         internal static string[] keyTab;
         internal static NumberFormatInfo realFormat;
-        static bool f = false;
+        static bool initialized = false;
         internal static Hashtable ILkeywordsCollection;
 
         internal static void EnterKw(int sym, string name)
@@ -49,9 +49,9 @@ namespace Obscan
 
         public static void g()
         {
-            if (f)
+            if (initialized)
                 return;
-            f = true;
+            initialized = true;
             keyTab = new string[KW];
             Console.WriteLine("Obscan Release  $Date: 2003-02-11 23:03:37+01 $ ($Revision: 2.6 $)");
 
