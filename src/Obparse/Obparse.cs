@@ -3081,7 +3081,6 @@ namespace Obparse
 				i = i + 1;
 				obj = obj.next;
 			}
-			const System.Int32 ENDLINE = 0;
 			System.String declTypeStr;
 			if (Export)
 			{
@@ -3092,7 +3091,7 @@ namespace Obparse
 				declTypeStr = ".class value ";
 			}
 			Obgen.Obgen.OutLn(CW, (Conc(declTypeStr, name, " extends [mscorlib]System.Enum {") + "\0").ToCharArray());
-			Obgen.Obgen.OutLn(CW, (".field public specialname rtspecialname int32 value__" + new System.String(new Char[]{(Char)ENDLINE})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, (".field public specialname rtspecialname int32 value__" + "\0").ToCharArray());
 			Obgen.Obgen.MetaFields(type.link, CW);
 			obj = type.link.next;
 			i = 0;
@@ -3101,7 +3100,7 @@ namespace Obparse
 				obj.type = type;
 				obj = obj.next;
 			}
-			Obgen.Obgen.OutLn(CW, ("}" + new System.String(new Char[]{(Char)ENDLINE})).ToCharArray());
+			Obgen.Obgen.OutLn(CW, ("}" + "\0").ToCharArray());
 		}
 		else
 		{
@@ -5140,7 +5139,7 @@ namespace Obparse
 		CW = new System.IO.StreamWriter(file);
 		NewObj(ref varObj, nameSpace, Obgen.Obgen.typ);
 		varObj.type = new Obgen.Type();
-		Obgen.Obgen.OutLn(CW, (Conc(Conc(".namespace ", nameSpace), " {") + new System.String(new Char[]{Convert.ToChar(0)})).ToCharArray());
+		Obgen.Obgen.OutLn(CW, (Conc(".namespace ", nameSpace, " {") + "\0").ToCharArray());
 		OpenScope();
 		if (S.sym == Scanner.import)
 		{
@@ -5152,7 +5151,7 @@ namespace Obparse
 			Object(ref varObj.type, nameSpace, nameSpace, - Obgen.Obgen.fld, null, Obgen.Obgen.reference, false, false, false, true, true);
 			Eat(Scanner.period);
 		}
-		Obgen.Obgen.OutLn(CW, (("}" + new System.String(new Char[]{Convert.ToChar(0)}))).ToCharArray());
+		Obgen.Obgen.OutLn(CW, ("}" + "\0").ToCharArray());
 		CloseScope();
 		CW.Close();
 		if (! S.hasError)
