@@ -25,7 +25,7 @@ namespace Oberon
       /// Sizes Exits. StatSequence enters a new LOOP only while LoopLevel is below 3, and Object
       /// resets LoopLevel to -1, so indexes 0 to 3 are used and at most four LOOPs can be nested.
       /// </summary>
-      internal const int MaxLoopLevels = 4;  // max depth of L00PS
+      internal const int MaxLoopLevels = 4;  // max depth of LOOPs
       /// <summary>
       /// ProcDecl uses this value as the mode of the SELF object it declares in every procedure
       /// body.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Obscan;
 
 namespace Obgen
 {
@@ -381,11 +382,11 @@ namespace Obgen
 				case Jmp: return "br";
 				case Jfalse: return "brfalse";
 				case Jtrue: return "brtrue";
-				case Jrel + 9: return "beq";
-				case Jrel + 10: return "bne.un";
-				case Jrel + 11: return "blt";
-				case Jrel + 12: return "bge";
-				case Jrel + 13: return "bgt";
+				case Jrel + Scanner.eql: return "beq";
+				case Jrel + Scanner.neq: return "bne.un";
+				case Jrel + Obscan.Obscan.Lss: return "blt";
+				case Jrel + Scanner.geq: return "bge";
+				case Jrel + Obscan.Obscan.Gtr: return "bgt";
 				default: return "ble";
 			}
 		}
@@ -656,24 +657,24 @@ namespace Obgen
 
 		public static void Op1(int op, ref Item x)
 		{
-			if (op == 7) // minus
+			if (op == Scanner.minus)
 			{
 				if (x.mode == Const) { x.val = -x.val; x.realVal = -x.realVal; if (x.type == byteType) x.type = intType; }
 				else { Load(x); Emit("neg"); }
 			}
-			else if (op == 29) // not
+			else if (op == Scanner.not)
 			{
 				if (x.mode == Const) x.val = 1 - x.val;
 				else if (x.mode == cjump) { int t = x.val; x.val = x.b; x.b = t; x.c = x.c == 0 ? 1 : x.c == 1 ? 0 : -x.c; }
 				else { Load(x); Emit("ldc.i4 0"); Emit("ceq"); }
 			}
-			else if (op == 5) // and: the false chain takes the jump
+			else if (op == Scanner.and) // the false chain takes the jump
 			{
 				MakeCond(ref x);
 				Put(JumpIf(x.c, false), x.val); x.val = pc - 1;
 				FixLink(x.b); x.b = 0;
 			}
-			else if (op == 8) // or: the true chain takes the jump
+			else if (op == Scanner.or) // the true chain takes the jump
 			{
 				MakeCond(ref x);
 				Put(JumpIf(x.c, true), x.b); x.b = pc - 1;
@@ -696,44 +697,44 @@ namespace Obgen
 			if (value) return Jrel + c;
 			switch (c)
 			{
-				case 9: return Jrel + 10;
-				case 10: return Jrel + 9;
-				case 11: return Jrel + 12;
-				case 12: return Jrel + 11;
-				case 13: return Jrel + 14;
-				default: return Jrel + 13;
+				case Scanner.eql: return Jrel + Scanner.neq;
+				case Scanner.neq: return Jrel + Scanner.eql;
+				case Obscan.Obscan.Lss: return Jrel + Scanner.geq;
+				case Scanner.geq: return Jrel + Obscan.Obscan.Lss;
+				case Obscan.Obscan.Gtr: return Jrel + Scanner.leq;
+				default: return Jrel + Obscan.Obscan.Gtr;
 			}
 		}
 
 		public static void Op2(int op, ref Item x, ref Item y)
 		{
-			if (op == 5 || op == 8)
+			if (op == Scanner.and || op == Scanner.or)
 			{
 				MakeCond(ref y);
-				if (op == 5) { x.val = Merge(y.val, x.val); x.b = y.b; }
+				if (op == Scanner.and) { x.val = Merge(y.val, x.val); x.b = y.b; }
 				else { x.b = Merge(y.b, x.b); x.val = y.val; }
 				x.c = y.c; x.mode = cjump; x.type = boolType;
 				return;
 			}
 			if (x.type.form == Set || y.type.form == Set) { SetOp(op, ref x, ref y); return; }
 			Type t = Wider(x.type, y.type);
-			if (op == 2) t = realType;
+			if (op == Obscan.Obscan.Slash) t = realType;
 			if (x.mode == Const && y.mode == Const)
 			{
 				if (t.form == Real)
 				{
 					double a = x.type.form == Real ? x.realVal : x.val, b = y.type.form == Real ? y.realVal : y.val;
-					x.realVal = op == 1 ? a * b : op == 2 ? a / b : op == 6 ? a + b : a - b;
+					x.realVal = op == Scanner.times ? a * b : op == Obscan.Obscan.Slash ? a / b : op == Scanner.plus ? a + b : a - b;
 					x.type = realType; return;
 				}
-				if (op == 3 || op == 4)
+				if (op == Obscan.Obscan.Div || op == Scanner.mod)
 				{
 					if (y.val == 0) { S.Mark("division by zero"); return; }
 					int q = x.val / y.val, r = x.val % y.val;
 					if (r != 0 && ((r < 0) != (y.val < 0))) { q--; r += y.val; }
-					x.val = op == 3 ? q : r;
+					x.val = op == Obscan.Obscan.Div ? q : r;
 				}
-				else x.val = op == 1 ? x.val * y.val : op == 6 ? x.val + y.val : x.val - y.val;
+				else x.val = op == Scanner.times ? x.val * y.val : op == Scanner.plus ? x.val + y.val : x.val - y.val;
 				x.type = x.val >= 0 && x.val <= 255 && t == byteType ? byteType : (t == byteType ? intType : t);
 				return;
 			}
@@ -743,18 +744,18 @@ namespace Obgen
 			Conv(ref y, t);
 			switch (op)
 			{
-				case 1: Emit("mul"); break;
-				case 2: Emit("div"); break;
-				case 6: Emit("add"); break;
-				case 7: Emit("sub"); break;
+				case Scanner.times: Emit("mul"); break;
+				case Obscan.Obscan.Slash: Emit("div"); break;
+				case Scanner.plus: Emit("add"); break;
+				case Scanner.minus: Emit("sub"); break;
 				default: // DIV and MOD round toward minus infinity
 					needTmp = true;
 					Emit("stloc '$tmp2'"); Emit("stloc '$tmp'");
-					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit(op == 3 ? "div" : "rem");
-					if (op == 4) { Emit("stloc '$tmp'"); Emit("ldloc '$tmp'"); }
+					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit(op == Obscan.Obscan.Div ? "div" : "rem");
+					if (op == Scanner.mod) { Emit("stloc '$tmp'"); Emit("ldloc '$tmp'"); }
 					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit("rem"); Emit("ldc.i4 0"); Emit("cgt.un");
 					Emit("ldloc '$tmp'"); Emit("ldloc '$tmp2'"); Emit("xor"); Emit("ldc.i4 0"); Emit("clt"); Emit("and");
-					if (op == 3) Emit("sub"); else { Emit("ldloc '$tmp2'"); Emit("mul"); Emit("add"); }
+					if (op == Obscan.Obscan.Div) Emit("sub"); else { Emit("ldloc '$tmp2'"); Emit("mul"); Emit("add"); }
 					break;
 			}
 			x.mode = stk; x.type = t;
@@ -768,7 +769,7 @@ namespace Obgen
 		public static void Relation(int op, ref Item x, ref Item y, bool flush)
 		{
 			if (x.mode == cjump) Cond2Bool(ref x);
-			if (op == 55) // IS
+			if (op == Scanner.@is)
 			{
 				Load(x);
 				Emit("isinst " + ClassName(y.type));
@@ -776,7 +777,7 @@ namespace Obgen
 				x.mode = stk; x.type = boolType;
 				return;
 			}
-			if (op == 15 || x.type.form == Set || y.type.form == Set) { SetRelation(op, ref x, ref y, flush); return; }
+			if (op == Scanner.@in || x.type.form == Set || y.type.form == Set) { SetRelation(op, ref x, ref y, flush); return; }
 			Type t = Wider(x.type, y.type);
 			Load(x);
 			if (IsNumeric(x.type) && IsNumeric(y.type)) Conv(ref x, t);
@@ -1009,10 +1010,10 @@ namespace Obgen
 			if (x.type.form != Set || y.type.form != Set) { S.Mark("type mismatch"); return; }
 			if (x.mode == Const && y.mode == Const)
 			{
-				x.val = op == 6 ? x.val | y.val : op == 7 ? x.val & ~y.val : op == 1 ? x.val & y.val : x.val ^ y.val;
+				x.val = op == Scanner.plus ? x.val | y.val : op == Scanner.minus ? x.val & ~y.val : op == Scanner.times ? x.val & y.val : x.val ^ y.val;
 				return;
 			}
-			string m = op == 6 ? "op_Addition" : op == 7 ? "op_Subtraction" : op == 1 ? "op_Multiply" : op == 2 ? "op_Division" : null;
+			string m = op == Scanner.plus ? "op_Addition" : op == Scanner.minus ? "op_Subtraction" : op == Scanner.times ? "op_Multiply" : op == Obscan.Obscan.Slash ? "op_Division" : null;
 			if (m == null) { S.Mark("type mismatch"); return; }
 			LoadFirst(ref x, ref y, x.type); Load(y);
 			Emit("call " + SetMember(GetTypeName(setType), m + "(" + GetTypeName(setType) + ", " + GetTypeName(setType) + ")"));
@@ -1026,9 +1027,9 @@ namespace Obgen
 			Load(x);
 			if (flush) FlushPutBuffer();
 			Load(y);
-			if (op == 15 && x.type.form == Integer && y.type.form == Set) Emit("call " + SetMember("bool", "In(int32, " + t + ")"));
-			else if ((op == 9 || op == 10) && x.type.form == Set && y.type.form == Set)
-				Emit("call " + SetMember("bool", (op == 9 ? "op_Equality(" : "op_Inequality(") + t + ", " + t + ")"));
+			if (op == Scanner.@in && x.type.form == Integer && y.type.form == Set) Emit("call " + SetMember("bool", "In(int32, " + t + ")"));
+			else if ((op == Scanner.eql || op == Scanner.neq) && x.type.form == Set && y.type.form == Set)
+				Emit("call " + SetMember("bool", (op == Scanner.eql ? "op_Equality(" : "op_Inequality(") + t + ", " + t + ")"));
 			else S.Mark("type mismatch");
 			x.mode = stk; x.type = boolType;
 		}
