@@ -134,7 +134,7 @@ namespace Obscan
 						Line++;
 						column = 1;
 					}
-					ch = Convert.ToChar(c);
+					ch = (char)c;
 				}
 			}
 			else
@@ -148,13 +148,12 @@ namespace Obscan
 		{
 			if ((c >= 'a') && (c <= 'z'))
 			{
-				return Convert.ToChar(Convert.ToInt32(c) - 32);
+				return (char)(c - 32);
 			}
 			else
 			{
 				return c;
 			}
-			;
 		}
 
 		internal void GetNumber()
@@ -180,7 +179,7 @@ namespace Obscan
 			n = 0;
 			for (;;)
 			{
-				digit = Convert.ToInt32(word[n]) - Convert.ToInt32('0');
+				digit = word[n] - '0';
 				if (val <= (int.MaxValue - digit) / 10)
 				{
 					val = 10 * val + digit;
@@ -200,7 +199,6 @@ namespace Obscan
 				}
 				n++;
 			}
-			;
 			if (ch == '.')
 			{
 				sym = real;
@@ -264,7 +262,6 @@ namespace Obscan
 			{
 				sym = num; /* Integer */
 			}
-			;
 		}
 
 		internal void GetLiteral()
@@ -282,21 +279,17 @@ namespace Obscan
 					literalLen++;
 					GetCh();
 				}
-				;
 				if (literalLen < (Obscan.StrLen - 1))
 				{
 					word[literalLen] = ch;
 					literalLen++;
 				}
-				;
-				if (ch == Convert.ToChar(13)) /* New Line */
+				if (ch == '\r') /* New Line */
 				{
 					Mark("String literal exceeds Line");
 				}
-				;
 				GetCh();
 			}
-			;
 			if (EOF)
 			{
 				Mark("string literal not terminated");
@@ -332,7 +325,6 @@ namespace Obscan
 				};
 				GetCh();
 			} while ((('0' <= ch) && (ch <= '9')) || (('A' <= CAP(ch)) && (CAP(ch) <= 'Z')) || (ch == '_') || (ch == '$'));
-			;
 			word[i] = '\0';
 			key = 0;
 			str = new String(word);
@@ -343,7 +335,6 @@ namespace Obscan
 			{
 				key++;
 			}
-			;
 			if (key < Obscan.KW)
 			{
 				sym = key;
@@ -367,7 +358,6 @@ namespace Obscan
 					{
 						Comment();
 					}
-					;
 				}
 				else if (ch == '*')
 				{
@@ -382,7 +372,6 @@ namespace Obscan
 						Mark("comment not terminated");
 						break;
 					}
-					;
 				}
 				else if (EOF == true)
 				{
@@ -393,9 +382,7 @@ namespace Obscan
 				{
 					GetCh();
 				}
-				;
 			}
-			;
 		}
 
 		public void Next()
@@ -417,7 +404,6 @@ namespace Obscan
 				{
 					GetCh();
 				}
-				;
 				if (EOF)
 				{
 					sym = Obscan.Eof; /* eof */
@@ -448,7 +434,6 @@ namespace Obscan
 							{
 								Mark("single quote expected");
 							}
-							;
 							GetCh(); break;
 						case '*': sym = times; break;
 						case '/': sym = Obscan.Slash; break;
@@ -467,7 +452,6 @@ namespace Obscan
 							{
 								sym = Obscan.Lss;
 							}
-							;
 							break;
 						case '>':
 							if (ch == '=')
@@ -479,7 +463,6 @@ namespace Obscan
 							{
 								sym = Obscan.Gtr;
 							}
-							;
 							break;
 						case ';': sym = semicolon; break;
 						case ',': sym = comma; break;
@@ -493,7 +476,6 @@ namespace Obscan
 							{
 								sym = colon;
 							}
-							;
 							break;
 						case '.':
 							if (ch == '.')
@@ -510,7 +492,6 @@ namespace Obscan
 							{
 								sym = period;
 							}
-							;
 							break;
 						case '^': sym = arrow; break;
 						case '(':
@@ -523,7 +504,6 @@ namespace Obscan
 							{
 								sym = lparen;
 							}
-							;
 							break;
 						case ')': sym = rparen; break;
 						case '[': sym = lbrak; break;
@@ -535,12 +515,9 @@ namespace Obscan
 						case '@': goto default;
 						default: sym = Obscan.Null; /* undefined */ break;
 					}
-					;
 				}
-				;
 			}
 
-			;
 		}
 	}
 }
