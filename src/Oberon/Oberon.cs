@@ -26,11 +26,6 @@ namespace Oberon
       /// resets LoopLevel to -1, so indexes 0 to 3 are used and at most four LOOPs can be nested.
       /// </summary>
       internal const int MaxLoopLevels = 4;  // max depth of LOOPs
-      /// <summary>
-      /// ProcDecl uses this value as the mode of the SELF object it declares in every procedure
-      /// body.
-      /// </summary>
-      internal const int MaxIdentDepth = 10;
 
       /// <summary>
       /// The next constants are the kind argument of CheckTypes and FindProc. CheckTypes treats
@@ -3182,7 +3177,7 @@ namespace Oberon
                      }
                      // SELF is declared in the local scope with the object's type passed in
                      // selfType.
-                     NewObj(ref objSelf, "SELF", Oberon.MaxIdentDepth);
+                     NewObj(ref objSelf, "SELF", Obgen.Obgen.self);
                      objSelf.type = selfType;
                      Eat(Scanner.begin);
                      // The flag asks StatSequence whether the body ends in RETURN; if it does not,

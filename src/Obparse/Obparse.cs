@@ -12,7 +12,6 @@ namespace Obparse
 	public class Obparse
 	{
 	internal const int MaxLoopLevels = 4;
-	internal const int MaxIdentDepth = 10;
 	internal const int def = 1;
 	internal const int undef = 0;
 	internal const int PCall = 0;
@@ -3671,7 +3670,7 @@ namespace Obparse
 							Obgen.Obgen.CALL(ref item);
 							GenInitDelegatesCode(ObjScope); // the definitions implemented are in the object's scope
 						}
-						NewObj(ref selfObj, "SELF", MaxIdentDepth);
+						NewObj(ref selfObj, "SELF", Obgen.Obgen.self);
 						selfObj.type = selfType;
 						Eat(Scanner.begin);
 						hRet = true;
