@@ -4037,13 +4037,13 @@ namespace Obparse
 	internal static void  ImplementsList(ref System.String signature, System.String inClass, System.String inNameSpace, System.Int32 mode, ref Obgen.Obj baseCtor)
 	{
 		signature = "";
-		Obgen.Type interfaceSrc;
+		Obgen.Type itfClass;
 		// source of interface declaration
-		Obgen.Type interfaceSlv;
+		Obgen.Type varItfClass;
 		// interface declared via FindDefinitionClasses
-		Obgen.Type implClsSrc;
+		Obgen.Type abstrClass;
 		// source of object declaration
-		Obgen.Type implClsSlv;
+		Obgen.Type concClass;
 		// solved object declaration
 		Obgen.Type delegClss;
 		
@@ -4054,10 +4054,10 @@ namespace Obparse
 		if (S.sym == Scanner.implements)
 		{
 			System.Int32 n = 0;
-			interfaceSrc = null;
-			interfaceSlv = null;
-			implClsSrc = null;
-			implClsSlv = null;
+			itfClass = null;
+			varItfClass = null;
+			abstrClass = null;
+			concClass = null;
 			delegClss = null;
 			do 
 			{
@@ -4104,16 +4104,16 @@ namespace Obparse
 						System.Boolean illegal = false;
 						if (!IsPureInterface(ident, fullName) && n == 0)
 						{
-							implClsSrc = Obgen.Obgen.CloneType(ident.type);
-							implClsSrc.link = CloneScope(implClsSrc.link);
+							abstrClass = Obgen.Obgen.CloneType(ident.type);
+							abstrClass.link = CloneScope(abstrClass.link);
 							defCtor = null;
 							delegClss = new Obgen.Type();
 							delegClss.form = Obgen.Obgen.Signature;
 							delegClss.@base = Obgen.Obgen.voidType;
-							delegClss.link = NewScope(implClsSrc.link);
+							delegClss.link = NewScope(abstrClass.link);
 							delegClss.link.mode = Obgen.Obgen.proc;
-							delegClss.kind = implClsSrc.kind;
-							if (FindProc(ref baseCtor, implClsSrc.link, (".ctor" + "\0").ToCharArray(), delegClss, EDecl))
+							delegClss.kind = abstrClass.kind;
+							if (FindProc(ref baseCtor, abstrClass.link, (".ctor" + "\0").ToCharArray(), delegClss, EDecl))
 							{
 								if (Obgen.Obgen.LogLevel > 0)
 								{
@@ -4121,15 +4121,15 @@ namespace Obparse
 								}
 								baseCtor = baseCtor.next;
 							}
-							else if (!Find(ref baseCtor, ".ctor", implClsSrc.link))
+							else if (!Find(ref baseCtor, ".ctor", abstrClass.link))
 							{
 								// implement a default-ctor if none is found (=> used for set base ctor)
 								delegClss = new Obgen.Type();
 								delegClss.form = Obgen.Obgen.Signature;
 								delegClss.@base = Obgen.Obgen.voidType;
-								delegClss.link = NewScope(implClsSrc.link);
-								delegClss.kind = implClsSrc.kind;
-								Obgen.Obgen.MetaSignature(ref delegClss.val, implClsSrc.link, delegClss.@base, (implClsSrc.name + "\0").ToCharArray(), (implClsSrc.assemblyName + "\0").ToCharArray(), (".ctor" + "\0").ToCharArray());
+								delegClss.link = NewScope(abstrClass.link);
+								delegClss.kind = abstrClass.kind;
+								Obgen.Obgen.MetaSignature(ref delegClss.val, abstrClass.link, delegClss.@base, (abstrClass.name + "\0").ToCharArray(), (abstrClass.assemblyName + "\0").ToCharArray(), (".ctor" + "\0").ToCharArray());
 								baseCtor = new Obgen.Obj();
 								baseCtor.mode = Obgen.Obgen.proc;
 								baseCtor.name = ".ctor";
@@ -4138,7 +4138,7 @@ namespace Obparse
 						}
 						else
 						{
-							illegal = ! FindDefinitionClasses(ident, fullName, inNameSpace, ref interfaceSrc, ref interfaceSlv, ref implClsSrc, ref implClsSlv, ref defCtor);
+							illegal = ! FindDefinitionClasses(ident, fullName, inNameSpace, ref itfClass, ref varItfClass, ref abstrClass, ref concClass, ref defCtor);
 						}
 						if (illegal)
 						{
@@ -4146,7 +4146,7 @@ namespace Obparse
 						}
 						else
 						{
-							if ((n == 0) && (implClsSrc == null))
+							if ((n == 0) && (abstrClass == null))
 							{
 								n = 1;
 							}
@@ -4159,37 +4159,37 @@ namespace Obparse
 							}
 							else if (n == 1)
 							{
-								signature = Conc(signature, " implements ", interfaceSrc.fullName);
+								signature = Conc(signature, " implements ", itfClass.fullName);
 							}
 							else
 							{
-								signature = Conc(signature, ", ", interfaceSrc.fullName);
+								signature = Conc(signature, ", ", itfClass.fullName);
 							}
-							if (interfaceSlv != null)
+							if (varItfClass != null)
 							{
 								if (conS.CompareTo("") == 0)
 								{
-									conS = interfaceSlv.fullName;
+									conS = varItfClass.fullName;
 								}
 								else
 								{
-									conS = Conc(conS, ", ", interfaceSlv.fullName);
+									conS = Conc(conS, ", ", varItfClass.fullName);
 								}
 							}
 							NewObj(ref implIdent, fullName, Obgen.Obgen.mthp);
-							if (implClsSrc == null)
+							if (abstrClass == null)
 							{
-								implIdent.type = Obgen.Obgen.CloneType(interfaceSrc);
-								implIdent.type.link = CloneScope(interfaceSrc.link);
+								implIdent.type = Obgen.Obgen.CloneType(itfClass);
+								implIdent.type.link = CloneScope(itfClass.link);
 								delCtor = Guard;
 							}
 							else
 							{
-								implIdent.type = implClsSrc;
+								implIdent.type = abstrClass;
 								if (n > 0)
 								{
 									NewObj(ref delCtor, Conc("$d", System.Convert.ToString(n)), mode);
-									delCtor.type = implClsSlv;
+									delCtor.type = concClass;
 									delCtor.dsc = defCtor;
 									Obgen.Obgen.SetVal(delCtor, inClass, "", g_AssemblyName, 0);
 								}
