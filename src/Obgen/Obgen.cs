@@ -12,7 +12,7 @@ namespace Obgen
 		// forms of types
 		public const int Integer = 1, Real = 2, Char = 3, Bool = 4, String = 5, Void = 7,
 			Object = 8, Record = 9, Array = 10, Signature = 11, Enum = 12, Set = 13, Delegate = 14;
-		// modes of objects and items (10 is SELF, 15 an array element, stk a value on the stack)
+		// modes of objects and items (self: SELF, elem: an array element, stk: a value on the stack)
 		public const int head = 0, mdl = 1, typ = 2, cjump = 3, Const = 4, con = 4, proc = 4, var = 5,
 			varPar = 6, fld = 7, meth = 8, mthp = 9, pfield = 11, desig = 12;
 		public const int self = 10, elem = 15, stk = 16;
